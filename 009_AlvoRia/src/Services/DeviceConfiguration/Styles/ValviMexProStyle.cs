@@ -1,0 +1,12 @@
+namespace AlvoRia.Services.DeviceConfiguration.Styles
+{
+    /// <summary>
+    /// Adds no members; only the type distinguishes this style.
+    /// </summary>
+    public class ValviMexProStyle : ConfigStyle
+    {
+        public ValviMexProStyle() : base()
+        {
+        }
+    }
+}

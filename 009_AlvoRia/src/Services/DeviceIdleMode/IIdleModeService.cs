@@ -1,0 +1,14 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace AlvoRia.Services.DeviceIdleMode
+{
+    public interface IIdleModeService
+    {
+        /// <summary>
+        /// Completes asynchronously; the token lets the caller abandon the wait.
+        /// </summary>
+        Task WaitTillIdle(CancellationToken token);
+        bool IsSupportedByDevice { get; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace AlvoRia.Services.Navigation
+{
+    public interface INavigationManagerHelper
+    {
+        /// <summary>
+        /// Call on each context change; NavigationViewContextWasLost when none remains.
+        /// </summary>
+        void NavigationViewContextChanged(INavigationViewContext navigationViewContext);
+        void NavigationViewContextWasLost();
+        Dictionary<string, object> NavigationData { get; set; }
+    }
+}

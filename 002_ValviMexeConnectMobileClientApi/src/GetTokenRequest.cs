@@ -50,9 +50,9 @@ namespace ValviMex.eConnect.MobileClientApi
 		[Body("note", false)]
 		public string Note { get; set; } = "";
 
-		public GetTokenRequest(string email, string password)
+		public GetTokenRequest(string userName, string password)
 		{
-			Email = email;
+			Email = userName;
 			Password = password;
 		}
 	}

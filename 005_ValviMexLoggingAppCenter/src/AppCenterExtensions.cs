@@ -28,12 +28,12 @@ namespace ValviMex.Logging.AppCenter
         /// </summary>
         public static void LogCritical(this ILogger logger, Exception exception, object attrs)
         {
-            logger.LogCritical(exception, AttributeSerializer.SerializeMessage(attrs));
+            LoggerExtensions.LogCritical(logger, exception, AttributeSerializer.SerializeMessage(attrs));
         }
 
         public static void LogCritical(this ILogger logger, Exception exception, string message, object attrs)
         {
-            logger.LogCritical(exception, AttributeSerializer.SerializeMessage(message, attrs));
+            LoggerExtensions.LogCritical(logger, exception, AttributeSerializer.SerializeMessage(message, attrs));
         }
 
         public static void LogDebug(this ILogger logger, string msg, object attrs)
@@ -43,12 +43,12 @@ namespace ValviMex.Logging.AppCenter
 
         public static void LogDebug(this ILogger logger, Exception exception, object attrs)
         {
-            logger.LogDebug(exception, AttributeSerializer.SerializeMessage(attrs));
+            LoggerExtensions.LogDebug(logger, exception, AttributeSerializer.SerializeMessage(attrs));
         }
 
         public static void LogDebug(this ILogger logger, Exception exception, string message, object attrs)
         {
-            logger.LogDebug(exception, AttributeSerializer.SerializeMessage(message, attrs));
+            LoggerExtensions.LogDebug(logger, exception, AttributeSerializer.SerializeMessage(message, attrs));
         }
 
         public static void LogError(this ILogger logger, string msg, object attrs)
@@ -58,12 +58,12 @@ namespace ValviMex.Logging.AppCenter
 
         public static void LogError(this ILogger logger, Exception exception, object attrs)
         {
-            logger.LogError(exception, AttributeSerializer.SerializeMessage(attrs));
+            LoggerExtensions.LogError(logger, exception, AttributeSerializer.SerializeMessage(attrs));
         }
 
         public static void LogError(this ILogger logger, Exception exception, string message, object attrs)
         {
-            logger.LogError(exception, AttributeSerializer.SerializeMessage(message, attrs));
+            LoggerExtensions.LogError(logger, exception, AttributeSerializer.SerializeMessage(message, attrs));
         }
 
         public static void LogInformation(this ILogger logger, string msg, object attrs)
@@ -76,12 +76,12 @@ namespace ValviMex.Logging.AppCenter
 
         public static void LogInformation(this ILogger logger, Exception exception, object attrs)
         {
-            logger.LogInformation(exception, AttributeSerializer.SerializeMessage(attrs));
+            LoggerExtensions.LogInformation(logger, exception, AttributeSerializer.SerializeMessage(attrs));
         }
 
         public static void LogInformation(this ILogger logger, Exception exception, string message, object attrs)
         {
-            logger.LogInformation(exception, AttributeSerializer.SerializeMessage(message, attrs));
+            LoggerExtensions.LogInformation(logger, exception, AttributeSerializer.SerializeMessage(message, attrs));
         }
 
         public static void LogTrace(this ILogger logger, string msg, object attrs)
@@ -91,12 +91,12 @@ namespace ValviMex.Logging.AppCenter
 
         public static void LogTrace(this ILogger logger, Exception exception, object attrs)
         {
-            logger.LogTrace(exception, AttributeSerializer.SerializeMessage(attrs));
+            LoggerExtensions.LogTrace(logger, exception, AttributeSerializer.SerializeMessage(attrs));
         }
 
         public static void LogTrace(this ILogger logger, Exception exception, string message, object attrs)
         {
-            logger.LogTrace(exception, AttributeSerializer.SerializeMessage(message, attrs));
+            LoggerExtensions.LogTrace(logger, exception, AttributeSerializer.SerializeMessage(message, attrs));
         }
 
         public static void LogWarning(this ILogger logger, string msg, object attrs)
@@ -106,44 +106,44 @@ namespace ValviMex.Logging.AppCenter
 
         public static void LogWarning(this ILogger logger, Exception exception, object attrs)
         {
-            logger.LogWarning(exception, AttributeSerializer.SerializeMessage(attrs));
+            LoggerExtensions.LogWarning(logger, exception, AttributeSerializer.SerializeMessage(attrs));
         }
 
         public static void LogWarning(this ILogger logger, Exception exception, string message, object attrs)
         {
-            logger.LogWarning(exception, AttributeSerializer.SerializeMessage(message, attrs));
+            LoggerExtensions.LogWarning(logger, exception, AttributeSerializer.SerializeMessage(message, attrs));
         }
 
         /////////// Without message
 
         public static void LogCritical(this ILogger logger, Exception exception)
         {
-            logger.LogCritical(exception, string.Empty);
+            LoggerExtensions.LogCritical(logger, exception, string.Empty);
         }
 
         public static void LogDebug(this ILogger logger, Exception exception)
         {
-            logger.LogDebug(exception, string.Empty);
+            LoggerExtensions.LogDebug(logger, exception, string.Empty);
         }
 
         public static void LogError(this ILogger logger, Exception exception)
         {
-            logger.LogError(exception, string.Empty);
+            LoggerExtensions.LogError(logger, exception, string.Empty);
         }
 
         public static void LogInformation(this ILogger logger, Exception exception)
         {
-            logger.LogInformation(exception, string.Empty);
+            LoggerExtensions.LogInformation(logger, exception, string.Empty);
         }
 
         public static void LogTrace(this ILogger logger, Exception exception)
         {
-            logger.LogTrace(exception, string.Empty);
+            LoggerExtensions.LogTrace(logger, exception, string.Empty);
         }
 
         public static void LogWarning(this ILogger logger, Exception exception)
         {
-            logger.LogWarning(exception, string.Empty);
+            LoggerExtensions.LogWarning(logger, exception, string.Empty);
         }
     }
 }

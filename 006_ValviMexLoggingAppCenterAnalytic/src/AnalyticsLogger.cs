@@ -81,7 +81,7 @@ namespace ValviMex.Logging.AppCenter.Analytics
             string eventName = null;
             Dictionary<string, string> attributes = null;
 
-            AttributeSerializer.DeserializeMessage(message, ref isFrom, ref eventName, ref attributes);
+            AttributeSerializer.DeserializeMessage(message, out isFrom, out eventName, out attributes);
 
             // Messages that yield no event name are still tracked, under a fixed fallback name.
             if (string.IsNullOrEmpty(eventName))

@@ -1,0 +1,8 @@
+namespace ValviMex.eConnect.MobileClientApi
+{
+	internal enum InternalHttpMethod
+	{
+		Post,
+		Patch
+	}
+}

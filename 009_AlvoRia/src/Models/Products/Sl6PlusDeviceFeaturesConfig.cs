@@ -22,7 +22,7 @@ namespace AlvoRia.Models.Products
 
             // && binds tighter than ||, so a BLE bootloader or a phony interface alone offers
             // firmware updates. Otherwise the app needs firmware support and must run on Windows.
-            if (app.HasFirmwareUpdateSupport && app.Platform == ApplicationPlatform.Windows || (product.DeviceInfo.SupportBleBootloader || comIf.IsPhony))
+            if (app.HasFirmwareUpdateSupport && app.Platform == PlatformType.Windows || (product.DeviceInfo.SupportBleBootloader || comIf.IsPhony))
             {
                 DeclareFeatures(typeof(DeviceFirmwareViewModel));
             }

@@ -25,7 +25,7 @@ namespace AlvoRia.Models.Products.GL6
 
             // Firmware update is offered only on Android. Other platforms never see
             // DeviceFirmwareViewModel.
-            if(app.Platform == AppPlatform.Android)
+            if(app.Platform == PlatformType.Android)
             {
                 DeclareFeatures(
                     typeof(DeviceFirmwareViewModel)

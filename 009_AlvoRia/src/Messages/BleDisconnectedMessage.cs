@@ -1,0 +1,6 @@
+namespace AlvoRia.Messages
+{
+    public class BleDisconnectedMessage
+    {
+    }
+}

@@ -564,7 +564,7 @@ namespace AlvoRia.ViewModels
                         return new Tuple<object, string>(o, localizer[attribute.Name]);
                     });
 
-                var result = await userDialogs.PickerDialog(localizer["RESET_CONFIGURATION"], options.Select(o => o.Item2), localizer["CANCEL"], initialSelectedIndex: 0);
+                var result = await userDialogs.PickerDialog(localizer["RESET_CONFIGURATION"], options.Select(o => o.Item2), localizer["CANCEL"], selectedIndex: 0);
 
                 if (result.Ok)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Acr.UserDialogs;
 using ValviMex.CloudConnectivity.Abstract;
 using ValviMex.CloudConnectivity.Xamarin;
@@ -77,6 +78,10 @@ namespace AlvoRia.Services.App
             // IApp.
             var xmlDictionaryProvider = new XmlDictionaryProvider(typeof(IApp).Assembly);
             var fallbackXmlDictionaryProvider = new XmlDictionaryProvider(typeof(IApp).Assembly);
+            // The primary dictionary is the UI language's where the app has one, the fallback is
+            // English.
+            xmlDictionaryProvider.Deserialize(new List<string> { "strings_" + CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, "strings_en" });
+            fallbackXmlDictionaryProvider.Deserialize(new List<string> { "strings_en" });
             
             container.AddExtension(new Diagnostic());
 
@@ -91,6 +96,7 @@ namespace AlvoRia.Services.App
             container.RegisterType(typeof(IBrowser), typeof(BrowserImplementation));
             container.RegisterType(typeof(IMainThread), typeof(MainThreadImplementation));
             container.RegisterType(typeof(IGeolocation), typeof(GeolocationImplementation));
+            container.RegisterType(typeof(IConnectivity), typeof(ConnectivityImplementation));
             
             // This is a singleton factory, built on the first resolve. DeviceId and the app
             // version are read once at that moment.

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using AlvoRia.Models.Products;
-using Xamarin.Essentials;
 
 namespace AlvoRia.Services.App
 {
@@ -34,8 +33,8 @@ namespace AlvoRia.Services.App
 
         void RemoveBonding(DeviceInfo deviceInfo);
 
-        Task<PermissionStatus> CheckStatusBLEPermissionAsync();
+        Task<Xamarin.Essentials.PermissionStatus> CheckStatusBLEPermissionAsync();
 
-        Task<PermissionStatus> RequestBLEPermissionAsync();
+        Task<Xamarin.Essentials.PermissionStatus> RequestBLEPermissionAsync();
     }
 }

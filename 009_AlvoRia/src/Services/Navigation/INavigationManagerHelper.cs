@@ -4,6 +4,8 @@ namespace AlvoRia.Services.Navigation
 {
     public interface INavigationManagerHelper
     {
+        void Initialize();
+
         /// <summary>
         /// Call on each context change; NavigationViewContextWasLost when none remains.
         /// </summary>

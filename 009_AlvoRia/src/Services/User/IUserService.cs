@@ -18,7 +18,7 @@ namespace AlvoRia.Services.User
         /// </summary>
         Task<bool> LocalLogin();
         Task<string> GetRegistrationPageToken();
-        User User { get; }
+        Models.Settings.User User { get; }
         string RegistrationPageUrl { get; }
     }
 }

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using AlvoRia.Models.Controls.ActionDialog;
 using AlvoRia.Models.Controls.PickerDialog;
-using AlvoRia.Models.Controls.ProgressDialog;
 using System;
 using System.Collections.Generic;
 using System.Linq;

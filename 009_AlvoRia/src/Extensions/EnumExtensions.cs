@@ -1,0 +1,16 @@
+using System;
+using System.Reflection;
+
+namespace AlvoRia.Extensions
+{
+    public static class EnumExtensions
+    {
+        /// <summary>
+        /// The attribute of type T on the enum member, or null.
+        /// </summary>
+        public static T GetAttribute<T>(this Enum value) where T : Attribute
+        {
+            return value.GetType().GetField(value.ToString())?.GetCustomAttribute<T>();
+        }
+    }
+}

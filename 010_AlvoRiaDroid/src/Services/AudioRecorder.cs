@@ -14,6 +14,7 @@ using ValviMex.Logging.AppCenter;
 using AlvoRia.Services.DeviceSoundFiles;
 using LoggerExtensions = Microsoft.Extensions.Logging.LoggerExtensions;
 using Timer = System.Timers.Timer;
+using Encoding = System.Text.Encoding;
 
 namespace AlvoRia.Droid.Services;
 

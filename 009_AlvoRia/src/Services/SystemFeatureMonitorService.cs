@@ -79,7 +79,7 @@ namespace AlvoRia.Services
             if(app.SystemVersion >= 31 && app.Platform == PlatformType.Android)
             {
                 await GetMissingPermissionsExceptStorage(cancellationToken);
-                await MainThread.InvokeOnMainThreadAsync(async () =>
+                await mainThread.InvokeOnMainThreadAsync(async () =>
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     BluetoothPermissionState = PermissionStatusToSystemFeatureState[await app.CheckStatusBLEPermissionAsync()];
@@ -114,7 +114,7 @@ namespace AlvoRia.Services
             else if (app.SystemVersion >= 31 && app.Platform == PlatformType.Android)
             {
                 await RequestPermissionsExceptStorage(cancellationToken);
-                await MainThread.InvokeOnMainThreadAsync(async () =>
+                await mainThread.InvokeOnMainThreadAsync(async () =>
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     BluetoothPermissionState = PermissionStatusToSystemFeatureState[await app.RequestBLEPermissionAsync()];

@@ -154,7 +154,7 @@ namespace AlvoRia.Services.App
             });
 
             // Registered under the static type of UserDialogs.Instance.
-            container.RegisterInstance(UserDialogs.Instance);
+            container.RegisterInstance(Acr.UserDialogs.UserDialogs.Instance);
 
             container.RegisterInstance(typeof(IApp), app);
             container.RegisterInstance(typeof(IDictionaryProvider), "primary", xmlDictionaryProvider);

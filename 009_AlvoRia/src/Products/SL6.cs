@@ -41,7 +41,7 @@ namespace AlvoRia.Products
 
             // Firmware screen: iOS with firmware update support, or any platform where the device
             // has a BLE bootloader or the link is phony.
-            if ((app.HasFirmwareUpdateSupport && (app.Platform == Services.Device.Platform.iOS))
+            if ((app.HasFirmwareUpdateSupport && (app.Platform == PlatformType.IOS))
                 || (product.DeviceInfo.SupportBleBootloader || comIf.IsPhony))
             {
                 DeclareFeatures(

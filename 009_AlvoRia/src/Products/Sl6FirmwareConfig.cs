@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ValviMex.Localization;
 using AlvoRia.ComInterfaces;
 using AlvoRia.Products;
-using AlvoRia.Products.Bootloader;
 using AlvoRia.Services.DeviceConfigurationBackup;
 using AlvoRia.Services.DeviceFirmware;
 using AlvoRia.Services.DeviceFirmware.USBDevice;

@@ -8,7 +8,6 @@ using ValviMex.eConnect.MobileClientApi;
 using ValviMex.Localization;
 using ValviMex.MessengerHub;
 using AlvoRia.ComInterfaces;
-using AlvoRia.ComInterfaces.Exceptions;
 using AlvoRia.Extensions.IEnumerable;
 using AlvoRia.Models.Products;
 using AlvoRia.Products.Configuration;

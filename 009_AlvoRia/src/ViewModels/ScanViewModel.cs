@@ -35,7 +35,7 @@ using System.Net.Http;
 using ComInterface.Ble;
 using ValviMex.eConnect.MobileClientApi;
 using AlvoRia.ViewModels.DeviceFirmware;
-using BleDeviceInfo = AlvoRia.Models.BLE.DeviceInfo;
+using BleDeviceInfo = AlvoRia.Models.BLE.BleDeviceInfo;
 using DeviceInfo = AlvoRia.Models.Products.DeviceInfo;
 
 namespace AlvoRia.ViewModels

@@ -20,7 +20,9 @@ namespace AlvoRia.Models.Products
         public enum BLModel
         {
             OldModel = 1,
-            NewModel = 2
+            NewModel = 2,
+            Standard = OldModel,
+            BLE = NewModel
         }
     }
 }

@@ -513,7 +513,7 @@ namespace AlvoRia.Products.Configuration
                     }
 
                     logger.LogDebug($"Got parameter data: {pbc.Name}, {command.Response}");
-                    if (command.Response == null || command.Response.SendReceiveState != SendReceiveStates.Successful)
+                    if (command.Response == null || command.Response.SendReceiveState != SendReceiveState.Ok)
                     {
                         return;
                     }

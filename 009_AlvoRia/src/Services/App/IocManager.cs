@@ -58,7 +58,7 @@ namespace AlvoRia.Services.App
             LeaveProductScope();
             UnityContainer = rootContainer.CreateChildContainer();
             device = (IProduct)UnityContainer.Resolve(deviceInfo.ProductInfo.ProductType);
-            device.DeviceInfo = deviceInfo;
+            device.SetDeviceInfo(deviceInfo);
             comIf = (IComIf)UnityContainer.Resolve(comIfType);
         }
 

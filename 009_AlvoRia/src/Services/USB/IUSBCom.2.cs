@@ -7,19 +7,10 @@ using AlvoRia.Services.DeviceFirmware.USBDevice;
 namespace AlvoRia.Services.USB
 {
     /// <summary>
-    /// Adds USB-specific events and state to IComIf.
+    /// Adds reading a block of the device's answer to IUSBCom.
     /// </summary>
-    public interface IUSBCom : IComIf
+    public partial interface IUSBCom : IComIf
     {
-        event EventHandler<USBFWUArgs> USBDeviceEvent;
         Task<byte[]> Read(int blockSize, CancellationToken cancellationToken);
-        event EventHandler OnUSBUnplugged;
-        bool IsInBootloader { get; }
-        bool IsUSBFirmwareUpdateAvailable { get; }
-
-        /// <summary>
-        /// An int, the same type GetDeviceProductInfoForId takes.
-        /// </summary>
-        int ProductId { get; }
     }
 }

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace AlvoRia.Services.USB
 {
-    public interface IUSBCom : IComIf
+    public partial interface IUSBCom : IComIf
     {
         bool IsPhony { get; }
         int ProductId { get; }

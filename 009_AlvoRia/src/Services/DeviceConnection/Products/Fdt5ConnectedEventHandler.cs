@@ -22,7 +22,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// Direct cast: a handler that is not an FDTxConfigurationHandler throws
         /// InvalidCastException here, when this handler is built.
         /// </summary>
-        private ComInterfaces.IComIf comIf;
+        private AlvoRia.ComInterfaces.IComIf comIf;
         private IDeviceSoundIndexService soundIndexService;
         private IDeviceConfigurationService configurationService;
         private IProduct device;
@@ -33,7 +33,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// </summary>
         public Fdt5ConnectedEventHandler(IDeviceSoundIndexService soundIndexService,
             IDeviceConfigurationService configurationService,
-            ConfigurationHandler configurationHandler, ComInterfaces.IComIf comIf, IProduct device)
+            ConfigurationHandler configurationHandler, AlvoRia.ComInterfaces.IComIf comIf, IProduct device)
         {
             this.comIf = comIf;
             this.configurationService = configurationService;

@@ -32,7 +32,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// Constructor for <see cref="FdtxConnectedEventHandler"/>
         /// </summary>
         public FdtxConnectedEventHandler(IDeviceSoundIndexService soundIndexService,
-            IDeviceConfigurationService configurationService, ComInterfaces.IComIf comIf, IConfigModeService modeHandler,
+            IDeviceConfigurationService configurationService, AlvoRia.ComInterfaces.IComIf comIf, IConfigModeService modeHandler,
             IProduct device, ISettingsService settingsService, IEConnectMobileClientApi eConnectApi, ILogger logger, ConfigurationHandler configurationHandler)
             : base(comIf, modeHandler, device, settingsService, eConnectApi, logger, configurationHandler)
         {

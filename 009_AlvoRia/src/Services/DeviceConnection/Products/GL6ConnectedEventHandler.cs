@@ -23,7 +23,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// <summary>
         /// Constructor for <see cref="GL6ConnectedEventHandler"/>
         /// </summary>
-        public GL6ConnectedEventHandler(ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
+        public GL6ConnectedEventHandler(AlvoRia.ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
             IConfigModeService modeHandler, IProduct device, ISettingsService settingsService,
             IEConnectMobileClientApi eConnectApi, ILogger logger, ConfigurationHandler configurationHandler) : base(
             comIf, modeHandler, device, settingsService, eConnectApi, logger, configurationHandler)

@@ -22,7 +22,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// <summary>
         /// Constructor for <see cref="IpsConnectedEventHandler"/>
         /// </summary>
-        public IpsConnectedEventHandler(ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
+        public IpsConnectedEventHandler(AlvoRia.ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
             IConfigModeService modeHandler, IProduct device, ISettingsService settingsService,
             IEConnectMobileClientApi eConnectApi, ILogger logger, ConfigurationHandler configurationHandler) : base(
             comIf, modeHandler, device, settingsService, eConnectApi, logger, configurationHandler)

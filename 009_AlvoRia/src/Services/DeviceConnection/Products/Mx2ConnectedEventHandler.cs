@@ -24,7 +24,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// <summary>
         /// Constructor for <see cref="Mx2ConnectedEventHandler"/>
         /// </summary>
-        public Mx2ConnectedEventHandler(ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
+        public Mx2ConnectedEventHandler(AlvoRia.ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
             IAlarmSimulatorService alarmSimulatorService, IConfigModeService modeHandler, IProduct device,
             ISettingsService settingsService, IEConnectMobileClientApi eConnectApi, ILogger logger,
             IDeviceDiagnosticsHandler deviceDiagnosticsHandler, AlvoRia.Products.Configuration.ConfigurationHandler configurationHandler)

@@ -24,7 +24,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// <summary>
         /// Constructor for <see cref="Mx3ConnectedEventHandler"/>
         /// </summary>
-        public Mx3ConnectedEventHandler(ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
+        public Mx3ConnectedEventHandler(AlvoRia.ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
             IAlarmSimulatorService alarmSimulatorService, IConfigModeService modeHandler, IProduct device,
             ISettingsService settingsService, IEConnectMobileClientApi eConnectApi, ILogger logger,
             IDeviceDiagnosticsHandler deviceDiagnosticsHandler, AlvoRia.Products.Configuration.ConfigurationHandler configurationHandler)

@@ -26,7 +26,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// <summary>
         /// Constructor for <see cref="Mx3PlusConnectedEventHandler"/>
         /// </summary>
-        public Mx3PlusConnectedEventHandler(ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
+        public Mx3PlusConnectedEventHandler(AlvoRia.ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
             IDeviceSetVolumeService deviceSetVolumeService, IAlarmSimulatorService alarmSimulatorService,
             IConfigModeService modeHandler, IProduct device, ISettingsService settingsService,
             IEConnectMobileClientApi eConnectApi, ILogger logger, IDeviceDiagnosticsHandler deviceDiagnosticsHandler,

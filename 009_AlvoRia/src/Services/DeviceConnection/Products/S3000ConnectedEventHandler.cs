@@ -33,7 +33,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// <summary>
         /// Constructor for <see cref="S3000ConnectedEventHandler"/>
         /// </summary>
-        public S3000ConnectedEventHandler(ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
+        public S3000ConnectedEventHandler(AlvoRia.ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
             ConfigurationHandler configurationHandler,
             IConfigModeService modeHandler, IProduct device, IEConnectMobileClientApi eConnectApi,
             IIdleModeService idleModeService, ISettingsService settingsService, IAlarmSimulatorService alarmSimulatorService,

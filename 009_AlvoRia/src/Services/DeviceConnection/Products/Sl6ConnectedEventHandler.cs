@@ -31,7 +31,7 @@ namespace AlvoRia.Services.DeviceConnection.Products
         /// <summary>
         /// Constructor for <see cref="Sl6ConnectedEventHandler"/>
         /// </summary>
-        public Sl6ConnectedEventHandler(ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
+        public Sl6ConnectedEventHandler(AlvoRia.ComInterfaces.IComIf comIf, IDeviceConfigurationService configurationService,
             IDeviceDiagnosticsHandler deviceDiagnosticsHandler, IAlarmSimulatorService alarmSimulatorService,
             IConfigModeService modeHandler, IProduct device, ISettingsService settingsService,
             IEConnectMobileClientApi eConnectApi, ILogger logger, IUserDialogs userDialogs, ILocalizer localizer, ConfigurationHandler configurationHandler)

@@ -53,7 +53,7 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.Sl6Plus
         private Dictionary<int, string> ipComErrorPairs;
 
         private readonly List<IDeviceDiagnosticsItem> items;
-        private readonly ComInterfaces.IComIf comIf;
+        private readonly AlvoRia.ComInterfaces.IComIf comIf;
         private readonly DeviceInfo deviceInfo;
         private readonly IUserDialogs userDialogs;
         private readonly ILocalizer localizer;
@@ -102,7 +102,7 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.Sl6Plus
         public event EventHandler<int> ItemDeleted = (a, b) => { };
         public event EventHandler<int> ItemAdded = (a, b) => { };
         public event EventHandler ItemsUpdated = (a, b) => { };
-        public Sl6PlusDiagnosticsHandler(IProduct device, ComInterfaces.IComIf comIf, IUserDialogs userDialogs,
+        public Sl6PlusDiagnosticsHandler(IProduct device, AlvoRia.ComInterfaces.IComIf comIf, IUserDialogs userDialogs,
             ILocalizer localizer, ILogger logger, App.IApp app, DeviceDiagnosticsConfig config,
             IMessengerHub messengerHub, IConfigModeService configModeService, ConfigurationHandler configurationHandler)
         {

@@ -1,5 +1,4 @@
 using System;
-using AlvoRia.Models.Connections.Products;
 using Plugin.BLE.Abstractions.Contracts;
 using Newtonsoft.Json;
 

@@ -9,7 +9,6 @@ using AlvoRia.Models.Products;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Services.ModeHandler;
 using AlvoRia.Services.Settings;
-using AlvoRia.Threading;
 using System;
 using System.Threading.Tasks;
 

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using ValviMex.Localization;
 using ValviMex.Logging.AppCenter;
 using AlvoRia.ComInterfaces;
-using AlvoRia.Dependency;
 using AlvoRia.Models.DeviceFirmware;
 using AlvoRia.Models.Products;
 using AlvoRia.Services.App;
@@ -16,7 +15,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static AlvoRia.Services.DeviceFirmware.DeviceFirmwareService;
 
 namespace AlvoRia.Services.DeviceFirmware.USBDevice
 {

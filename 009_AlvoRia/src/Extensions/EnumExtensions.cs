@@ -12,5 +12,10 @@ namespace AlvoRia.Extensions
         {
             return value.GetType().GetField(value.ToString())?.GetCustomAttribute<T>();
         }
+
+        public static bool HasAttribute<T>(this Enum value) where T : Attribute
+        {
+            return value.GetAttribute<T>() != null;
+        }
     }
 }

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Essential.XamarinForms.MvvmElements;
 using Microsoft.Extensions.Logging;
 using ValviMex.Localization;
 using ValviMex.Logging.AppCenter;
@@ -12,7 +11,6 @@ using AlvoRia.Models.DeviceConfig;
 using AlvoRia.Models.Products;
 using AlvoRia.Products;
 using AlvoRia.Products.Configuration;
-using AlvoRia.Services.Configuration;
 using AlvoRia.Services.DeviceConfiguration;
 using AlvoRia.Services.DeviceIdleMode;
 using AlvoRia.Services.DeviceSoundIndexFileSystem;

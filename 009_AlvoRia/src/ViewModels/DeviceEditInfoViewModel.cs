@@ -19,13 +19,9 @@ using AlvoRia.Services.Settings;
 using AlvoRia.Services.DeviceConfiguration;
 using AlvoRia.Services.DeviceFeatures;
 using AlvoRia.Services.ModeHandler;
-using AlvoRia.Services.DeviceConnectionHandler;
-using AlvoRia.Services.Factory;
-using AlvoRia.Services.Cloud;
 using System.Drawing;
 
 using AlvoRia.Messages;
-using AlvoRia.Services.Location;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Essentials;
 using DeviceInfo = AlvoRia.Models.Products.DeviceInfo;

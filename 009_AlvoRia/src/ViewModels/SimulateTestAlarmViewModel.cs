@@ -7,7 +7,6 @@ using AlvoRia.Services.AlarmSimulator;
 using AlvoRia.ViewModels.DeviceAlarmSimulation;
 using AlvoRia.Models.AlarmSimulator;
 using System.Runtime.CompilerServices;
-using AlvoRia.Resources;
 using AlvoRia.Models;
 using System.Collections.Generic;
 using Acr.UserDialogs;

@@ -17,6 +17,11 @@ namespace AlvoRia.ViewModels
         public bool IsStopped { get; private set; }
         public bool IsDisposed { get; private set; }
 
+        /// <summary>
+        /// Whether the view shows the bar of the way to the current group.
+        /// </summary>
+        public virtual bool IsNavigationBarVisible => false;
+
         public void Prepare()
         {
             OnPrepare();

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using AlvoRia.ComInterfaces;
-using AlvoRia.IoC;
 using AlvoRia.Services.DevicePositionLearning;
 
 namespace AlvoRia.Products

@@ -7,7 +7,6 @@ using AlvoRia.Products.CommonSerialDataCommands;
 using AlvoRia.Services.AlarmSimulator;
 using AlvoRia.Services.DeviceConfigurationBackup;
 using AlvoRia.Services.KeepAlivePoll;
-using AlvoRia.Services.SimpleDeviceMessageApi;
 
 namespace AlvoRia.Products
 {

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using ValviMex.Localization;
 using ValviMex.MessengerHub;
-using AlvoRia.Annotations;
 using AlvoRia.ComInterfaces;
 using AlvoRia.Extensions;
 using AlvoRia.Messages;

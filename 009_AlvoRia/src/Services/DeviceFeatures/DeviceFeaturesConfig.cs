@@ -49,14 +49,14 @@ namespace AlvoRia.Services.DeviceFeatures
         private Func<IProduct, DeviceFeatureTagType>[] _featureTagFunctions;        
 
         public DeviceFeatureTags(
-            Func<IProduct, DeviceFeatureTagType> topLeftTagCallback = null,
+            Func<IProduct, DeviceFeatureTagType> featureTag = null,
             Func<IProduct, DeviceFeatureTagType> topRightTagCallback = null,
             Func<IProduct, DeviceFeatureTagType> bottomLeftTagCallback = null,
             Func<IProduct, DeviceFeatureTagType> bottomRightTagCallback = null)
         {
             _featureTagFunctions = new Func<IProduct, DeviceFeatureTagType>[]
             {
-                topLeftTagCallback, topRightTagCallback, bottomLeftTagCallback, bottomRightTagCallback
+                featureTag, topRightTagCallback, bottomLeftTagCallback, bottomRightTagCallback
             };
         }
 

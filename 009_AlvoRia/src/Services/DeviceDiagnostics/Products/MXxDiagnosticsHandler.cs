@@ -9,7 +9,6 @@ using AlvoRia.Messages;
 using AlvoRia.Models.Products;
 using AlvoRia.Products;
 using AlvoRia.Services.DeviceDiagnostics.Items;
-using AlvoRia.Views.DeviceDiagnostics.Products;
 using System;
 using System.Collections.Generic;
 using System.Threading;

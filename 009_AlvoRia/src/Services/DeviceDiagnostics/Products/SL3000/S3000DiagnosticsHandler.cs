@@ -7,7 +7,6 @@ using AlvoRia.ComInterfaces;
 using AlvoRia.Extensions;
 using AlvoRia.Messages;
 using AlvoRia.Models.DeviceDiagnostics;
-using AlvoRia.Models.DeviceDiagnostics.Products.S3000;
 using AlvoRia.Models.DeviceDiagnostics.Products.Sl6;
 using AlvoRia.Models.Products;
 using AlvoRia.Products;

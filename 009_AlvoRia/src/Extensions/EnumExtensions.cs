@@ -17,5 +17,14 @@ namespace AlvoRia.Extensions
         {
             return value.GetAttribute<T>() != null;
         }
+
+        /// <summary>
+        /// The value of the member's DisplayAttribute (a localization key or an icon name), or
+        /// null.
+        /// </summary>
+        public static string GetDisplayKey(this Enum value)
+        {
+            return value.GetAttribute<DisplayAttribute>()?.Value;
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace AlvoRia.Products
 
         /// <summary>
         /// The device's mode command is acknowledged before Finished or Cancelled is raised. Modes
-        /// other than Done and Cancel are only acknowledged.
+        /// other than Stop and Cancel are only acknowledged.
         /// </summary>
         async private void HandleLearnModeCommandAnswer(Products.FD1600Commands.LearnModes mode)
         {
@@ -31,7 +31,7 @@ namespace AlvoRia.Products
 
             switch (mode)
             {
-                case Products.FD1600Commands.LearnModes.Done:
+                case Products.FD1600Commands.LearnModes.Stop:
                     Finished?.Invoke(this, EventArgs.Empty);
                     break;
                 case Products.FD1600Commands.LearnModes.Cancel:

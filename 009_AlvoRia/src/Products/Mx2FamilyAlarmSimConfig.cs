@@ -25,7 +25,7 @@ namespace AlvoRia.Products
 			CreateExitModeCommand = MX2FamilyCommands.TestFunctionModeLogout;
 			CreatePollQueueCommand = null; // n/a for MX2 Family
 			CreateSimulateAlarmCommand = MX2FamilyCommands.SimulateAlarm;
-			DtmfMonitorMode = DtmfMonitorMode.Listener;
+			DtmfMonitorMode = Models.AlarmSimulator.DtmfMonitorMode.Listener;
 			// The keep-alive repeats the login command used to enter test mode. Its value of 4000
 			// differs from the 3000 used in diagnostics.
 			KeepAliveConfig = new KeepAliveConfig(MX2FamilyCommands.TestFunctionModeLogin, 4000);

@@ -117,23 +117,23 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products
             var items = new List<object>();
 
             // The indicator outputs and all single inputs apply to every listed product.
-            items.Add(new OutputItem("[PICTOGRAM_YELLOW]", "ic_pictogram_bell", (int)MX3Commands.StatusBits.SlError, 2, 0, new OutputMessageProvider(), comIf));
-            items.Add(new OutputItem("[PICTOGRAM_GREEN]", "ic_pictogram_com", (int)MX3Commands.StatusBits.Communication, 2, 1, new OutputMessageProvider(), comIf));
+            items.Add(new OutputItem("[PICTOGRAM_YELLOW]", "ic_pictogram_bell", (int)MX3Commands.MainUnitStatusByte.PictogramYellow, 2, 0, new OutputMessageProvider(), comIf));
+            items.Add(new OutputItem("[PICTOGRAM_GREEN]", "ic_pictogram_com", (int)MX3Commands.MainUnitStatusByte.PictogramGreen, 2, 1, new OutputMessageProvider(), comIf));
             // Only MX3 gets the two test outputs and the second microphone input. The other
             // products list three rows fewer.
             if (product.DeviceInfo.ProductInfo.Id == MX3.ID)
             {
-                items.Add(new OutputItem("[OUTPUT] 1", "ic_output", (int)MX3Commands.StatusBits.TestFunctionOutput1, 2, 2, new OutputMessageProvider(), comIf));
-                items.Add(new OutputItem("[OUTPUT] 2", "ic_output", (int)MX3Commands.StatusBits.TestFunctionOutput2, 2, 3, new OutputMessageProvider(), comIf));
+                items.Add(new OutputItem("[OUTPUT] 1", "ic_output", (int)MX3Commands.MainUnitStatusByte.OutputOne, 2, 2, new OutputMessageProvider(), comIf));
+                items.Add(new OutputItem("[OUTPUT] 2", "ic_output", (int)MX3Commands.MainUnitStatusByte.OutputTwo, 2, 3, new OutputMessageProvider(), comIf));
             }
 
-            items.Add(new InputItem("[EMG_INPUT]", "ic_input", (int)MX3Commands.StatusBits.EmergencyInput, 2));
-            items.Add(new InputItem("[LMS_INPUT_ONE]", "ic_input", (int)MX3Commands.StatusBits.LocalMicrophoneInput1, 2));
+            items.Add(new InputItem("[EMG_INPUT]", "ic_input", (int)MX3Commands.MainUnitStatusByte.AlarmButtonInput, 2));
+            items.Add(new InputItem("[LMS_INPUT_ONE]", "ic_input", (int)MX3Commands.MainUnitStatusByte.LMSInputOne, 2));
             if (product.DeviceInfo.ProductInfo.Id == MX3.ID)
             {
-                items.Add(new InputItem("[LMS_INPUT_TWO]", "ic_input", (int)MX3Commands.StatusBits.LocalMicrophoneInput2, 2));
+                items.Add(new InputItem("[LMS_INPUT_TWO]", "ic_input", (int)MX3Commands.MainUnitStatusByte.LMSInputTwo, 2));
             }
-            items.Add(new InputItem("[ALARM_ONGOING]", "ic_alarm", (int)MX3Commands.StatusBits.AlarmInProgress, 2));
+            items.Add(new InputItem("[ALARM_ONGOING]", "ic_alarm", (int)MX3Commands.MainUnitStatusByte.ActiveAlarm, 2));
 
             // These action rows run through a provider that swallows TaskCanceledException.
             items.Add(new ActionItem("[CLEAR_ACTIVE_ALARM]", new CancellableActionItemProvider(ClearActiveAlarm)));

@@ -452,10 +452,10 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.Sl6Plus
         {
             if (cmd.Response != null)
             {
-                // Byte 3 is the result code. Any result other than Success shows that result's
+                // Byte 3 is the result code. Any result other than Ok shows that result's
                 // localized text in place of a name.
                 var result = (SL6PlusCommands.ReadOperatorNameResults)cmd.Response.ReceivedMessage.Data[3];
-                if (result == SL6PlusCommands.ReadOperatorNameResults.Success)
+                if (result == SL6PlusCommands.ReadOperatorNameResults.Ok)
                 {
                     // The name spans from index 4 to the end, minus one trailing byte. Example:
                     // Count 12 gives 7 bytes, indexes 4 to 10.

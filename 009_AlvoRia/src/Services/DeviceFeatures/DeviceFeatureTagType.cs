@@ -1,4 +1,4 @@
-namespace AlvoRia.Models.DeviceFeatures
+namespace AlvoRia.Services.DeviceFeatures
 {
     /// <summary>
     /// A corner tag of a feature tile. The display value is the tag's drawable; None has none, so

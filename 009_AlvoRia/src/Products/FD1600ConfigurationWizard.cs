@@ -1,4 +1,3 @@
-using AlvoRia.Log;
 using AlvoRia.Models.Products;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Products.Configuration.Wizard;

@@ -34,7 +34,6 @@ using AlvoRia.Services.IO;
 using AlvoRia.Services.ModeHandler;
 using AlvoRia.Services.Settings;
 using AlvoRia.Services.User;
-using AlvoRia.ViewModels.Extensions.PasswordPrompt;
 using File = ValviMex.IndexFilePicker.Models.Serializables.File;
 
 namespace AlvoRia.Products
@@ -241,7 +240,7 @@ namespace AlvoRia.Products
 
         public FDTxConfigurationHandler(
             IComIf comIf,
-            DeviceConfiguration.DeviceConfigurationConfig config,
+            DeviceConfigurationConfig config,
             IProduct device,
             IDeviceSoundIndexService soundIndexService,
             ILogger logger,

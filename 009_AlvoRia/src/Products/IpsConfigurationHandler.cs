@@ -10,7 +10,6 @@ using AlvoRia.Services.DeviceSoundIndexFileSystem;
 using AlvoRia.Services.IO;
 using AlvoRia.Services.Settings;
 using AlvoRia.Services.User;
-using AlvoRia.Tools;
 using Acr.UserDialogs;
 
 namespace AlvoRia.Products

@@ -9,7 +9,6 @@ using ValviMex.Localization;
 using ValviMex.MessengerHub;
 using AlvoRia.ComInterfaces;
 using AlvoRia.Models.Products;
-using AlvoRia.Models.Products.MX3;
 using AlvoRia.Products.CommonSerialDataCommands;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Services.DeviceConfiguration;

@@ -10,7 +10,6 @@ using AlvoRia.Models.Products;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Products.Configuration.Wizard;
 using AlvoRia.Services.UserDialogs;
-using SL6 = AlvoRia.Models.Products.SL6;
 
 namespace AlvoRia.Products
 {

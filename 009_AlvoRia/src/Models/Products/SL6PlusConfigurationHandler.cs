@@ -17,9 +17,7 @@ using AlvoRia.Services.Settings;
 
 using AlvoRia.Products;
 using AlvoRia.Products.Configuration;
-using AlvoRia.Products.ParameterDefinitions;
 using AlvoRia.Products.CommonSerialDataCommands;
-using AlvoRia.Products.Settings.ParameterDefinitions;
 
 using AlvoRia.ComInterfaces;
 using AlvoRia.Resources.Configuration;
@@ -144,7 +142,7 @@ namespace AlvoRia.Models.Products
                     {
                         OptionsControl unit = args[0] as OptionsControl;
                         unit.SetValue((int)InputUnitTypes.Seconds);
-                        await WriteParameter(unit, CancellationToken.None, overrideImmediateSend: true);
+                        await WriteParameter(unit, CancellationToken.None);
                     }
                     return true;
                 }, Child(string.Format("INPUT_{0}_UNIT", i)));
@@ -185,7 +183,7 @@ namespace AlvoRia.Models.Products
                     if (forceDefault)
                     {
                         param.SetValue(options.Value == (ulong)InputFunctionOptions.LMS ? param.Min : param.Max);
-                        await WriteParameter(param, CancellationToken.None, overrideImmediateSend: true);
+                        await WriteParameter(param, CancellationToken.None);
                     }
                 }, Child(string.Format("INPUT_{0}_VALUE", i)));
             }

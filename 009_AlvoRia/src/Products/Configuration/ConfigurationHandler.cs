@@ -370,7 +370,7 @@ namespace AlvoRia.Products.Configuration
         protected virtual void SetupParameters()
         { }
 
-        public virtual async Task WriteParameter(ParameterBaseControl pbc, CancellationToken token, bool writeReadonly = false, bool showToast = true)
+        public virtual async Task WriteParameter(ParameterBaseControl pbc, CancellationToken token = default, bool writeReadonly = false, bool showToast = true)
         {
             // The device write is skipped for a phony interface, for initially read-only or
             // removed parameters, for OPERATION_MODE on firmware 2.10.0 and later, and for

@@ -9,11 +9,13 @@ using ValviMex.eConnect.MobileClientApi;
 using AlvoRia.Models.Products;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Services.DeviceConfiguration;
+using AlvoRia.Services.DeviceConfigurationBackup;
 using AlvoRia.Services.IO;
-using IO = System.IO;
 
 namespace AlvoRia.Services.DeviceConfigV2
 {
+	using IO = System.IO;
+
 	/// <summary>
 	/// Stores configurations as XML files in a per-product folder. FilesChanged fires when files
 	/// are added, renamed or deleted, but not when a file is overwritten.

@@ -4,6 +4,7 @@ using AlvoRia.ComInterfaces;
 using AlvoRia.Products;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Services.DeviceConfiguration.Styles;
+using CommonSerialDataCommands = AlvoRia.Products.CommonSerialDataCommands;
 
 namespace AlvoRia.Services.DeviceConfiguration
 {

@@ -6,7 +6,6 @@ using ValviMex.MessengerHub;
 using AlvoRia.Messages;
 using AlvoRia.Models.Products;
 using AlvoRia.Products.Configuration;
-using AlvoRia.Services.InfoCenter;
 using AlvoRia.Services.KeepAlivePoll;
 
 namespace AlvoRia.Services.DeviceConfiguration

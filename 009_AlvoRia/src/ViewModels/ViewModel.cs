@@ -17,6 +17,13 @@ namespace AlvoRia.ViewModels
         public bool IsStopped { get; private set; }
         public bool IsDisposed { get; private set; }
 
+        /// <summary>
+        /// The screen's title, where the view model sets one.
+        /// </summary>
+        public string Title { get; set; }
+
+        public virtual bool IsNavigationBarVisible => false;
+
         public void Prepare()
         {
             OnPrepare();
@@ -118,6 +125,14 @@ namespace AlvoRia.ViewModels
     public interface IDataContext
     {
         object DataContext { get; set; }
+    }
+
+    /// <summary>
+    /// A view that shows a view model of type TViewModel; the navigation finds the view of a view
+    /// model type by it.
+    /// </summary>
+    public interface IViewModelView<TViewModel> where TViewModel : ViewModel
+    {
     }
 
     /// <summary>

@@ -8,6 +8,8 @@ namespace AlvoRia.Droid
     {
         public partial class Id
         {
+            public const int aboutRecyclerView = 0x7f07005e;
+            public const int accountRecyclerView = 0x7f07005f;
             public const int area_check_ble__btn = 0x7f070017;
             public const int area_check_ble__notification_text = 0x7f070016;
             public const int area_check_location__btn = 0x7f070019;
@@ -24,11 +26,22 @@ namespace AlvoRia.Droid
             public const int CardView = 0x7f070021;
             public const int configStorageView = 0x7f070005;
             public const int ConnectButton = 0x7f07004e;
+            public const int connectionEnterBtn = 0x7f07006c;
+            public const int connectionPasswordTxt = 0x7f07006b;
+            public const int connectionText1 = 0x7f070069;
+            public const int connectionText2 = 0x7f07006a;
             public const int Container = 0x7f070045;
             public const int defaultImageView = 0x7f07003c;
             public const int defaultTextView = 0x7f07003d;
             public const int defaultView = 0x7f070004;
+            public const int demoRecyclerView = 0x7f070061;
             public const int description = 0x7f070042;
+            public const int deviceConfigView = 0x7f070063;
+            public const int deviceFeaturesView = 0x7f07006e;
+            public const int deviceInfoView = 0x7f07006d;
+            public const int disconnectBtn = 0x7f07006f;
+            public const int disconnectedMessage = 0x7f070067;
+            public const int disconnectedOkBtn = 0x7f070068;
             public const int DocsButton = 0x7f070050;
             public const int downloadFromCloudBtn = 0x7f070058;
             public const int dplView_currentFloorInfo = 0x7f070006;
@@ -36,6 +49,8 @@ namespace AlvoRia.Droid
             public const int dplView_userfeedback = 0x7f070008;
             public const int ErrorInfo = 0x7f07004d;
             public const int FirmButton = 0x7f070051;
+            public const int forceUpdateBtn = 0x7f070066;
+            public const int forceUpdateMessage = 0x7f070065;
             public const int fragments_holder = 0x7f070014;
             public const int headerlistcell_label = 0x7f070035;
             public const int Icon = 0x7f070046;
@@ -48,6 +63,7 @@ namespace AlvoRia.Droid
             public const int indication_network_access = 0x7f07001d;
             public const int Info = 0x7f07004c;
             public const int ivIcon = 0x7f07003a;
+            public const int Key = 0x7f07005a;
             public const int LoginBtn = 0x7f070011;
             public const int LoginDescriptionId = 0x7f07000b;
             public const int LoginEmailTxt = 0x7f07000d;
@@ -55,12 +71,14 @@ namespace AlvoRia.Droid
             public const int LoginMessageId = 0x7f07000a;
             public const int LoginPasswordTxt = 0x7f07000f;
             public const int LoginPasswordView = 0x7f07000e;
+            public const int logoutBtn = 0x7f070060;
             public const int LostPasswordBtn = 0x7f070013;
             public const int menu_indications = 0x7f070057;
             public const int nav_about = 0x7f070056;
             public const int nav_account = 0x7f070055;
             public const int nav_scan = 0x7f070053;
             public const int nav_select_demo_option = 0x7f070054;
+            public const int navigationBarView = 0x7f070062;
             public const int NetworkASUText = 0x7f070040;
             public const int NetworkIcon = 0x7f07003e;
             public const int NetworkOperatorName = 0x7f07003f;
@@ -74,6 +92,8 @@ namespace AlvoRia.Droid
             public const int RegisterBtn = 0x7f070012;
             public const int saveConfig = 0x7f070059;
             public const int saveEmail = 0x7f070010;
+            public const int scanDefaultView = 0x7f07005d;
+            public const int scanRecyclerView = 0x7f07005c;
             public const int SearchDeleteIcon = 0x7f070020;
             public const int SearchTitle = 0x7f07001f;
             public const int SeenBefore = 0x7f070047;
@@ -94,26 +114,39 @@ namespace AlvoRia.Droid
             public const int TopLeftTagView = 0x7f070026;
             public const int TopRightTagView = 0x7f070027;
             public const int tvText = 0x7f07003b;
+            public const int Value = 0x7f07005b;
+            public const int webUrl = 0x7f070064;
             public const int WhatsNewItem = 0x7f070052;
         }
 
         public partial class Layout
         {
             public const int activity_config_storage = 0x7f030000;
+            public const int activity_connection = 0x7f030023;
+            public const int activity_device_config = 0x7f03001f;
+            public const int activity_device_features = 0x7f030024;
+            public const int activity_disconnected = 0x7f030022;
             public const int activity_dpl = 0x7f030001;
+            public const int activity_force_update = 0x7f030021;
             public const int activity_login = 0x7f030002;
             public const int activity_root = 0x7f030003;
             public const int activity_sanity_check = 0x7f030004;
+            public const int activity_web = 0x7f030020;
             public const int activity_wizard = 0x7f030005;
             public const int cloud_sync_indications = 0x7f030006;
             public const int DeviceConfigSearchItemView = 0x7f030007;
             public const int DeviceFeatureItemView = 0x7f030008;
             public const int DeviceSoundFileItemView = 0x7f030009;
+            public const int fragment_about = 0x7f03001c;
+            public const int fragment_account = 0x7f03001d;
+            public const int fragment_scan = 0x7f03001b;
+            public const int fragment_select_demo_device = 0x7f03001e;
             public const int GenericActionItemView = 0x7f03000a;
             public const int GenericHeaderItemView = 0x7f03000b;
             public const int GenericIconBoolTextItemView = 0x7f03000c;
             public const int GenericIconButtonTextItemView = 0x7f03000d;
             public const int GenericIconTextItemView = 0x7f03000e;
+            public const int GenericKeyValueItemView = 0x7f03001a;
             public const int GenericSwitchItemView = 0x7f03000f;
             public const int headerlistcell_view = 0x7f030010;
             public const int imagebuttonlistcell_view = 0x7f030011;

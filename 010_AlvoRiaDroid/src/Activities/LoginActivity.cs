@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Google.Android.Material.TextField;
-using AlvoRia.Droid.Controller;
 using AlvoRia.Services;
 
 namespace AlvoRia.Droid.Activities

@@ -54,14 +54,14 @@ namespace AlvoRia.Droid.Activities
         {
             switch (monitor.LocationWhenInUseState)
             {
-                case SystemFeatureState.TurnedOff:
+                case SystemFeatureState.Off:
                     // Location is switched off for the whole system, so the location source
                     // settings page is opened.
                     StartActivity(new Intent(Android.Provider.Settings.ActionLocationSourceSettings));
                     break;
 
 
-                case SystemFeatureState.PermissionDenied:
+                case SystemFeatureState.NotPermitted:
                     // A previously denied permission can only be granted again from the app's details page.
                     var intent = new Intent();
                     intent.SetAction(Android.Provider.Settings.ActionApplicationDetailsSettings);

@@ -1,0 +1,63 @@
+using System;
+using Android.OS;
+using Android.Views;
+using AndroidX.AppCompat.App;
+using AndroidX.RecyclerView.Widget;
+using AlvoRia.Droid.Adapters;
+using AlvoRia.Droid.Helpers;
+using AlvoRia.ViewModels;
+
+namespace AlvoRia.Droid.Fragments
+{
+    /// <summary>
+    /// The scan tab: the units found nearby, grouped by product, or a placeholder while there are
+    /// none. The list is redrawn whenever the view model reports a change.
+    /// </summary>
+    public class ScanFragment : AndroidX.Fragment.App.Fragment, IDataContext
+    {
+        private ScanAdapter adapter;
+
+        public object DataContext { get; set; }
+
+        private ScanViewModel ViewModel => (ScanViewModel)DataContext;
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            var view = inflater.Inflate(Resource.Layout.fragment_scan, container, false);
+            var recyclerView = view.FindViewById<DefaultRecyclerView>(Resource.Id.scanRecyclerView);
+            var defaultView = view.FindViewById<DefaultView>(Resource.Id.scanDefaultView);
+            defaultView.DefaultTextView.Text = ViewModel.ScanDefaultText;
+            recyclerView.SetDefaultViewElements(defaultView);
+
+            adapter = new ScanAdapter(ViewModel.DeviceInfoViewModels);
+            recyclerView.SetAdapter(adapter);
+            recyclerView.SetLayoutManager(new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false));
+            return view;
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+            ((AppCompatActivity)Activity).SupportActionBar.Title = ViewModel.Title;
+            ViewModel.ItemsUpdated += ViewModel_ItemsUpdated;
+            ViewModel.ItemUpdated += ViewModel_ItemsUpdated;
+            adapter.NotifyDataSetChanged();
+        }
+
+        public override void OnPause()
+        {
+            base.OnPause();
+            ViewModel.ItemsUpdated -= ViewModel_ItemsUpdated;
+            ViewModel.ItemUpdated -= ViewModel_ItemsUpdated;
+        }
+
+        /// <summary>
+        /// The view model reports from its scanning and download threads; the list is redrawn on
+        /// the UI thread.
+        /// </summary>
+        private void ViewModel_ItemsUpdated(object sender, EventArgs e)
+        {
+            Activity?.RunOnUiThread(() => adapter.NotifyDataSetChanged());
+        }
+    }
+}

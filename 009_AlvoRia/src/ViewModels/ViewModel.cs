@@ -18,6 +18,11 @@ namespace AlvoRia.ViewModels
         public bool IsDisposed { get; private set; }
 
         /// <summary>
+        /// The screen's title, where the view model sets one.
+        /// </summary>
+        public string Title { get; set; }
+
+        /// <summary>
         /// Whether the view shows the bar of the way to the current group.
         /// </summary>
         public virtual bool IsNavigationBarVisible => false;
@@ -123,6 +128,14 @@ namespace AlvoRia.ViewModels
     public interface IDataContext
     {
         object DataContext { get; set; }
+    }
+
+    /// <summary>
+    /// A view that shows a view model of type TViewModel; the navigation finds the view of a view
+    /// model type by it.
+    /// </summary>
+    public interface IViewModelView<TViewModel> where TViewModel : ViewModel
+    {
     }
 
     /// <summary>

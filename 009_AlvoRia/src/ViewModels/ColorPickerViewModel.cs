@@ -2,6 +2,7 @@ using ValviMex.Localization;
 using ValviMex.MessengerHub;
 using AlvoRia.Messages;
 using AlvoRia.Products.Configuration;
+using AlvoRia.ViewModels.ColorPicker;
 using System.Drawing;
 
 namespace AlvoRia.ViewModels

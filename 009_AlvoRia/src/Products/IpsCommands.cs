@@ -1,4 +1,3 @@
-using Essential.Interfaces.Connectivity;
 using AlvoRia.ComInterfaces;
 using AlvoRia.Products.CommonSerialDataCommands;
 using AlvoRia.Products.Configuration;

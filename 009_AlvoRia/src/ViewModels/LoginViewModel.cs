@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Essential.Interfaces;
 using Microsoft.Extensions.Logging;
 using ValviMex.eConnect.MobileClientApi;
 using ValviMex.Localization;

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using Acr.UserDialogs;
 using AlvoRia.Extensions;
 using AlvoRia.ComInterfaces;
-using AlvoRia.Products.CommonSerialDataCommands.SimulateAlarmCommand;
+using static AlvoRia.Products.CommonSerialDataCommands.SimulateAlarmCommand;
 using AlvoRia.Services.Navigation;
 using Microsoft.Extensions.Logging;
 using ValviMex.Logging.AppCenter;

@@ -9,6 +9,7 @@ using ValviMex.Logging.AppCenter;
 using AlvoRia.Models.AlarmSimulator;
 using AlvoRia.Services.AlarmSimulator;
 using AlvoRia.Services.UserDialogs;
+using static AlvoRia.Products.CommonSerialDataCommands.SimulateAlarmCommand;
 
 namespace AlvoRia.ViewModels.DeviceAlarmSimulation
 {

@@ -8,9 +8,10 @@ using ValviMex.Localization;
 using ValviMex.Logging.AppCenter;
 using ValviMex.MessengerHub;
 using AlvoRia.Messages;
+using AlvoRia.ViewModels.FilePicker;
 using AlvoRia.Services.DeviceSoundIndexFileSystem;
 
-namespace AlvoRia.ViewModels.FilePicker
+namespace AlvoRia.ViewModels
 {
     /// <summary>
     /// Browses the device's sound index file folder by folder. Tapping a file picks it and closes

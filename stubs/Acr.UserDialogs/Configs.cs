@@ -36,7 +36,8 @@ namespace Acr.UserDialogs
         Default,
         EmailAddress,
         Number,
-        Phone
+        Phone,
+        Password
     }
 
     public class ConfirmConfig

@@ -28,6 +28,8 @@ namespace AlvoRia.ComInterfaces
     {
         public new TResponse Response => (TResponse)base.Response;
 
+        public TResponse GetResponse() => Response;
+
         public SerialDataCommand()
         {
         }

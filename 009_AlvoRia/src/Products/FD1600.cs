@@ -1,9 +1,10 @@
 namespace AlvoRia.Products
 {
     /// <summary>
-    /// No members of its own; device data arrives through Product.SetDeviceInfo.
+    /// Its device data, arriving through Product.SetDeviceInfo, is an FD1600DeviceInfo.
     /// </summary>
     public class FD1600 : Product
     {
+        public new FD1600DeviceInfo DeviceInfo => (FD1600DeviceInfo)base.DeviceInfo;
     }
 }

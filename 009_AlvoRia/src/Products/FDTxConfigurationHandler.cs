@@ -34,6 +34,7 @@ using AlvoRia.Services.IO;
 using AlvoRia.Services.ModeHandler;
 using AlvoRia.Services.Settings;
 using AlvoRia.Services.User;
+using AlvoRia.ViewModels.Extensions.PasswordPrompt;
 using File = ValviMex.IndexFilePicker.Models.Serializables.File;
 
 namespace AlvoRia.Products
@@ -322,9 +323,9 @@ namespace AlvoRia.Products
             else
             {
                 // Set all writable parameters to their factory defaults
-                foreach (var param in Configuration.Parameters.Where(p => p.InitialReadOnly == false && p.Id != OperationModeId))
+                foreach (var parameter in Configuration.Parameters.Where(p => p.InitialReadOnly == false && p.Id != OperationModeId))
                 {
-                    await WriteDefaultXMLValue(param, cancellationToken);
+                    await WriteDefaultXMLValue(parameter, cancellationToken);
                 }
 
                 // Force factory default changes through ExecuteWriteCommand for can/spc changes
@@ -386,9 +387,9 @@ namespace AlvoRia.Products
 #pragma warning restore CS8625 // Cannot convert null literal to non-nullable reference type.
 
                 // Reset all parameters that are failed or still pending to their factory defaults
-                foreach (var param in Configuration.Parameters.Where(p => p.Synchronized == Synchronized.Failed || p.Synchronized == Synchronized.Pending))
+                foreach (var parameter in Configuration.Parameters.Where(p => p.Synchronized == Synchronized.Failed || p.Synchronized == Synchronized.Pending))
                 {
-                    await WriteDefaultXMLValue(param, cancellationToken);
+                    await WriteDefaultXMLValue(parameter, cancellationToken);
                 }
 
                 // Fixed handlers are re-run so availability, limits and input-map filters follow

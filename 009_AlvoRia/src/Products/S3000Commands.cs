@@ -81,6 +81,7 @@ namespace AlvoRia.Products
         public enum FactoryDefaultSetting
         {
             Factory,
+            Heab = Factory,
             Dordebex,
             EN81_21_Swe,
             EN81_21_Nor,

@@ -21,6 +21,7 @@ namespace AlvoRia.Products
         public enum FactoryDefaultSetting
         {
             Factory = 0x00,
+            Heab = Factory,
             Dordebex = 0x01,
             EN81_21_Swe = 2,
             EN81_21_Nor = 3,
@@ -93,7 +94,7 @@ namespace AlvoRia.Products
         /// <returns>The command used to enter config mode.</returns>
         public static PasswordEntryCommand EnterConfigMode()
         {
-            return new PasswordEntryCommand(protocol: 0x01);
+            return new PasswordEntryCommand(commandByte: 0x01);
         }
 
         /// <summary>
@@ -111,7 +112,7 @@ namespace AlvoRia.Products
         /// <returns>The command used to read the SW info.</returns>
         public static ReadSwInfoCommand ReadSwInfo()
         {
-            return new ReadSwInfoCommand(protocol: 0x04);
+            return new ReadSwInfoCommand(commandByte: 0x04);
         }
 
         /// <summary>
@@ -120,7 +121,7 @@ namespace AlvoRia.Products
         /// <returns>The command used to read the HW info.</returns>
         public static ReadHwInfoCommand ReadHwInfo()
         {
-            return new ReadHwInfoCommand(protocol: 0x1B);
+            return new ReadHwInfoCommand(commandByte: 0x1B);
         }
 
         /// <summary>
@@ -208,9 +209,9 @@ namespace AlvoRia.Products
             // alarmType is the base Enum type, so any enum value compiles here. Nothing in this
             // method restricts it to AlarmSimulationTypes.
             return new SimulateAlarmCommand(
-                commandNo: TestFunctionCommand,
+                commandByte: TestFunctionCommand,
                 alarmType: alarmType,
-                requestResponse: 0x03,
+                subcommand: 0x03,
                 number: number,
                 callingInterface: callingInterface
             );

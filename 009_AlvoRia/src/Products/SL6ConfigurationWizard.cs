@@ -104,11 +104,11 @@ namespace AlvoRia.Products
                 // P100, Q23 or CPC skips the type-specific step and goes straight to number 1.
                 switch (Wizard.CallTypeOptionsControl.Value)
                 {
-                    case (uint)PhoneType.P100:
+                    case (int)PhoneType.P100:
                         return new P100Step(device, Wizard, ConfigurationHandler);
-                    case (uint)PhoneType.Q23:
+                    case (int)PhoneType.Q23:
                         return new Q23Step(device, Wizard, ConfigurationHandler);
-                    case (uint)PhoneType.CPC:
+                    case (int)PhoneType.CPC:
                         return new CPCStep(device, Wizard, ConfigurationHandler);
                     default:
                         return new PhoneNumber1Step(device, Wizard, ConfigurationHandler);

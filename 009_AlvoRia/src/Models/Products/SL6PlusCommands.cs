@@ -250,6 +250,7 @@ namespace AlvoRia.Models.Products
     public enum FactoryDefaultSetting
     {
       Factory = 0x00,
+      Heab = Factory,
       Dordebex = 0x01,
       EN81_21_Swe = 0x02,
       EN81_21_Nor = 0x03,

@@ -93,7 +93,7 @@ namespace AlvoRia.Models.Products
             {
                 // The LMS code applies only to the LMS input function, so every other function
                 // locks it.
-                Child(string.Format("INPUT_{0}_LMS_CODE", i)).OnFixedSetup((self, args) => ((self as ParameterBaseControl).ReadOnly = (args[0] as OptionsControl).Value != (ulong)InputFunctionOptions.LMS), Child(string.Format("INPUT_{0}_FUNCTION", i)));
+                Child(string.Format("INPUT_{0}_LMS_CODE", i)).OnFixedSetup((self, args) => ((self as ParameterBaseControl).ReadOnly = (args[0] as OptionsControl).Value != (int)InputFunctionOptions.LMS), Child(string.Format("INPUT_{0}_FUNCTION", i)));
 
                 // LMS and CallDelay always make the value editable. Filter uses this field only on
                 // firmware 4.60 up to below 4.83, or on exactly 4.90. On every other firmware the
@@ -103,15 +103,15 @@ namespace AlvoRia.Models.Products
                     NumericControl param = self as NumericControl;
                     OptionsControl options = args[0] as OptionsControl;
 
-                    if (options.Value == (ulong)InputFunctionOptions.LMS ||
-                        options.Value == (ulong)InputFunctionOptions.CallDelay)
+                    if (options.Value == (int)InputFunctionOptions.LMS ||
+                        options.Value == (int)InputFunctionOptions.CallDelay)
                     {
                         param.ReadOnly = false;
                     }
                     else if (Device.DeviceInfo.FirmwareVersion >= new Version(4, 60) &&
                         (Device.DeviceInfo.FirmwareVersion < new Version(4, 83) || Device.DeviceInfo.FirmwareVersion == new Version(4, 90)))
                     {
-                        param.ReadOnly = options.Value != (ulong)InputFunctionOptions.Filter;
+                        param.ReadOnly = options.Value != (int)InputFunctionOptions.Filter;
                     }
                     else
                     {
@@ -124,12 +124,12 @@ namespace AlvoRia.Models.Products
                 if (Device.DeviceInfo.FirmwareVersion >= new Version(4, 83) &&
                     Device.DeviceInfo.FirmwareVersion != new Version(4, 90))
                 {
-                    Child(string.Format("INPUT_{0}_FILTER_DELAY", i)).OnFixedSetup((self, args) => ((self as NumericControl).ReadOnly = (args[0] as OptionsControl).Value != (ulong)InputFunctionOptions.Filter), Child(string.Format("INPUT_{0}_FUNCTION", i)));
+                    Child(string.Format("INPUT_{0}_FILTER_DELAY", i)).OnFixedSetup((self, args) => ((self as NumericControl).ReadOnly = (args[0] as OptionsControl).Value != (int)InputFunctionOptions.Filter), Child(string.Format("INPUT_{0}_FUNCTION", i)));
                 }
 
                 // The unit can be changed only for LMS. Other functions get their unit set by
                 // code.
-                Child(string.Format("INPUT_{0}_UNIT", i)).OnFixedSetup((self, args) => ((self as ParameterBaseControl).ReadOnly = (args[0] as OptionsControl).Value != (ulong)InputFunctionOptions.LMS), Child(string.Format("INPUT_{0}_FUNCTION", i)));
+                Child(string.Format("INPUT_{0}_UNIT", i)).OnFixedSetup((self, args) => ((self as ParameterBaseControl).ReadOnly = (args[0] as OptionsControl).Value != (int)InputFunctionOptions.LMS), Child(string.Format("INPUT_{0}_FUNCTION", i)));
 
 
                 // The unit is read-only for CallDelay and Filter, so when the user picks one of
@@ -138,7 +138,7 @@ namespace AlvoRia.Models.Products
                 Child(string.Format("INPUT_{0}_FUNCTION", i)).OnChangedByUserSetup(async (self, args) =>
                 {
                     OptionsControl options = self as OptionsControl;
-                    if (options.Value == (ulong)InputFunctionOptions.CallDelay || (Device.DeviceInfo.FirmwareVersion >= new Version(4, 60) && options.Value == (ulong)InputFunctionOptions.Filter))
+                    if (options.Value == (int)InputFunctionOptions.CallDelay || (Device.DeviceInfo.FirmwareVersion >= new Version(4, 60) && options.Value == (int)InputFunctionOptions.Filter))
                     {
                         OptionsControl unit = args[0] as OptionsControl;
                         unit.SetValue((int)InputUnitTypes.Seconds);
@@ -157,17 +157,17 @@ namespace AlvoRia.Models.Products
                     bool forceDefault = false;
                     switch (options.Value)
                     {
-                        case (ulong)InputFunctionOptions.Filter:
+                        case (int)InputFunctionOptions.Filter:
                             param.Min = 0;
                             param.Max = 30;
                             if (param.Value < param.Min || param.Value > param.Max) forceDefault = true;
                             break;
-                        case (ulong)InputFunctionOptions.CallDelay:
+                        case (int)InputFunctionOptions.CallDelay:
                             param.Min = 1;
                             param.Max = 60;
                             if (param.Value < param.Min || param.Value > param.Max) forceDefault = true;
                             break;
-                        case (ulong)InputFunctionOptions.LMS:
+                        case (int)InputFunctionOptions.LMS:
                             // The LMS range is 0 to 0xFFFF, which is 0 to 65535.
                             param.Min = 0b0;
                             param.Max = 0xFFFF;
@@ -182,7 +182,7 @@ namespace AlvoRia.Models.Products
                     // written immediately.
                     if (forceDefault)
                     {
-                        param.SetValue(options.Value == (ulong)InputFunctionOptions.LMS ? param.Min : param.Max);
+                        param.SetValue(options.Value == (int)InputFunctionOptions.LMS ? param.Min : param.Max);
                         await WriteParameter(param, CancellationToken.None);
                     }
                 }, Child(string.Format("INPUT_{0}_VALUE", i)));
@@ -208,7 +208,7 @@ namespace AlvoRia.Models.Products
                     {
                         if (obj.Id != self.Id)
                         {
-                            if (obj.Value == (ulong)VoiceStationTypeIncCarOptions.CarUnit)
+                            if (obj.Value == (int)VoiceStationTypeIncCarOptions.CarUnit)
                             {
                                 (self as OptionsControl).Options = Configuration.GetOptionsList("VOICE_STATION_TYPE_EXC_CAR_OPTIONS");
                                 break;
@@ -242,7 +242,7 @@ namespace AlvoRia.Models.Products
                 {
                     // When PSTN/GSM fallback is Disabled, the fallback delay and dual test alarms
                     // are locked.
-                    Child(cmd).OnFixedSetup((self, args) => ((self as ParameterBaseControl).ReadOnly = (args[0] as OptionsControl).Value == ((ulong)FallbackModeOptions.Disabled)), Child("PSTN_GSM_FALLBACK"));
+                    Child(cmd).OnFixedSetup((self, args) => ((self as ParameterBaseControl).ReadOnly = (args[0] as OptionsControl).Value == ((int)FallbackModeOptions.Disabled)), Child("PSTN_GSM_FALLBACK"));
                 }
 
                 // The hours field can be edited only while TEST_ALARM_INTERVAL is 0.

@@ -822,7 +822,7 @@ namespace AlvoRia.Products.Configuration
             return Child<ConfigurationItem>(id);
         }
 
-        public async Task ReadParametersInListFromDevice(IEnumerable<ParameterBaseControl> items, CancellationToken token, Action<int> onProgress, bool isDemo=false)
+        public async Task ReadParametersInListFromDevice(IEnumerable<ParameterBaseControl> items, CancellationToken token, Action<int> onProgress = null, bool isDemo=false)
         {
             try
             {

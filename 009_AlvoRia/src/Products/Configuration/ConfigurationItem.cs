@@ -125,6 +125,14 @@ namespace AlvoRia.Products.Configuration
         }
 
         /// <summary>
+        /// The same for a handler written as one assignment, whose value is not used.
+        /// </summary>
+        public void OnFixedSetup(Func<ConfigurationItem, ConfigurationItem[], bool> onFixed, params ConfigurationItem[] args)
+        {
+            OnFixedSetup((self, items) => { onFixed(self, items); }, args);
+        }
+
+        /// <summary>
         /// Adds a handler that runs when the user has changed the value of this item.
         /// </summary>
         public void OnChangedByUserSetup(Func<ConfigurationItem, ConfigurationItem[], Task<bool>> onChangedByUser, params ConfigurationItem[] args)

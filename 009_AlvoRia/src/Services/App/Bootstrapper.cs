@@ -18,6 +18,7 @@ using AlvoRia.Services.BLE.Bootloader;
 using AlvoRia.Services.Companies;
 using AlvoRia.Services.ComInterfaces;
 using AlvoRia.Services.DeviceConfigV2;
+using AlvoRia.Services.DeviceConfigurationBackup;
 using AlvoRia.Services.DeviceConnection;
 using AlvoRia.Services.DeviceFirmware.Api;
 using AlvoRia.Services.ForceUpdate.Api;

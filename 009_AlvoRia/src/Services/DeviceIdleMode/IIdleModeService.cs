@@ -8,7 +8,7 @@ namespace AlvoRia.Services.DeviceIdleMode
         /// <summary>
         /// Completes asynchronously; the token lets the caller abandon the wait.
         /// </summary>
-        Task WaitTillIdle(CancellationToken token);
+        Task WaitTillIdle(CancellationToken token = default);
         bool IsSupportedByDevice { get; }
     }
 }

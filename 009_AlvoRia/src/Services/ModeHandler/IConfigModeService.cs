@@ -9,6 +9,6 @@ namespace AlvoRia.Services.ModeHandler
         /// Entering yields a LoginResult; exiting reports only a bool.
         /// </summary>
         Task<LoginResult> EnterConfigMode(CancellationToken token);
-        Task<bool> ExitConfigMode(CancellationToken token);
+        Task<bool> ExitConfigMode(CancellationToken token = default);
     }
 }

@@ -8,7 +8,7 @@ namespace AlvoRia.Services.ModeHandler
         /// <summary>
         /// Same shape as config mode: LoginResult on enter, bool on exit.
         /// </summary>
-        Task<LoginResult> EnterLearnMode(CancellationToken token);
-        Task<bool> ExitLearnMode(CancellationToken token);
+        Task<LoginResult> EnterLearnMode(CancellationToken token = default);
+        Task<bool> ExitLearnMode(CancellationToken token = default);
     }
 }

@@ -6,7 +6,7 @@ namespace AlvoRia.Services.ModeHandler
     public interface ILoginModeService
     {
         Task<LoginResult> EnterLoginMode(string password, CancellationToken token);
-        Task<bool> ExitLoginMode(CancellationToken token);
+        Task<bool> ExitLoginMode(CancellationToken token = default);
     }
 
     public enum LoginResult

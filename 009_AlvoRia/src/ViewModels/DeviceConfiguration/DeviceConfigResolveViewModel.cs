@@ -7,7 +7,7 @@ using Acr.UserDialogs;
 using ValviMex.Localization;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Services.DeviceConfiguration;
-using AlvoRia.ViewModels.DeviceConfiguration.ConfigListElements;
+
 
 namespace AlvoRia.ViewModels.DeviceConfiguration
 {

@@ -171,7 +171,7 @@ namespace AlvoRia.Products.Configuration.Wizard
     {
         public string StrId { get; set; }
         public bool Important { get; set; }
-        public Info(string strId, bool important = false)
+        public Info(string strId, bool important = false, bool hideWhenDisabled = true)
         {
             StrId = strId;
             Important = important;

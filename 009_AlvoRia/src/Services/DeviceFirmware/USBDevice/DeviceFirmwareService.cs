@@ -413,7 +413,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
                 {
                     // In the bootloader only SL6 is queried. Other products return the defaults
                     // set above (type 0, OldModel).
-                    if (USBInfo.ProductId == Products.SL6.ID)
+                    if (USBInfo.ProductId == AlvoRia.Products.SL6.ID)
                     {
                         //Get BootLoader Info
                         SerialDataCommand blInfoP2 = await GetBootLoaderInfoP2();

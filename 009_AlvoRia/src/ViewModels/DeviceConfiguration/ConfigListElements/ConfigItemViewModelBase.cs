@@ -4,7 +4,7 @@ using ValviMex.Localization;
 using AlvoRia.Products.Configuration;
 using AlvoRia.Services.DeviceConfiguration;
 
-namespace AlvoRia.ViewModels.DeviceConfiguration.ConfigListElements
+namespace AlvoRia.ViewModels.DeviceConfiguration
 {
     /// <summary>
     /// A row of the configuration list. It passes on the changes of its item, so the list can

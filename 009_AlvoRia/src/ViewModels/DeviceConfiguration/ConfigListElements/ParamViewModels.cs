@@ -39,6 +39,38 @@ namespace AlvoRia.ViewModels.DeviceConfiguration.ConfigListElements
     }
 
     /// <summary>
+    /// A colour, picked in the colour picker.
+    /// </summary>
+    public class ColorPickerParamViewModel : ParamViewModelBase
+    {
+        private readonly IMessengerHub messengerHub;
+        private ColorPickerControl ColorControl => (ColorPickerControl)ConfigurationItem;
+
+        public System.Drawing.Color Color => ColorControl.Color;
+
+        public ColorPickerParamViewModel(ConfigurationHandler configurationHandler, ILocalizer localizer, ColorPickerControl colorPickerControl, IMessengerHub messengerHub)
+            : base(configurationHandler, localizer, colorPickerControl)
+        {
+            this.messengerHub = messengerHub;
+        }
+
+        public override void Clicked()
+        {
+            SubscriptionToken token = null;
+            token = messengerHub.Subscribe<ColorPickedMessage>((sender, message) =>
+            {
+                token.Dispose();
+                Apply(() => ColorControl.SetValue(message.Color));
+            });
+            messengerHub.PublishAsync(this, new PushViewModelMessage(typeof(ColorPickerViewModel), PushSettings.None, new ColorPickerViewModel.Config(ColorControl)));
+        }
+    }
+
+}
+
+namespace AlvoRia.ViewModels.DeviceConfiguration
+{
+    /// <summary>
     /// A text or number the user types.
     /// </summary>
     public class StringValueParamViewModel : ParamViewModelBase
@@ -179,34 +211,6 @@ namespace AlvoRia.ViewModels.DeviceConfiguration.ConfigListElements
                 Apply(() => Sound.SetValue(message.File));
             });
             messengerHub.PublishAsync(this, new PushViewModelMessage(typeof(IndexFileBrowserViewModel), PushSettings.None, IndexFileBrowserViewModel.Config.Create(localizer[Sound.Name])));
-        }
-    }
-
-    /// <summary>
-    /// A colour, picked in the colour picker.
-    /// </summary>
-    public class ColorPickerParamViewModel : ParamViewModelBase
-    {
-        private readonly IMessengerHub messengerHub;
-        private ColorPickerControl ColorControl => (ColorPickerControl)ConfigurationItem;
-
-        public System.Drawing.Color Color => ColorControl.Color;
-
-        public ColorPickerParamViewModel(ConfigurationHandler configurationHandler, ILocalizer localizer, ColorPickerControl colorPickerControl, IMessengerHub messengerHub)
-            : base(configurationHandler, localizer, colorPickerControl)
-        {
-            this.messengerHub = messengerHub;
-        }
-
-        public override void Clicked()
-        {
-            SubscriptionToken token = null;
-            token = messengerHub.Subscribe<ColorPickedMessage>((sender, message) =>
-            {
-                token.Dispose();
-                Apply(() => ColorControl.SetValue(message.Color));
-            });
-            messengerHub.PublishAsync(this, new PushViewModelMessage(typeof(ColorPickerViewModel), PushSettings.None, new ColorPickerViewModel.Config(ColorControl)));
         }
     }
 }

@@ -30,7 +30,15 @@ namespace AlvoRia.ViewModels
             Loading,
             Running,
             Finished,
-            Cancelled
+            Cancelled,
+            // The names the learning screen shows the states under.
+            idle = Uninitialized,
+            whole = PendingStableTemperature,
+            ready = PendingUserInput,
+            floor = Loading,
+            scan = Running,
+            move = Finished,
+            floorwitherror = Cancelled
         }
 
         #region Fields

@@ -61,7 +61,7 @@ namespace AlvoRia.Droid.Activities
             base.OnResume();
             // Subscribed only while in the foreground, so PDF requests arriving in the background
             // are not handled here.
-            openPdfMessageSubscriptionToken = messengerHub.Subscribe<ValviMexWebsiteApiService.OpenPdfMessage>((sender, message) => OpenPdf(message.Name, message.Url));
+            openPdfMessageSubscriptionToken = messengerHub.Subscribe<AlvoRia.Services.ValviMexWebsiteApiService.OpenPdfMessage>((sender, message) => OpenPdf(message.Name, message.Url));
         }
 
         protected override void OnPause()

@@ -8,6 +8,10 @@ namespace AlvoRia.Services.DeviceConfiguration
         Successful,
         Pending,
         Active,
-        Failed
+        Failed,
+        // The names the cloud sync indication reads; nothing needed no upload yet.
+        Done = Successful,
+        Unknown = Failed,
+        NotNecessary
     }
 }

@@ -83,7 +83,13 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
             /// <summary>
             /// Update device information
             /// </summary>
-            UpdateDeviceInfo
+            UpdateDeviceInfo,
+
+            /// <summary>
+            /// The names the USB adapter reports a plugged and an unplugged device under
+            /// </summary>
+            DeviceConnected = Connected,
+            DeviceRemoved = Disconnected
         }
     }
 }

@@ -77,9 +77,24 @@ namespace AlvoRia.Droid.Activities
             base.OnDestroy();
         }
 
+        /// <summary>
+        /// Changes reach the screen once its views exist; the screen reads the state it starts
+        /// with in its OnCreate.
+        /// </summary>
+        protected override void OnStart()
+        {
+            base.OnStart();
+            viewsCreated = true;
+        }
+
+        private bool viewsCreated;
+
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RunOnUiThread(() => OnViewModelPropertyInvalidatedInMainThread(e.PropertyName));
+            if (viewsCreated)
+            {
+                RunOnUiThread(() => OnViewModelPropertyInvalidatedInMainThread(e.PropertyName));
+            }
         }
 
         /// <summary>

@@ -1,7 +1,12 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Linq;
+using Android.App;
 using AlvoRia.Host;
+using AlvoRia.Services.App;
+using ValviMex.Localization;
+using ValviMex.MessengerHub;
 using Xunit;
 
 namespace AlvoRia.App.Tests
@@ -62,6 +67,19 @@ namespace AlvoRia.App.Tests
             screen = app.RunUntil("tap ConnectButton 3", "== DeviceFeaturesActivity \"SL6\"", 30);
             Assert.Contains("Value=\"240001\"", screen);
             Assert.Contains("PrimaryText=\"Configuration\"", screen);
+        }
+
+        [Fact]
+        public void Container_ResolvesTheLocalizerTheHubAndLoggersThatReachTheLog()
+        {
+            var container = ((IApp)AndroidHost.Application).IocManager;
+
+            Assert.Equal("Cancel", container.Resolve<ILocalizer>()["CANCEL"]);
+            Assert.Same(container.Resolve<IMessengerHub>(), container.Resolve<IMessengerHub>());
+
+            // The navigation helper gets its logger injected; its traces of the start reach the
+            // native log.
+            Assert.Contains(AndroidHost.Logcat, line => line.Contains("Working NavigationViewContextChanged"));
         }
     }
 }

@@ -52,6 +52,18 @@ namespace AlvoRia.Tests
         }
 
         [Fact]
+        public void Advertisement_FindsItsProductByIdAndHardware_AndNoneForAnUnknownId()
+        {
+            var sl6 = new AlvoRia.Models.BLE.ManufacturerData { Id = 24, Serial = "240001", Fw = new Version(4, 80), Hw = new Version(2, 0) };
+            var deviceInfo = AlvoRia.Models.Products.DeviceInfo.FromBleAdvertisement(sl6, null, AlvoRia.Models.BLE.BleConstants.NUSBleService);
+            Assert.Equal(typeof(AlvoRia.Products.SL6), deviceInfo.ProductInfo.ProductType);
+            Assert.Equal("240001", deviceInfo.Serial);
+
+            var unknown = new AlvoRia.Models.BLE.ManufacturerData { Id = 99, Serial = "990001", Fw = new Version(1, 0), Hw = new Version(1, 0) };
+            Assert.Null(AlvoRia.Models.Products.DeviceInfo.FromBleAdvertisement(unknown, null, AlvoRia.Models.BLE.BleConstants.NUSBleService));
+        }
+
+        [Fact]
         public void BootloaderFrame_CarriesLengthAndCrc()
         {
             var frame = new BootloaderProtocolMessage(0x07).Data;

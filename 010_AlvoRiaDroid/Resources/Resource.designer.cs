@@ -16,6 +16,7 @@ namespace AlvoRia.Droid
             public const int area_check_location__notification_text = 0x7f070018;
             public const int Background = 0x7f070044;
             public const int BackgroundImage = 0x7f070022;
+            public const int BookmarkIcon = 0x7f070072;
             public const int BottomLeftTagView = 0x7f070028;
             public const int BottomRightTagView = 0x7f070029;
             public const int btm_navigation = 0x7f070015;
@@ -24,6 +25,7 @@ namespace AlvoRia.Droid
             public const int BtnNext = 0x7f07001b;
             public const int button = 0x7f070031;
             public const int CardView = 0x7f070021;
+            public const int ColorView = 0x7f070073;
             public const int configStorageView = 0x7f070005;
             public const int ConnectButton = 0x7f07004e;
             public const int connectionEnterBtn = 0x7f07006c;
@@ -47,6 +49,7 @@ namespace AlvoRia.Droid
             public const int dplView_currentFloorInfo = 0x7f070006;
             public const int dplView_currentFloorNumber = 0x7f070007;
             public const int dplView_userfeedback = 0x7f070008;
+            public const int EndIcon = 0x7f070071;
             public const int ErrorInfo = 0x7f07004d;
             public const int FirmButton = 0x7f070051;
             public const int forceUpdateBtn = 0x7f070066;
@@ -108,6 +111,7 @@ namespace AlvoRia.Droid
             public const int SubText = 0x7f070025;
             public const int SubTitle = 0x7f07004a;
             public const int SwitchMaterial = 0x7f070034;
+            public const int SyncIcon = 0x7f070070;
             public const int Tag = 0x7f070048;
             public const int Text = 0x7f070032;
             public const int toolbar = 0x7f070003;
@@ -134,6 +138,10 @@ namespace AlvoRia.Droid
             public const int activity_web = 0x7f030020;
             public const int activity_wizard = 0x7f030005;
             public const int cloud_sync_indications = 0x7f030006;
+            public const int ConfigColorItemView = 0x7f030026;
+            public const int ConfigGroupItemView = 0x7f030028;
+            public const int ConfigStringItemView = 0x7f030025;
+            public const int ConfigSwitchItemView = 0x7f030027;
             public const int DeviceConfigSearchItemView = 0x7f030007;
             public const int DeviceFeatureItemView = 0x7f030008;
             public const int DeviceSoundFileItemView = 0x7f030009;

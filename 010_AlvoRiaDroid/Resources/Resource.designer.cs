@@ -8,14 +8,17 @@ namespace AlvoRia.Droid
     {
         public partial class Id
         {
+            public const int abortBtn = 0x7f07008a;
             public const int aboutRecyclerView = 0x7f07005e;
             public const int accountRecyclerView = 0x7f07005f;
+            public const int addressTxt = 0x7f07007f;
             public const int area_check_ble__btn = 0x7f070017;
             public const int area_check_ble__notification_text = 0x7f070016;
             public const int area_check_location__btn = 0x7f070019;
             public const int area_check_location__notification_text = 0x7f070018;
             public const int Background = 0x7f070044;
             public const int BackgroundImage = 0x7f070022;
+            public const int blueSeekBar = 0x7f070078;
             public const int BookmarkIcon = 0x7f070072;
             public const int BottomLeftTagView = 0x7f070028;
             public const int BottomRightTagView = 0x7f070029;
@@ -25,7 +28,11 @@ namespace AlvoRia.Droid
             public const int BtnNext = 0x7f07001b;
             public const int button = 0x7f070031;
             public const int CardView = 0x7f070021;
+            public const int clearSearchHistoryBtn = 0x7f07007c;
+            public const int closeBtn = 0x7f070087;
             public const int ColorView = 0x7f070073;
+            public const int companyBtn = 0x7f070081;
+            public const int configDebugText = 0x7f070079;
             public const int configStorageView = 0x7f070005;
             public const int ConnectButton = 0x7f07004e;
             public const int connectionEnterBtn = 0x7f07006c;
@@ -38,6 +45,7 @@ namespace AlvoRia.Droid
             public const int defaultView = 0x7f070004;
             public const int demoRecyclerView = 0x7f070061;
             public const int description = 0x7f070042;
+            public const int descriptionTxt = 0x7f070080;
             public const int deviceConfigView = 0x7f070063;
             public const int deviceFeaturesView = 0x7f07006e;
             public const int deviceInfoView = 0x7f07006d;
@@ -46,15 +54,19 @@ namespace AlvoRia.Droid
             public const int disconnectedOkBtn = 0x7f070068;
             public const int DocsButton = 0x7f070050;
             public const int downloadFromCloudBtn = 0x7f070058;
+            public const int downloadSoundFilesBtn = 0x7f070086;
             public const int dplView_currentFloorInfo = 0x7f070006;
             public const int dplView_currentFloorNumber = 0x7f070007;
             public const int dplView_userfeedback = 0x7f070008;
+            public const int dtmfMonitorText = 0x7f070089;
             public const int EndIcon = 0x7f070071;
             public const int ErrorInfo = 0x7f07004d;
             public const int FirmButton = 0x7f070051;
+            public const int firmwareInfoText = 0x7f070084;
             public const int forceUpdateBtn = 0x7f070066;
             public const int forceUpdateMessage = 0x7f070065;
             public const int fragments_holder = 0x7f070014;
+            public const int greenSeekBar = 0x7f070077;
             public const int headerlistcell_label = 0x7f070035;
             public const int Icon = 0x7f070046;
             public const int Image = 0x7f070023;
@@ -65,6 +77,7 @@ namespace AlvoRia.Droid
             public const int indication_cloud_sync = 0x7f07001e;
             public const int indication_network_access = 0x7f07001d;
             public const int Info = 0x7f07004c;
+            public const int instructionsText = 0x7f070083;
             public const int ivIcon = 0x7f07003a;
             public const int Key = 0x7f07005a;
             public const int LoginBtn = 0x7f070011;
@@ -82,24 +95,35 @@ namespace AlvoRia.Droid
             public const int nav_scan = 0x7f070053;
             public const int nav_select_demo_option = 0x7f070054;
             public const int navigationBarView = 0x7f070062;
+            public const int negativeBtn = 0x7f070075;
             public const int NetworkASUText = 0x7f070040;
             public const int NetworkIcon = 0x7f07003e;
             public const int NetworkOperatorName = 0x7f07003f;
             public const int NetworkSyncIcon = 0x7f070041;
             public const int OffImage = 0x7f070033;
+            public const int phoneNumberTxt = 0x7f07007e;
+            public const int positiveBtn = 0x7f070074;
             public const int PrimaryText = 0x7f070024;
             public const int ProductName = 0x7f070049;
             public const int progressBar = 0x7f07001c;
+            public const int recordBtn = 0x7f07008c;
+            public const int recordingTimeText = 0x7f07008b;
             public const int recyclerView = 0x7f070043;
+            public const int redSeekBar = 0x7f070076;
             public const int RefreshButton = 0x7f07004f;
             public const int RegisterBtn = 0x7f070012;
+            public const int saveBtn = 0x7f070082;
             public const int saveConfig = 0x7f070059;
             public const int saveEmail = 0x7f070010;
             public const int scanDefaultView = 0x7f07005d;
             public const int scanRecyclerView = 0x7f07005c;
             public const int SearchDeleteIcon = 0x7f070020;
+            public const int searchHeaderText = 0x7f07007b;
+            public const int searchPlaceholderText = 0x7f07007d;
+            public const int searchQueryTxt = 0x7f07007a;
             public const int SearchTitle = 0x7f07001f;
             public const int SeenBefore = 0x7f070047;
+            public const int selectInterfaceBtn = 0x7f070088;
             public const int SerialValue = 0x7f07004b;
             public const int SoundFileCreationDateTime = 0x7f07002b;
             public const int SoundFileListDeleteButton = 0x7f070030;
@@ -118,23 +142,36 @@ namespace AlvoRia.Droid
             public const int TopLeftTagView = 0x7f070026;
             public const int TopRightTagView = 0x7f070027;
             public const int tvText = 0x7f07003b;
+            public const int updateFirmwareBtn = 0x7f070085;
             public const int Value = 0x7f07005b;
+            public const int volumeSeekBar = 0x7f07008e;
+            public const int volumeText = 0x7f07008d;
             public const int webUrl = 0x7f070064;
             public const int WhatsNewItem = 0x7f070052;
         }
 
         public partial class Layout
         {
+            public const int activity_bit_mask_picker = 0x7f030029;
+            public const int activity_color_picker = 0x7f03002a;
+            public const int activity_config_debug = 0x7f03002b;
+            public const int activity_config_search = 0x7f03002c;
             public const int activity_config_storage = 0x7f030000;
             public const int activity_connection = 0x7f030023;
             public const int activity_device_config = 0x7f03001f;
             public const int activity_device_features = 0x7f030024;
             public const int activity_disconnected = 0x7f030022;
             public const int activity_dpl = 0x7f030001;
+            public const int activity_edit_info = 0x7f03002d;
+            public const int activity_firmware_update = 0x7f03002e;
             public const int activity_force_update = 0x7f030021;
+            public const int activity_list = 0x7f03002f;
             public const int activity_login = 0x7f030002;
             public const int activity_root = 0x7f030003;
             public const int activity_sanity_check = 0x7f030004;
+            public const int activity_simulate_alarm = 0x7f030030;
+            public const int activity_sound_files = 0x7f030031;
+            public const int activity_volume_control = 0x7f030032;
             public const int activity_web = 0x7f030020;
             public const int activity_wizard = 0x7f030005;
             public const int cloud_sync_indications = 0x7f030006;

@@ -17,8 +17,7 @@ namespace AlvoRia.Droid.Adapters
         public enum ItemTypes
         {
             /// <summary>
-            /// ItemSearch has no view model mapping or view holder, so it is never produced and
-            /// would throw if requested.
+            /// A saved search query, listed by the search screen before a query is typed.
             /// </summary>
             ItemSearch,
             ItemGroup,
@@ -42,6 +41,7 @@ namespace AlvoRia.Droid.Adapters
                 ItemTypes.BoolValueParam => parent => new ConfigSwitchViewHolder(parent),
                 ItemTypes.ColorPickerParam => parent => new ConfigColorViewHolder(parent),
                 ItemTypes.ItemGroup => parent => new ConfigGroupViewHolder(parent),
+                ItemTypes.ItemSearch => parent => new ConfigSearchViewHolder(parent),
                 ItemTypes.SelectValueParam => parent => new ConfigStringViewHolder(parent),
                 ItemTypes.SoundValueParam => parent => new ConfigSoundViewHolder(parent),
                 ItemTypes.StringValueParam => parent => new ConfigStringViewHolder(parent),
@@ -59,6 +59,7 @@ namespace AlvoRia.Droid.Adapters
                 BoolValueParamViewModel _ => ItemTypes.BoolValueParam,
                 ColorPickerParamViewModel _ => ItemTypes.ColorPickerParam,
                 ItemGroupViewModel _ => ItemTypes.ItemGroup,
+                DeviceConfigSearchItemViewModel _ => ItemTypes.ItemSearch,
                 SelectValueParamViewModel _ => ItemTypes.SelectValueParam,
                 SoundValueParamViewModel _ => ItemTypes.SoundValueParam,
                 StringValueParamViewModel _ => ItemTypes.StringValueParam,

@@ -32,6 +32,8 @@ namespace AlvoRia.Droid
             public const int closeBtn = 0x7f070087;
             public const int ColorView = 0x7f070073;
             public const int companyBtn = 0x7f070081;
+            public const int composeSupportEmail = 0x7f070093;
+            public const int configDebug = 0x7f070094;
             public const int configDebugText = 0x7f070079;
             public const int configStorageView = 0x7f070005;
             public const int ConnectButton = 0x7f07004e;
@@ -61,6 +63,7 @@ namespace AlvoRia.Droid
             public const int dtmfMonitorText = 0x7f070089;
             public const int EndIcon = 0x7f070071;
             public const int ErrorInfo = 0x7f07004d;
+            public const int factoryDefault = 0x7f070090;
             public const int FirmButton = 0x7f070051;
             public const int firmwareInfoText = 0x7f070084;
             public const int forceUpdateBtn = 0x7f070066;
@@ -112,11 +115,14 @@ namespace AlvoRia.Droid
             public const int redSeekBar = 0x7f070076;
             public const int RefreshButton = 0x7f07004f;
             public const int RegisterBtn = 0x7f070012;
+            public const int replaceUnit = 0x7f070091;
+            public const int resetPassword = 0x7f070092;
             public const int saveBtn = 0x7f070082;
             public const int saveConfig = 0x7f070059;
             public const int saveEmail = 0x7f070010;
             public const int scanDefaultView = 0x7f07005d;
             public const int scanRecyclerView = 0x7f07005c;
+            public const int searchConfig = 0x7f07008f;
             public const int SearchDeleteIcon = 0x7f070020;
             public const int searchHeaderText = 0x7f07007b;
             public const int searchPlaceholderText = 0x7f07007d;
@@ -210,6 +216,7 @@ namespace AlvoRia.Droid
             public const int bottom_navigation = 0x7f060000;
             public const int cloud_sync_menu = 0x7f060001;
             public const int menu_config_storage_options = 0x7f060002;
+            public const int menu_device_config_options = 0x7f060003;
         }
 
         public partial class Drawable

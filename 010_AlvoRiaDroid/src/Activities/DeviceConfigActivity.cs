@@ -103,5 +103,48 @@ namespace AlvoRia.Droid.Activities
     )]
     public class DeviceConfigActivity : DeviceConfigActivity<DeviceConfigViewModel>
     {
+        /// <summary>
+        /// The cloud sync items, then search, factory default, replace unit, password reset,
+        /// support e-mail and debug information.
+        /// </summary>
+        public override bool OnCreateOptionsMenu(IMenu menu)
+        {
+            base.OnCreateOptionsMenu(menu);
+            MenuInflater.Inflate(Resource.Menu.menu_device_config_options, menu);
+            menu.FindItem(Resource.Id.resetPassword).SetVisible(ViewModel.IsPasswordResetable);
+            return true;
+        }
+
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            switch (item.ItemId)
+            {
+                case Resource.Id.searchConfig:
+                    ViewModel.OnSearchClicked();
+                    return true;
+
+                case Resource.Id.factoryDefault:
+                    ViewModel.OnExecuteReset();
+                    return true;
+
+                case Resource.Id.replaceUnit:
+                    ViewModel.OnExecuteReplace();
+                    return true;
+
+                case Resource.Id.resetPassword:
+                    ViewModel.OnExecuteResetPassword();
+                    return true;
+
+                case Resource.Id.composeSupportEmail:
+                    ViewModel.ComposeConfigSupportEmail();
+                    return true;
+
+                case Resource.Id.configDebug:
+                    ViewModel.OnConfigDebugClicked();
+                    return true;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
     }
 }

@@ -69,9 +69,12 @@ namespace AlvoRia.ViewModels.DeviceConfiguration
             RaisePropertyChanged(e.PropertyName);
         }
 
+        /// <summary>
+        /// Stops passing on the item's changes; the item stays.
+        /// </summary>
         public void Dispose()
         {
-            ConfigurationItem = null;
+            configurationItem.PropertyChanged -= ConfigurationItem_PropertyChanged;
         }
     }
 
@@ -84,7 +87,7 @@ namespace AlvoRia.ViewModels.DeviceConfiguration
         protected ParameterBaseControl Parameter => (ParameterBaseControl)ConfigurationItem;
 
         public string Text => localizer[Parameter.Name];
-        public string Description => string.IsNullOrEmpty(Parameter.Description) ? Parameter.Terms : localizer[Parameter.Description];
+        public string Description => localizer[string.IsNullOrEmpty(Parameter.Description) ? Parameter.Terms : Parameter.Description];
         public virtual string Value => Parameter.ListText;
         public bool Enabled => !Parameter.ReadOnly;
         public string EndIcon => Parameter.Locked ? "ic_inactive" : null;

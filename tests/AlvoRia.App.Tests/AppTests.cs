@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Linq;
+using System.Text;
 using Android.App;
 using AlvoRia.Host;
 using AlvoRia.Services.App;
@@ -21,6 +22,37 @@ namespace AlvoRia.App.Tests
         {
             var data = Path.Combine(Path.GetTempPath(), "alvoria-app-tests-" + Guid.NewGuid().ToString("N"));
             HostRunner.Start(new[] { "--data", data });
+        }
+
+        /// <summary>
+        /// Signs in with the stand-in's demo user if the app asks, then goes back to the root
+        /// screen.
+        /// </summary>
+        public void EnsureRoot()
+        {
+            var screen = RunUntil("screen", "Activity");
+            if (screen.Contains("== LoginActivity"))
+            {
+                HostRunner.Execute("type LoginEmailTxt demo@example.com");
+                HostRunner.Execute("type LoginPasswordTxt demo1234");
+                screen = RunUntil("tap LoginBtn", "== RootActivity");
+            }
+            for (var i = 0; i < 6 && !screen.Contains("== RootActivity"); i++)
+            {
+                screen = RunUntil("back", "== RootActivity", 3);
+            }
+            Assert.Contains("== RootActivity", screen);
+        }
+
+        /// <summary>
+        /// Connects to the SL6 of the device stand-in and opens the feature in row n of its menu.
+        /// </summary>
+        public string OpenSl6Feature(int row, string expected)
+        {
+            EnsureRoot();
+            RunUntil("screen", "SerialValue=\"240001\"");
+            RunUntil("tap ConnectButton 3", "== DeviceFeaturesActivity \"SL6\"", 30);
+            return RunUntil($"row deviceFeaturesView {row}", expected, 30);
         }
 
         /// <summary>
@@ -48,9 +80,16 @@ namespace AlvoRia.App.Tests
         }
 
         [Fact]
-        public void SignsIn_ThenConnectsToAUnitOverBle()
+        public void SignsOutAndIn_ThenConnectsToAUnitOverBle()
         {
-            var screen = app.RunUntil("screen", "== LoginActivity");
+            // Signed in or not, signing out of the account screen leads to the sign-in screen.
+            app.EnsureRoot();
+            app.RunUntil("menu nav_account", "logoutBtn");
+            var screen = app.RunUntil("tap logoutBtn", "== LoginActivity");
+            if (screen.Contains("== dialog"))
+            {
+                screen = app.RunUntil("dialog positive", "== LoginActivity");
+            }
             Assert.Contains("LoginBtn Button \"Log in\"", screen);
 
             app.RunUntil("type LoginEmailTxt demo@example.com", "demo@example.com");
@@ -67,6 +106,49 @@ namespace AlvoRia.App.Tests
             screen = app.RunUntil("tap ConnectButton 3", "== DeviceFeaturesActivity \"SL6\"", 30);
             Assert.Contains("Value=\"240001\"", screen);
             Assert.Contains("PrimaryText=\"Configuration\"", screen);
+        }
+
+        [Fact]
+        public void Configuration_IsReadEditedAndWrittenToTheUnit()
+        {
+            app.OpenSl6Feature(1, "Text=\"Alarm numbers\"");
+            app.RunUntil("row deviceConfigView 1", "Text=\"Phone number 1\"");
+            app.RunUntil("row deviceConfigView 1", "== dialog \"Phone number 1\"");
+            app.RunUntil("dialogtype 0701234567", "0701234567");
+            var screen = app.RunUntil("dialog positive", "Value=\"0701234567\"");
+            Assert.Contains("Phone number 1 saved", screen);
+
+            var sl6 = DeviceSimulator.DeviceSimulator.Devices.First(device => device.Serial == "240001");
+            Assert.StartsWith("0701234567", Encoding.Latin1.GetString(sl6.Parameters[7101]));
+        }
+
+        [Fact]
+        public void Backup_IsSavedListedAndWrittenBackToTheUnit()
+        {
+            app.OpenSl6Feature(7, "== ConfigStorageActivity");
+            app.RunUntil("menu saveConfig", "== dialog");
+            app.RunUntil("dialogtype Lobby", "Lobby");
+            var screen = app.RunUntil("dialog positive", "Key=\"Lobby\"", 30);
+            Assert.Contains("Configuration saved", screen);
+
+            app.RunUntil("row configStorageView 0", "== dialog \"Lobby\"");
+            screen = app.RunUntil("pick 0", "Write to the unit: Lobby", 30);
+            Assert.Contains("Write to the unit: Lobby", screen);
+        }
+
+        [Fact]
+        public void Diagnostics_ShowTheUnitsStatus()
+        {
+            var screen = app.OpenSl6Feature(3, "Text=\"Mains status\"");
+            Assert.Contains("Text=\"Battery status\"", screen);
+        }
+
+        [Fact]
+        public void TestAlarm_IsSentToTheUnit()
+        {
+            app.OpenSl6Feature(2, "ProductName=\"Test alarm\"");
+            var screen = app.RunUntil("row recyclerView 1", "dtmfMonitorText TextView \"Test alarm");
+            Assert.Contains("dtmfMonitorText TextView \"Test alarm", screen);
         }
 
         [Fact]

@@ -6,6 +6,10 @@ using System.Text;
 using Android.App;
 using AlvoRia.Host;
 using AlvoRia.Services.App;
+using AlvoRia.Services.DeviceConfiguration;
+using ValviMex.eConnect.MobileClientApi;
+using Xamarin.Essentials;
+using Xamarin.Essentials.Implementation;
 using ValviMex.Localization;
 using ValviMex.MessengerHub;
 using Xunit;
@@ -37,9 +41,10 @@ namespace AlvoRia.App.Tests
                 HostRunner.Execute("type LoginPasswordTxt demo1234");
                 screen = RunUntil("tap LoginBtn", "== RootActivity");
             }
-            for (var i = 0; i < 6 && !screen.Contains("== RootActivity"); i++)
+            for (var i = 0; i < 10 && !screen.Contains("== RootActivity"); i++)
             {
-                screen = RunUntil("back", "== RootActivity", 3);
+                // An open dialog is closed first, then the screens are left one by one.
+                screen = RunUntil(screen.Contains("   buttons:") ? "dialog negative" : "back", "== RootActivity", 3);
             }
             Assert.Contains("== RootActivity", screen);
         }
@@ -120,6 +125,48 @@ namespace AlvoRia.App.Tests
 
             var sl6 = DeviceSimulator.DeviceSimulator.Devices.First(device => device.Serial == "240001");
             Assert.StartsWith("0701234567", Encoding.Latin1.GetString(sl6.Parameters[7101]));
+        }
+
+        [Fact]
+        public void Configuration_RefusesValuesOutsideTheParametersLimits()
+        {
+            app.OpenSl6Feature(1, "Text=\"Inputs\"");
+            app.RunUntil("row deviceConfigView 2", "Text=\"Input 1 filter delay\"");
+            app.RunUntil("row deviceConfigView 5", "== dialog \"Input 1 filter delay\"");
+            app.RunUntil("dialogtype 31", "31");
+            var screen = app.RunUntil("dialog positive", "0 - 30.\"");
+            Assert.Contains("Text=\"Input 1 filter delay\"  BookmarkIcon=<ic_check_box_outline_blank>  Value=\"0\"", screen);
+
+            app.RunUntil("back", "Text=\"Alarm numbers\"");
+            app.RunUntil("row deviceConfigView 1", "Text=\"Phone number 2\"");
+            app.RunUntil("row deviceConfigView 4", "== dialog \"Phone number 2\"");
+            app.RunUntil("dialogtype 12ab", "12ab");
+            screen = app.RunUntil("dialog positive", "ErrorInfo=");
+            Assert.DoesNotContain("Value=\"12ab\"", screen);
+        }
+
+        [Fact]
+        public void ChangeLog_IsKeptWhileOfflineAndClearedOnceUploaded()
+        {
+            app.EnsureRoot();
+            var container = ((IApp)AndroidHost.Application).IocManager;
+            var changeLog = (ChangeLogFileSystemCache)container.Resolve<IChangeLogFileSystemCache>();
+            var patch = new PatchDeviceInformationRequest(34, "004567", "");
+            patch.Unit.Note = "Machine room";
+
+            ConnectivityImplementation.Setting = NetworkAccess.None;
+            changeLog.Push(patch);
+            changeLog.Commit();
+            Thread.Sleep(1000);
+            Assert.Equal(1, changeLog.Count);
+
+            ConnectivityImplementation.Setting = NetworkAccess.Internet;
+            for (var i = 0; i < 40 && changeLog.Count > 0; i++)
+            {
+                Thread.Sleep(250);
+            }
+            Assert.Equal(0, changeLog.Count);
+            Assert.Equal("Machine room", HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "004567").Note);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using AlvoRia.Services.DeviceConfiguration;
 using AlvoRia.Services.KeepAlivePoll;
 using AlvoRia.Services.Navigation;
 using ValviMex.CloudConnectivity.Abstract;
@@ -10,18 +11,20 @@ namespace AlvoRia.Services.App
     }
 
     /// <summary>
-    /// Starts the app's long-running services once: navigation, keep-alive and the cloud
-    /// connectivity monitor.
+    /// Starts the app's long-running services once: navigation, keep-alive, the cloud
+    /// connectivity monitor and the upload of queued device changes.
     /// </summary>
     public class ServiceStarter : IServiceStarter
     {
         private readonly INavigationManagerHelper navigationManagerHelper;
         private readonly IKeepAlivePollService keepAlivePollService;
         private readonly ICloudConnectivity cloudConnectivity;
+        private readonly IChangeLogFileSystemCache changeLogFileSystemCache;
         private bool started;
 
-        public ServiceStarter(INavigationManagerHelper navigationManagerHelper, IKeepAlivePollService keepAlivePollService, ICloudConnectivity cloudConnectivity)
+        public ServiceStarter(INavigationManagerHelper navigationManagerHelper, IKeepAlivePollService keepAlivePollService, ICloudConnectivity cloudConnectivity, IChangeLogFileSystemCache changeLogFileSystemCache)
         {
+            this.changeLogFileSystemCache = changeLogFileSystemCache;
             this.navigationManagerHelper = navigationManagerHelper;
             this.keepAlivePollService = keepAlivePollService;
             this.cloudConnectivity = cloudConnectivity;
@@ -38,6 +41,7 @@ namespace AlvoRia.Services.App
             navigationManagerHelper.Initialize();
             keepAlivePollService.Start();
             cloudConnectivity.StartMonitoring();
+            changeLogFileSystemCache.Initialize();
         }
     }
 }

@@ -81,121 +81,14 @@ namespace AndroidX.AppCompat.App
         public void Hide() => Toolbar.Visibility = ViewStates.Gone;
     }
 
-    public class AppCompatDialog : Dialog
-    {
-        public AppCompatDialog(Context context) : base(context)
-        {
-        }
-    }
-
-    public class AlertDialog : AppCompatDialog
+    public class AlertDialog : Android.App.AlertDialogBase<AlertDialog>
     {
         protected AlertDialog(Context context) : base(context)
         {
-            Alert = new AlertParams();
         }
 
-        internal AlertDialog(Context context, AlertParams p) : base(context)
+        internal AlertDialog(Context context, AlertParams p) : base(context, p)
         {
-            Alert = p;
-        }
-
-        public Button GetButton(int whichButton)
-        {
-            EnsureCreated();
-            return AlertButtons.TryGetValue(whichButton, out var button) ? button : null;
-        }
-
-        public override void SetTitle(string title)
-        {
-            base.SetTitle(title);
-            Alert.Title = title;
-        }
-
-        public void SetMessage(string message) => Alert.Message = message;
-
-        public void SetView(View view) => Alert.View = view;
-
-        public class Builder : Java.Lang.Object
-        {
-            private readonly AlertParams p = new AlertParams();
-
-            public Builder(Context context)
-            {
-                Context = context;
-            }
-
-            public Context Context { get; }
-
-            public Builder SetTitle(string title)
-            {
-                p.Title = title;
-                return this;
-            }
-
-            public Builder SetTitle(int titleId) => SetTitle(Context.GetString(titleId));
-
-            public Builder SetMessage(string message)
-            {
-                p.Message = message;
-                return this;
-            }
-
-            public Builder SetMessage(int messageId) => SetMessage(Context.GetString(messageId));
-
-            public Builder SetIcon(int iconId)
-            {
-                p.IconId = iconId;
-                return this;
-            }
-
-            public Builder SetView(View view)
-            {
-                p.View = view;
-                return this;
-            }
-
-            public Builder SetView(int layoutResId) => SetView(LayoutInflater.From(Context).Inflate(layoutResId, null));
-
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                p.Buttons[(int)DialogButtonType.Positive] = (text, handler);
-                return this;
-            }
-
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                p.Buttons[(int)DialogButtonType.Negative] = (text, handler);
-                return this;
-            }
-
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                p.Buttons[(int)DialogButtonType.Neutral] = (text, handler);
-                return this;
-            }
-
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-            {
-                p.Items = items;
-                p.ItemsHandler = handler;
-                return this;
-            }
-
-            public Builder SetCancelable(bool cancelable)
-            {
-                p.Cancelable = cancelable;
-                return this;
-            }
-
-            public AlertDialog Create() => new AlertDialog(Context, p);
-
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
         }
     }
 }

@@ -2,6 +2,7 @@
 // the application, dialogs, notifications and pending intents are plain objects whose lifecycle
 // and delivery AndroidHost drives in place of the Android system.
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Content.PM;
@@ -665,14 +666,17 @@ namespace Android.App
         }
     }
 
-    public class AlertDialog : Dialog
+    /// <summary>
+    /// The alert dialog of Android and of AndroidX alike; TDialog is the one its builder makes.
+    /// </summary>
+    public class AlertDialogBase<TDialog> : Dialog where TDialog : AlertDialogBase<TDialog>
     {
-        protected AlertDialog(Context context) : base(context)
+        protected AlertDialogBase(Context context) : base(context)
         {
             Alert = new AlertParams();
         }
 
-        internal AlertDialog(Context context, AlertParams p) : base(context)
+        private protected AlertDialogBase(Context context, AlertParams p) : base(context)
         {
             Alert = p;
         }
@@ -765,14 +769,25 @@ namespace Android.App
                 return this;
             }
 
-            public AlertDialog Create() => new AlertDialog(Context, p);
+            public TDialog Create() => (TDialog)Activator.CreateInstance(typeof(TDialog), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { Context, p }, null);
 
-            public AlertDialog Show()
+            public TDialog Show()
             {
                 var dialog = Create();
                 dialog.Show();
                 return dialog;
             }
+        }
+    }
+
+    public class AlertDialog : AlertDialogBase<AlertDialog>
+    {
+        protected AlertDialog(Context context) : base(context)
+        {
+        }
+
+        internal AlertDialog(Context context, AlertParams p) : base(context, p)
+        {
         }
     }
 

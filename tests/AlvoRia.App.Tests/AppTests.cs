@@ -199,6 +199,41 @@ namespace AlvoRia.App.Tests
         }
 
         [Fact]
+        public void DemoUnit_OpensItsFeaturesWithoutHardware()
+        {
+            app.EnsureRoot();
+            app.RunUntil("menu nav_select_demo_option", "Text=\"SL6\"");
+            var screen = app.RunUntil("row demoRecyclerView 10", "== DeviceFeaturesActivity \"SL6\"");
+            Assert.Contains("Value=\"DEMO\"", screen);
+        }
+
+        [Fact]
+        public void UnitDocuments_AreListedAndOpened()
+        {
+            app.EnsureRoot();
+            app.RunUntil("menu nav_scan", "SerialValue=\"240001\"");
+            var screen = app.RunUntil("tap DocsButton 3", "SL6 user manual");
+            screen = app.RunUntil("pick 0", "== other app:");
+            Assert.Contains("typ=application/pdf", screen);
+        }
+
+        [Fact]
+        public void Firmware_IsListedFromTheFirmwareServer()
+        {
+            var screen = app.OpenSl6Feature(5, "Text=\"SL6_4.12.bin\"");
+            Assert.Contains("== DeviceFirmwareActivity", screen);
+        }
+
+        [Fact]
+        public void SoundFile_IsRecordedAndListed()
+        {
+            app.OpenSl6Feature(4, "recordBtn");
+            app.RunUntil("tap recordBtn", "recordingTimeText TextView \"0:01\"");
+            var screen = app.RunUntil("tap recordBtn", "SoundFileNameTitle=");
+            Assert.Contains("SoundFileListPlayButton=\"Play\"", screen);
+        }
+
+        [Fact]
         public void Container_ResolvesTheLocalizerTheHubAndLoggersThatReachTheLog()
         {
             var container = ((IApp)AndroidHost.Application).IocManager;

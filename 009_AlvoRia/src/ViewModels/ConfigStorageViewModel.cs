@@ -314,7 +314,7 @@ namespace AlvoRia.ViewModels
             catch (Exception e)
             {
                 logger.LogError(e, "Failed to save file");
-                await userDialogs.AlertAsync(e.Message, localizer["ERROR"], localizer["OK"]);
+                await userDialogs.AlertAsync(localizer[e.Message], localizer["ERROR"], localizer["OK"]);
             }
         }
 

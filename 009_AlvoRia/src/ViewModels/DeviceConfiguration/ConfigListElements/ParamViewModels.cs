@@ -88,7 +88,7 @@ namespace AlvoRia.ViewModels.DeviceConfiguration
             var result = await userDialogs.PromptAsync(new PromptConfig
             {
                 Title = Text,
-                Message = Parameter.Terms,
+                Message = localizer[Parameter.Terms],
                 Text = Parameter.EditText,
                 InputType = Parameter is IKeyboardPrompt keyboardPrompt ? keyboardPrompt.KeyboardPromptType : InputType.Default,
                 OkText = localizer["OK"],

@@ -49,6 +49,8 @@ namespace AlvoRia.Droid.Activities
             base.OnResume();
             ViewModel.FeaturesItemsUpdated += ViewModel_ItemsUpdated;
             ViewModel.DeviceAttributesItemsUpdated += ViewModel_ItemsUpdated;
+            // Updates published while paused were not heard: show the current info.
+            ViewModel_ItemsUpdated(this, EventArgs.Empty);
         }
 
         protected override void OnPause()
@@ -67,6 +69,8 @@ namespace AlvoRia.Droid.Activities
         {
             RunOnUiThread(() =>
             {
+                // The attributes hold the values of when they were read, so they are read again.
+                deviceInfoAdapter.items = ViewModel.DeviceInfosViewModel.DeviceInfoAttributes;
                 featuresAdapter.NotifyDataSetChanged();
                 deviceInfoAdapter.NotifyDataSetChanged();
             });

@@ -36,6 +36,11 @@ namespace AlvoRia.DeviceSimulator
         /// <summary>Status bytes of the test function status read (diagnostics); outputs and alarms change them.</summary>
         public byte[] Status { get { lock (sync) return (byte[])status.Clone(); } }
 
+        /// <summary>GSM operators the unit finds (SL6): name, then (network id, network type) pairs.</summary>
+        public IReadOnlyList<(string Name, byte[] Networks)> Operators { get; } = new[] { ("Simulated", new byte[] { 1, 2 }), ("Stand-in Mobile", new byte[] { 2, 0, 3, 1 }) };
+
+        private int registeredOperator;
+
         /// <summary>How many floors a position learning run reports (IPS, FD1600).</summary>
         public int LearnFloors { get; }
 
@@ -240,7 +245,7 @@ namespace AlvoRia.DeviceSimulator
 
         /// <summary>
         /// 0xC2 test functions. SL6 set: sub-command first in the answer (0 status, 1 output, 2
-        /// clear alarm, 3 simulate alarm, 7 operator name, 0x0A bus unit info, 0x1E/0x1F networks),
+        /// clear alarm, 3 simulate alarm, 7 operator name, 0x0A bus unit info, 0x1E/0x1F/0x20 networks),
         /// result at data index 3. MX and S3000 sets: no sub-command in the answer (0 mic/speaker
         /// check, 1 status, 2 output, 3 clear alarm, 4 simulate alarm).
         /// </summary>
@@ -263,14 +268,24 @@ namespace AlvoRia.DeviceSimulator
                     case 0x03:
                         SetStatusBit(AlarmBit, true);
                         break;
-                    case 0x07: // result 0 (Ok), operator name, 0, network type 2 (4G)
-                        return One(cmd, new byte[] { sub, 0 }.Concat(Encoding.UTF8.GetBytes("Simulated")).Concat(new byte[] { 0, 2 }).ToArray());
+                    case 0x07: // result 0 (Ok), name of the operator in use; from firmware 6.0 then 0 and its network type
+                        return One(cmd, new byte[] { sub, 0 }.Concat(Encoding.UTF8.GetBytes(Operators[registeredOperator].Name))
+                            .Concat(FirmwareVersion >= new Version(6, 0) ? new byte[] { 0, Operators[registeredOperator].Networks[1] } : new byte[0]).ToArray());
                     case 0x0A: // bus unit info: address, 1 = no unit there
                         return One(cmd, sub, d.Length > 1 ? d[1] : (byte)0, 1);
-                    case 0x1E: // number of operators: done, none
-                        return One(cmd, sub, 0, 0);
-                    case 0x1F: // network info: not found
-                        return One(cmd, sub, 1);
+                    case 0x1E: // number of operators: done, count
+                        return One(cmd, sub, 0, (byte)Operators.Count);
+                    case 0x1F: // network info by index: 0 found, name, 0, (network id, type) pairs; else 1 not found
+                        return d.Length > 1 && d[1] < Operators.Count
+                            ? One(cmd, new byte[] { sub, 0 }.Concat(Encoding.UTF8.GetBytes(Operators[d[1]].Name)).Concat(new byte[] { 0 }).Concat(Operators[d[1]].Networks).ToArray())
+                            : One(cmd, sub, 1);
+                    case 0x20: // select network: mode, network id, operator name, 0; answers nonzero when selected
+                        int selected = d.Length > 3 ? Operators.ToList().FindIndex(o => o.Name == Encoding.UTF8.GetString(d.Skip(3).TakeWhile(b => b != 0).ToArray())) : -1;
+                        if (selected >= 0)
+                        {
+                            registeredOperator = selected;
+                        }
+                        return One(cmd, sub, (byte)(selected >= 0 ? 1 : 0));
                 }
                 return One(cmd, sub, 0);
             }

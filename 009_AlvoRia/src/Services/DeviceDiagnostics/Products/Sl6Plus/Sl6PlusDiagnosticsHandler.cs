@@ -457,9 +457,10 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.Sl6Plus
                 var result = (SL6PlusCommands.ReadOperatorNameResults)cmd.Response.ReceivedMessage.Data[3];
                 if (result == SL6PlusCommands.ReadOperatorNameResults.Ok)
                 {
-                    // The name spans from index 4 to the end, minus one trailing byte. Example:
-                    // Count 12 gives 7 bytes, indexes 4 to 10.
-                    return Encoding.UTF8.GetString(cmd.Response.ReceivedMessage.Data.ToArray(), 4, (int)cmd.Response.ReceivedMessage.Data.Count - 5);
+                    // The name spans from index 4 to the end, minus the checksum and, from firmware
+                    // 6.0, the network type status and code. Example: Count 12 gives 7 bytes,
+                    // indexes 4 to 10 (5 bytes from firmware 6.0).
+                    return Encoding.UTF8.GetString(cmd.Response.ReceivedMessage.Data.ToArray(), 4, (int)cmd.Response.ReceivedMessage.Data.Count - (deviceInfo.FirmwareVersion >= readNetworkTypeImplementedVersion ? 7 : 5));
                 }
                 return localizer[result.GetDisplayKey()];
             }
@@ -931,6 +932,7 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.Sl6Plus
                         {
                             throw new Exception("No GSM network available");
                         }
+                        listingNetworksLoadingDialog?.Dispose();
                         listingNetworksLoadingDialog = userDialogs.Loading(localizer["FETCHING_AVAILABLE_NETWORKS"]);
                         var cmd = SL6PlusCommands.FetchNumberOfOperators();
                         await comIf.SendReceive(cmd, cancellationToken);

@@ -317,11 +317,11 @@ namespace AlvoRia.DeviceSimulator
             }
         }
 
-        /// <summary>IPS learning: the device asks for the connection, reports each floor, then done.</summary>
+        /// <summary>IPS learning: the device asks for the connection, reports each floor (numbered from 0), then done.</summary>
         private byte[][] IpsLearn()
         {
             var frames = new List<byte[]> { SlFrame.Build(0x65) };
-            frames.AddRange(Enumerable.Range(1, LearnFloors).Select(f => SlFrame.Build(0x66, 0, (byte)f)));
+            frames.AddRange(Enumerable.Range(0, LearnFloors).Select(f => SlFrame.Build(0x66, 0, (byte)f)));
             frames.Add(SlFrame.Build(0x67));
             return frames.ToArray();
         }

@@ -444,11 +444,12 @@ namespace Android.App
             });
         }
 
-        /// <summary>Delivers a Firebase message to the app's FirebaseMessagingService classes (on a
-        /// worker thread, as Firebase does).</summary>
+        /// <summary>Delivers a Firebase message to the app's services registered for
+        /// com.google.firebase.MESSAGING_EVENT (on a worker thread, as Firebase does).</summary>
         public static Task DeliverPushMessage(string title, string body, IDictionary<string, string> data = null)
         {
-            var services = AppTypes().Where(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+            var services = AppTypes().Where(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT"))).ToList();
             var message = new Firebase.Messaging.RemoteMessage(data,
                 title == null && body == null ? null : new Firebase.Messaging.RemoteMessage.Notification(title, body));
             return Task.Run(() =>
@@ -528,7 +529,7 @@ namespace Android.App
             (IReadOnlyList<IMenuItem>)(Top?.OptionsMenu?.Items.Cast<IMenuItem>().ToList() ?? new List<IMenuItem>()));
 
         /// <summary>A text picture of the screen: activity and title, menu, visible views with their
-        /// ids and texts, list rows, the open dialogs and new toasts.</summary>
+        /// ids and texts, list rows, the open dialogs, the posted notifications and new toasts.</summary>
         public static string DescribeScreen() => Invoke(() => ScreenDescriber.Describe());
 
         // ------------------------------------------------------------------ acting as the user
@@ -1541,6 +1542,11 @@ namespace Android.App
 
                         text.AppendLine();
                     }
+                }
+
+                foreach (var posted in Notifications)
+                {
+                    text.Append("== notification ").Append(posted.Id).Append(" \"").Append(posted.Title).Append("\"   ").AppendLine(posted.Text);
                 }
 
                 var toasts = ToastLog.Skip(toastsShownAtLastDescribe).ToList();

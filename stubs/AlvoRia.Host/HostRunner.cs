@@ -28,6 +28,7 @@ namespace AlvoRia.Host
         public const string Help =
             "commands: tap <view-id> [n] | longtap <view-id> [n] | type <view-id> <text> | ime <view-id> | row <list-id> <n> | "
             + "menu <item-id>|home|up | dialog <button text|positive|negative|neutral> | pick <n> | dialogtype <text> | "
+            + "push notification <title>|<body> | push data <key>=<value>|<key>=<value> | "
             + "back | screen | wait <ms> | help | quit";
 
         private static readonly List<string> Events = new List<string>();
@@ -188,6 +189,23 @@ namespace AlvoRia.Host
                         var field = AndroidHost.Invoke(() => dialog.ContentView == null ? null : AndroidHost.Walk(dialog.ContentView).OfType<EditText>().FirstOrDefault())
                             ?? throw new InvalidOperationException("The dialog has no text field.");
                         AndroidHost.TypeText(field, commandLine.Trim().Substring(command.Length).Trim());
+                        break;
+                    case "push":
+                        // A Firebase message, as the app's messaging service gets it: a notification, or data keys.
+                        var fields = Arg(2).Split('|');
+                        if (Arg(1) == "notification")
+                        {
+                            AndroidHost.DeliverPushMessage(fields[0], fields.Length > 1 ? fields[1] : null).GetAwaiter().GetResult();
+                        }
+                        else if (Arg(1) == "data")
+                        {
+                            AndroidHost.DeliverPushMessage(null, null, fields.Select(f => f.Split('=', 2)).ToDictionary(f => f[0], f => f.Length > 1 ? f[1] : string.Empty)).GetAwaiter().GetResult();
+                        }
+                        else
+                        {
+                            throw new ArgumentException("push: notification or data. " + Help);
+                        }
+
                         break;
                     case "back":
                         AndroidHost.PressBack();

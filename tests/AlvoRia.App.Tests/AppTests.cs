@@ -55,7 +55,7 @@ namespace AlvoRia.App.Tests
         public string OpenSl6Feature(int row, string expected)
         {
             EnsureRoot();
-            RunUntil("screen", "SerialValue=\"240001\"");
+            RunUntil("menu nav_scan", "SerialValue=\"240001\"");
             RunUntil("tap ConnectButton 3", "== DeviceFeaturesActivity \"SL6\"", 30);
             return RunUntil($"row deviceFeaturesView {row}", expected, 30);
         }

@@ -194,6 +194,16 @@ namespace AlvoRia.DeviceSimulator
             return bytes;
         }
 
+        /// <summary>Puts the firmware version (major, minor) where Build puts it.</summary>
+        public static byte[] WithFirmware(byte[] raw, Version firmware)
+        {
+            var copy = (byte[])raw.Clone();
+            int at = copy.Length == 7 ? 1 : copy.Length >= 13 && copy[2] == 0xFF && copy[3] == 3 ? 6 : 3;
+            copy[at] = (byte)firmware.Major;
+            copy[at + 1] = (byte)Math.Max(firmware.Minor, 0);
+            return copy;
+        }
+
         /// <summary>Sets or clears the in-bootloader flag of V3 data; other layouts come back unchanged.</summary>
         public static byte[] WithBootloaderFlag(byte[] raw, bool inBootloader)
         {

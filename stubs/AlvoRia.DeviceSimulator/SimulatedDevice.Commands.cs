@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace AlvoRia.DeviceSimulator
 {
@@ -31,7 +32,10 @@ namespace AlvoRia.DeviceSimulator
         public IReadOnlyDictionary<int, byte[]> SoundFiles { get { lock (sync) return new Dictionary<int, byte[]>(soundFiles); } }
 
         /// <summary>Firmware bytes received by the bootloader since its last erase.</summary>
-        public int FirmwareBytesWritten { get; private set; }
+        public int FirmwareBytesWritten => image.Count;
+
+        /// <summary>The firmware image received by the bootloader since its last erase.</summary>
+        private readonly List<byte> image = new List<byte>();
 
         /// <summary>Status bytes of the test function status read (diagnostics); outputs and alarms change them.</summary>
         public byte[] Status { get { lock (sync) return (byte[])status.Clone(); } }
@@ -350,16 +354,31 @@ namespace AlvoRia.DeviceSimulator
                 case 0x01:
                     return new[] { BootloaderFrame.Build(cmd, ProductInfo()) };
                 case 0x07:
-                    FirmwareBytesWritten = 0;
+                    image.Clear();
                     return new[] { BootloaderFrame.Build(cmd, 0x00) };
                 case 0x08: // last-block flag, then the data
-                    FirmwareBytesWritten += Math.Max(d.Length - 1, 0);
+                    image.AddRange(d.Skip(1));
                     return new[] { BootloaderFrame.Build(cmd, 0x00) };
                 case 0x06:
+                    TakeImage();
                     Restart(false);
                     return None;
                 default:
                     return new[] { BootloaderFrame.Build(cmd, 0x0C) };
+            }
+        }
+
+        /// <summary>
+        /// The bootloader starts the written image: one that carries its version as the text
+        /// "FW_VERSION=major.minor" is the firmware from now on, in the answers and the advertisement.
+        /// </summary>
+        private void TakeImage()
+        {
+            var version = Regex.Match(Encoding.Latin1.GetString(image.ToArray()), @"FW_VERSION=(\d+)\.(\d+)");
+            if (version.Success)
+            {
+                FirmwareVersion = new Version(int.Parse(version.Groups[1].Value), int.Parse(version.Groups[2].Value));
+                manufacturerData = ManufacturerDataLayout.WithFirmware(manufacturerData, FirmwareVersion);
             }
         }
 
@@ -387,17 +406,18 @@ namespace AlvoRia.DeviceSimulator
                         return Usb(ProductInfo());
                     case 0x02:
                     case 0x07:
-                        FirmwareBytesWritten = 0;
+                        image.Clear();
                         return Usb(0);
                     case 0x03:
                         return Usb(0);
                     case 0x04: // address (4 bytes, least significant first), data
-                        FirmwareBytesWritten += Math.Max(d.Length - 4, 0);
+                        image.AddRange(d.Skip(4));
                         return Usb(0);
                     case 0x08: // last-block flag, data
-                        FirmwareBytesWritten += Math.Max(d.Length - 1, 0);
+                        image.AddRange(d.Skip(1));
                         return Usb(0);
                     case 0x06:
+                        TakeImage();
                         Restart(false);
                         return null;
                     default:

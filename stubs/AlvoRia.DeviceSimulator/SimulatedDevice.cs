@@ -48,7 +48,7 @@ namespace AlvoRia.DeviceSimulator
         private readonly object sync = new object();
         private readonly SlFrame.Decoder slDecoder = new SlFrame.Decoder();
         private readonly BootloaderFrame.Decoder bootloaderDecoder = new BootloaderFrame.Decoder();
-        private readonly byte[] manufacturerData;
+        private byte[] manufacturerData;
 
         public string Name { get; }
         /// <summary>Plugin.BLE's form of a device id on Android: zeros, then the MAC address.</summary>
@@ -57,7 +57,8 @@ namespace AlvoRia.DeviceSimulator
         public int ProductId { get; }
         public DeviceFamily Family { get; }
         public string Serial { get; }
-        public Version FirmwareVersion { get; }
+        /// <summary>The running firmware's version; a written image that carries another one replaces it.</summary>
+        public Version FirmwareVersion { get; private set; }
         public int HardwareVersion { get; }
         public int Rssi { get; }
         public bool IsUsb { get; }

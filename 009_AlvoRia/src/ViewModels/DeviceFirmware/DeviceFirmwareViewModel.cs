@@ -2,13 +2,18 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Microsoft.Extensions.Logging;
+using Plugin.BLE.Abstractions;
+using Plugin.BLE.Abstractions.Contracts;
 using ValviMex.Localization;
 using ValviMex.Logging.AppCenter;
 using ValviMex.MessengerHub;
+using AlvoRia.ComInterfaces;
 using AlvoRia.Messages;
 using AlvoRia.Models.Products;
+using AlvoRia.Services.DeviceFirmware;
 using AlvoRia.Services.DeviceFirmware.Api;
 using AlvoRia.Services.DeviceFirmware.USBDevice;
 using AlvoRia.Services.IO;
@@ -17,8 +22,9 @@ namespace AlvoRia.ViewModels.DeviceFirmware
 {
     /// <summary>
     /// Lists the firmware files the server has for the product and downloads the one the user
-    /// picks. With ForceDeviceDownloader the file is written into the device over BLE here;
-    /// otherwise its path is published as a DeviceFirmwareMessage for the USB update.
+    /// picks. With ForceDeviceDownloader the file is written into the device over BLE here: a unit
+    /// running its application is told to restart in its bootloader first, and a unit that is not
+    /// connected is connected; otherwise its path is published as a DeviceFirmwareMessage for the USB update.
     /// </summary>
     [ViewModelPresentation(PrimaryTextKey = "DEVICE_FIRMWARE", SubTextKey = "DEVICE_FIRMWARE_DESCRIPTION", Image = "ic_autorenew_blue")]
     public class DeviceFirmwareViewModel : ViewModel<DeviceFirmwareViewModel.Config>
@@ -59,6 +65,9 @@ namespace AlvoRia.ViewModels.DeviceFirmware
         private readonly IMessengerHub messengerHub;
         private readonly IUserDialogs userDialogs;
         private readonly ILogger logger;
+        private readonly IComIf comIf;
+        private readonly IAdapter adapter;
+        private readonly FirmwareConfig firmwareConfig;
         private CancellationTokenSource cancellationTokenSource;
         private Config config;
 
@@ -71,7 +80,10 @@ namespace AlvoRia.ViewModels.DeviceFirmware
                                        ILocalizer localizer,
                                        IMessengerHub messengerHub,
                                        IUserDialogs userDialogs,
-                                       ILogger logger)
+                                       ILogger logger,
+                                       IComIf comIf,
+                                       IAdapter adapter,
+                                       FirmwareConfig firmwareConfig)
         {
             this.deviceFirmwareApi = deviceFirmwareApi;
             this.deviceFirmwareService = deviceFirmwareService;
@@ -81,6 +93,9 @@ namespace AlvoRia.ViewModels.DeviceFirmware
             this.messengerHub = messengerHub;
             this.userDialogs = userDialogs;
             this.logger = logger;
+            this.comIf = comIf;
+            this.adapter = adapter;
+            this.firmwareConfig = firmwareConfig;
             cancellationTokenSource = new CancellationTokenSource();
         }
 
@@ -160,17 +175,58 @@ namespace AlvoRia.ViewModels.DeviceFirmware
 
             try
             {
-                await deviceFirmwareService.LoadBinaryBLE(filePath, cancellationTokenSource.Token);
+                var token = cancellationTokenSource.Token;
+                var leDevice = product.DeviceInfo.LeDevice;
+                if (!config.IsInBootloader)
+                {
+                    if (leDevice.State != DeviceState.Connected)
+                    {
+                        await ConnectLeDevice(token);
+                        comIf.Initialize();
+                    }
+
+                    // The unit restarts in its bootloader and drops the link; that is no
+                    // disconnection to tell the user of.
+                    comIf.HideDisconnectView = true;
+                    await comIf.SendReceive(firmwareConfig.CreateEnterBLEBootloaderCommand(new[] { (byte)product.DeviceInfo.BlModel }), token);
+                    for (int i = 0; i < 50 && leDevice.State == DeviceState.Connected; i++)
+                    {
+                        await Task.Delay(100, token);
+                    }
+                }
+
+                if (leDevice.State != DeviceState.Connected)
+                {
+                    await ConnectLeDevice(token);
+                }
+
+                await deviceFirmwareService.LoadBinaryBLE(filePath, token);
                 await userDialogs.AlertAsync(localizer["FIRMWARE_UPDATE_SUCCESS_MESSAGE"], localizer["FIRMWARE_UPDATE_SUCCESS_TITLE"], localizer["OK"]);
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancellationTokenSource.IsCancellationRequested)
             {
+                // The screen was left.
             }
             catch (Exception e)
             {
                 logger.LogError(e);
                 await userDialogs.AlertAsync(e.Message, localizer["ERROR"], localizer["OK"]);
             }
+        }
+
+        /// <summary>
+        /// Connects the unit's LE device and fills its characteristics, as BleConnectionTaskHandler
+        /// does.
+        /// </summary>
+        private async Task ConnectLeDevice(CancellationToken token)
+        {
+            var deviceInfo = product.DeviceInfo;
+            await adapter.ConnectToDeviceAsync(deviceInfo.LeDevice, ConnectParameters.None, token);
+            var service = await deviceInfo.LeDevice.GetServiceAsync(Guid.Parse(deviceInfo.BleService.Service.UUID), token);
+            deviceInfo.TxCharacteristic = await service.GetCharacteristicAsync(Guid.Parse(deviceInfo.BleService.Tx.UUID));
+            deviceInfo.RxCharacteristic = await service.GetCharacteristicAsync(Guid.Parse(deviceInfo.BleService.Rx.UUID));
+            await deviceInfo.RxCharacteristic.EnableUpdatesAsync();
+            await deviceInfo.RxCharacteristic.StartUpdatesAsync();
         }
 
         protected override void Dispose(bool disposing)

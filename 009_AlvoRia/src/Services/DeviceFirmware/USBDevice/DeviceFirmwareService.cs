@@ -1189,8 +1189,8 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
             {
                 logger.LogDebug($"Erasing BLE firmware...");
                 SerialDataCommand cmd = firmwareConfig.CreateEraseBLECommand();
-                // The dialogs created in this region are closed by LoadBinaryBLE, both on success
-                // and in its catch.
+                // ProgramBLE closes this dialog when it opens its own, which LoadBinaryBLE closes,
+                // both on success and in its catch.
                 firmwareProgressDialog = userDialogs.Loading(localizer["FIRMWARE_ERASING"]);
                 await bootloaderCom.SendReceive(cmd, token);
             }
@@ -1207,6 +1207,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
         private async Task ProgramBLE(IBootloaderCom bootloaderCom, byte[] firmware, CancellationToken token)
         {
             logger.LogDebug($"Programing BLE firmware...");
+            firmwareProgressDialog?.Dispose();
             firmwareProgressDialog = userDialogs.Progress(localizer["FIRMWARE_UPDATE_PROGRESS_TITLE"]);
             int blocksize = firmwareConfig.BLEBlockSize;
             for (int i = 0; i < firmware.Length; i += blocksize)

@@ -21,7 +21,8 @@ namespace AlvoRia.Droid.Activities
     /// from the app's container, fills the [Inject] members, configures the view model from the
     /// intent's config extra and prepares it. Resuming, stopping and popping the view model are
     /// left to the navigation (NavigationManager tells the helper of each resumed activity).
-    /// A push of a view model starts the activity that shows it; a pop finishes this activity.
+    /// A push of a view model starts the activity that shows it (a replacing push then finishes
+    /// this activity); a pop finishes this activity.
     /// </summary>
     public class AppCompatViewModelActivity<TViewModel> : AppCompatActivity,
         IViewModelView<TViewModel>, IDataContext, INavigationViewContext, IIntent
@@ -119,7 +120,8 @@ namespace AlvoRia.Droid.Activities
         }
 
         /// <summary>
-        /// A push starts the activity of the pushed view model type with its config; a pop with a
+        /// A push starts the activity of the pushed view model type with its config (and, with
+        /// DisposeSource, finishes this activity, whose view model is disposed); a pop with a
         /// view model type brings that view model's activity back to the top, closing those above
         /// it; any other pop finishes this activity.
         /// </summary>
@@ -134,7 +136,7 @@ namespace AlvoRia.Droid.Activities
                         intent.PutExtra(ConfigExtra, config.Serialize());
                     }
 
-                    return new StartActivityNavigationRequestHandler(this, intent);
+                    return new StartActivityNavigationRequestHandler(this, intent, pushViewModelMessage.Settings.HasFlag(PushSettings.DisposeSource));
 
                 case PopViewModelMessage popViewModelMessage when popViewModelMessage.ViewModelType != null:
                     var popIntent = new Intent(this, ViewHelper.GetViewTypeFromViewModelType(typeof(AppCompatViewModelActivity<TViewModel>).Assembly, popViewModelMessage.ViewModelType));

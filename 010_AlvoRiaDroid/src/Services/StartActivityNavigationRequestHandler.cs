@@ -9,11 +9,13 @@ namespace AlvoRia.Droid.Services
     {
         Activity activity;
         Intent   intent;
+        bool     finishActivity;
 
-        public StartActivityNavigationRequestHandler(Activity activity, Intent intent)
+        public StartActivityNavigationRequestHandler(Activity activity, Intent intent, bool finishActivity = false)
         {
             this.intent = intent;
             this.activity = activity;
+            this.finishActivity = finishActivity;
         }
 
         /// <summary>
@@ -33,6 +35,10 @@ namespace AlvoRia.Droid.Services
             }
 
             activity.StartActivity(intent);
+            if (finishActivity)
+            {
+                activity.Finish();
+            }
         }
     }
 }

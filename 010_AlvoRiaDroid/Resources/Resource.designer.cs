@@ -273,6 +273,7 @@ namespace AlvoRia.Droid
         public partial class Xml
         {
             public const int file_paths = 0x7f040000;
+            public const int device_filter = 0x7f040001;
         }
     }
 }

@@ -28,7 +28,9 @@ namespace AlvoRia.Host
         public const string Help =
             "commands: tap <view-id> [n] | longtap <view-id> [n] | type <view-id> <text> | ime <view-id> | row <list-id> <n> | "
             + "menu <item-id>|home|up | dialog <button text|positive|negative|neutral> | pick <n> | dialogtype <text> | "
-            + "back | screen | wait <ms> | help | quit";
+            + "back | screen | wait <ms> | help | quit"
+            + " | usb plug|unplug"
+            + " | launch";
 
         private static readonly List<string> Events = new List<string>();
         private static int crashesSeen;
@@ -191,6 +193,14 @@ namespace AlvoRia.Host
                         break;
                     case "back":
                         AndroidHost.PressBack();
+                        break;
+                    case "usb" when parts.Length > 1 && (parts[1] == "plug" || parts[1] == "unplug"):
+                        // The cable of the device stand-in's USB unit.
+                        ((SimulatedUsbDevices)UsbManager.DeviceSource).Plug(parts[1] == "plug");
+                        break;
+                    case "launch":
+                        // The app's icon on the home screen.
+                        AndroidHost.ReturnToApp();
                         break;
                     case "wait":
                         Thread.Sleep(int.Parse(Arg(1)));

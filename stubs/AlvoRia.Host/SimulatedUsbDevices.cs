@@ -1,11 +1,13 @@
 // Stand-in for the phone's USB port and cable: plugs the device stand-in's USB devices
-// (DeviceSimulator.UsbDevices) into the Android stand-in's UsbManager. A bulk OUT transfer goes to
+// (DeviceSimulator.UsbDevices) into the Android stand-in's UsbManager when Plug says so (they start
+// unplugged). A bulk OUT transfer goes to
 // SimulatedDevice.Receive and its answers wait for the next bulk IN transfers; a device that
 // restarts (into or out of its bootloader) drops its link, detaches and attaches again.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using AlvoRia.DeviceSimulator;
 using Android.Hardware.Usb;
 using Sim = AlvoRia.DeviceSimulator.DeviceSimulator;
@@ -16,6 +18,7 @@ namespace AlvoRia.Host
     {
         private readonly List<SimulatedDevice> devices;
         private readonly Dictionary<SimulatedDevice, Link> links = new Dictionary<SimulatedDevice, Link>();
+        private readonly HashSet<SimulatedDevice> plugged = new HashSet<SimulatedDevice>();
 
         public SimulatedUsbDevices(IEnumerable<SimulatedDevice> usbDevices = null)
         {
@@ -26,11 +29,56 @@ namespace AlvoRia.Host
             }
         }
 
-        public IReadOnlyList<UsbDeviceDescriptor> AttachedDevices => devices.Select(Describe).ToList();
+        /// <summary>How long a device takes to start again after a restart.</summary>
+        public static TimeSpan RestartTime { get; set; } = TimeSpan.FromMilliseconds(500);
+
+        public IReadOnlyList<UsbDeviceDescriptor> AttachedDevices
+        {
+            get
+            {
+                lock (links)
+                {
+                    return devices.Where(plugged.Contains).Select(Describe).ToList();
+                }
+            }
+        }
+
+        /// <summary>Plugs the cable of every USB device in (the attach broadcast) or pulls it out
+        /// (its link dies, the detach broadcast).</summary>
+        public void Plug(bool plugIn)
+        {
+            foreach (var device in devices)
+            {
+                lock (links)
+                {
+                    if (plugIn ? !plugged.Add(device) : !plugged.Remove(device))
+                    {
+                        continue;
+                    }
+
+                    if (!plugIn && links.Remove(device, out var link))
+                    {
+                        link.Kill();
+                    }
+                }
+
+                if (plugIn)
+                {
+                    UsbManager.BroadcastAttached(Describe(device));
+                }
+                else
+                {
+                    device.Disconnect();
+                    UsbManager.BroadcastDetached(Describe(device));
+                }
+            }
+        }
 
         public IUsbDeviceLink Open(UsbDeviceDescriptor descriptor)
         {
-            var device = devices.FirstOrDefault(d => Describe(d).DeviceName == descriptor.DeviceName);
+            var device = AttachedDevices.Any(d => d.DeviceName == descriptor.DeviceName)
+                ? devices.FirstOrDefault(d => Describe(d).DeviceName == descriptor.DeviceName)
+                : null;
             if (device == null)
             {
                 return null;
@@ -57,7 +105,7 @@ namespace AlvoRia.Host
         };
 
         /// <summary>A real device re-enumerates when it restarts: the open link dies, the device
-        /// detaches and comes back (with its new product name).</summary>
+        /// detaches and comes back (with its new product name) once it has started, RestartTime later.</summary>
         private void OnRestarted(SimulatedDevice device)
         {
             lock (links)
@@ -72,7 +120,7 @@ namespace AlvoRia.Host
             device.Disconnect();
             var descriptor = Describe(device);
             UsbManager.BroadcastDetached(descriptor);
-            UsbManager.BroadcastAttached(descriptor);
+            Task.Delay(RestartTime).ContinueWith(_ => UsbManager.BroadcastAttached(Describe(device)));
         }
 
         private sealed class Link : IUsbDeviceLink

@@ -837,6 +837,23 @@ namespace Android.App
             });
         }
 
+        /// <summary>Starts the app's activity that has an intent filter for the action and, under the
+        /// same name, a device filter (an @xml resource of usb-device elements) that the device's
+        /// vendor and product ids match.</summary>
+        internal static void StartActivityForUsbDevice(string action, UsbDeviceDescriptor device)
+        {
+            bool Matches(XElement filter, string attribute, int id) => filter.Attribute(attribute) == null || (int)filter.Attribute(attribute) == id;
+            var type = AppTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action))
+                && t.GetCustomAttributes<MetaDataAttribute>().Any(m => m.Name == action && ResourceFiles.Xml(ResourceFiles.ResolveReference(m.Resource))
+                    .Elements("usb-device").Any(f => Matches(f, "vendor-id", device.VendorId) && Matches(f, "product-id", device.ProductId))));
+            if (type != null && Application != null)
+            {
+                var intent = new Intent(Application, type).SetAction(action).PutExtra(UsbManager.ExtraDevice, device.DeviceName).AddFlags(ActivityFlags.NewTask);
+                Post(() => ExecuteStart(Application, intent, -1));
+            }
+        }
+
         internal static Java.Lang.Object GetSystemService(string name)
         {
             lock (Gate)

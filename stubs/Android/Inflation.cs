@@ -98,6 +98,8 @@ namespace Android.Views
 
         public static XElement Menu(int id) => Load("menu", id);
 
+        public static XElement Xml(int id) => Load("xml", id);
+
         /// <summary>A string from Resources/values/*.xml, or null.</summary>
         public static string GetString(string name)
         {

@@ -1,7 +1,8 @@
 // Stand-in for Android's Android.Hardware.Usb namespace (Mono.Android), which can't run here:
 // there is no USB host controller, so the attached devices and their bulk endpoints come from
 // UsbManager.DeviceSource (the device stand-in plugs in there). Attach and detach broadcasts are
-// sent with UsbManager.BroadcastAttached/BroadcastDetached; a permission request is answered at once
+// sent with UsbManager.BroadcastAttached/BroadcastDetached (an attach also starts the activity that
+// filters for the device); a permission request is answered at once
 // (granted unless GrantPermissionOnRequest is false) with the app's own pending broadcast.
 using System;
 using System.Collections.Generic;
@@ -99,8 +100,13 @@ namespace Android.Hardware.Usb
             }
         }
 
-        /// <summary>Tells the app's receivers that a device was plugged in.</summary>
-        public static void BroadcastAttached(UsbDeviceDescriptor device) => Broadcast(ActionUsbDeviceAttached, device);
+        /// <summary>Tells the app's receivers that a device was plugged in, and starts the activity
+        /// whose USB_DEVICE_ATTACHED filter and device filter match it, as Android does.</summary>
+        public static void BroadcastAttached(UsbDeviceDescriptor device)
+        {
+            Broadcast(ActionUsbDeviceAttached, device);
+            AndroidHost.StartActivityForUsbDevice(ActionUsbDeviceAttached, device);
+        }
 
         /// <summary>Tells the app's receivers that a device was unplugged; its permission lapses.</summary>
         public static void BroadcastDetached(UsbDeviceDescriptor device)

@@ -1,5 +1,6 @@
 using Android.App;
 using Android.Content.PM;
+using Android.Hardware.Usb;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
@@ -11,12 +12,16 @@ namespace AlvoRia.Droid.Activities
     /// <summary>
     /// Firmware update over USB: the instructions until a unit is plugged in, then the unit's
     /// firmware information with the buttons to write firmware or sound files, and a close button
-    /// that lets the unit go.
+    /// that lets the unit go. Android starts it when a unit is plugged in; while it is on top, the
+    /// unit's restarts during an update come to it again.
     /// </summary>
     [Activity(
         ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize,
-        ResizeableActivity = true
+        ResizeableActivity = true,
+        LaunchMode = LaunchMode.SingleTop
     )]
+    [IntentFilter(new[] { UsbManager.ActionUsbDeviceAttached })]
+    [MetaData(UsbManager.ActionUsbDeviceAttached, Resource = "@xml/device_filter")]
     public class FirmwareUpdateRootActivity : AppCompatViewModelActivity<FirmwareUpdateRootViewModel>
     {
         private TextView instructionsText;

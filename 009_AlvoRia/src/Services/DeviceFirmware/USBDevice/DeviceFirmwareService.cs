@@ -785,6 +785,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
         {
             try
             {
+                firmwareProgressDialog?.Dispose();
                 firmwareProgressDialog = userDialogs.Loading(localizer["FIRMWARE_ERASING"]);
                 // No Parameters, cancel FW update
                 if (blParams == null)
@@ -921,6 +922,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
         {
             try
             {
+                firmwareProgressDialog?.Dispose();
                 firmwareProgressDialog = userDialogs.Progress(localizer["FIRMWARE_UPDATE_PROGRESS_TITLE"]);
                 int blocksize = firmwareConfig.USBBlockSize;
                 if (USBInfo.BlType < 3)
@@ -1020,6 +1022,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
             //Send reboot command
             try
             {
+                firmwareProgressDialog?.Dispose();
                 firmwareProgressDialog = userDialogs.Loading(localizer["FIRMWARE_UPDATE_PROGRESS_RESTART"]);
                 // The flag is cleared before rebooting so that the reconnect of the restarted
                 // application is not taken as a bootloader entry.

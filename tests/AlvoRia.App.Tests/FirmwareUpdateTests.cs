@@ -1,0 +1,39 @@
+using Xunit;
+
+namespace AlvoRia.App.Tests
+{
+    public partial class AppTests
+    {
+        [Fact]
+        public void Sl6_IsUpdatedOverBleFromItsScanRow_AndAdvertisesTheNewVersion()
+        {
+            app.EnsureRoot();
+            app.RunUntil("menu nav_scan", "SerialValue=\"240001\"");
+            app.RunUntil("tap FirmButton 3", "Text=\"SL6_4.12.bin\"");
+            app.RunUntil("row recyclerView 0", "== dialog \"Update firmware\"");
+            var screen = app.RunUntil("dialog positive", "== dialog \"Update complete\"", 60);
+            Assert.Contains("== dialog \"Update complete\"", screen);
+
+            // The update replaced the scan screen; the app is started again and scans anew.
+            app.RunUntil("dialog positive", "== DeviceFirmwareActivity");
+            app.RunUntil("back", "== no activity");
+            screen = app.RunUntil("launch", "SerialValue=\"240001\"", 30);
+            Assert.Contains("SubTitle=\"Firmware version 4.12\"  SerialValue=\"240001\"", screen);
+        }
+
+        [Fact]
+        public void UsbUnit_IsUpdatedOncePluggedIn_AndUnpluggingLeavesTheUpdateScreen()
+        {
+            app.EnsureRoot();
+            app.RunUntil("usb plug", "updateFirmwareBtn Button");
+            app.RunUntil("tap updateFirmwareBtn", "Text=\"SL6_4.12.bin\"");
+            app.RunUntil("row recyclerView 0", "== dialog \"Update firmware\"");
+            var screen = app.RunUntil("dialog positive", "== dialog \"Update complete\"", 60);
+            Assert.Contains("Software version: 4.12", screen);
+
+            app.RunUntil("dialog positive", "== FirmwareUpdateRootActivity");
+            screen = app.RunUntil("usb unplug", "== RootActivity", 30);
+            Assert.DoesNotContain("FirmwareUpdateRootActivity", screen);
+        }
+    }
+}

@@ -1,8 +1,8 @@
 // Stand-in for the phone's USB port and cable: plugs the device stand-in's USB devices
 // (DeviceSimulator.UsbDevices) into the Android stand-in's UsbManager when Plug says so (they start
-// unplugged). A bulk OUT transfer goes to
-// SimulatedDevice.Receive and its answers wait for the next bulk IN transfers; a device that
-// restarts (into or out of its bootloader) drops its link, detaches and attaches again.
+// unplugged). A bulk OUT transfer goes to SimulatedDevice.Receive and its answers wait for the next
+// bulk IN transfers; a device that restarts (into or out of its bootloader) drops its link, detaches
+// and attaches again.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

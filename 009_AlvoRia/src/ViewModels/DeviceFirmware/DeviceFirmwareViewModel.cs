@@ -22,9 +22,10 @@ namespace AlvoRia.ViewModels.DeviceFirmware
 {
     /// <summary>
     /// Lists the firmware files the server has for the product and downloads the one the user
-    /// picks. With ForceDeviceDownloader the file is written into the device over BLE here: a unit
+    /// picks. With ForceDeviceDownloader the file is written into the device over BLE here (a unit
     /// running its application is told to restart in its bootloader first, and a unit that is not
-    /// connected is connected; otherwise its path is published as a DeviceFirmwareMessage for the USB update.
+    /// connected is connected); otherwise its path is published as a DeviceFirmwareMessage for the
+    /// USB update.
     /// </summary>
     [ViewModelPresentation(PrimaryTextKey = "DEVICE_FIRMWARE", SubTextKey = "DEVICE_FIRMWARE_DESCRIPTION", Image = "ic_autorenew_blue")]
     public class DeviceFirmwareViewModel : ViewModel<DeviceFirmwareViewModel.Config>
@@ -185,8 +186,8 @@ namespace AlvoRia.ViewModels.DeviceFirmware
                         comIf.Initialize();
                     }
 
-                    // The unit restarts in its bootloader and drops the link; that is no
-                    // disconnection to tell the user of.
+                    // The unit restarts in its bootloader and drops the link (waited for up to
+                    // 5 s); that is no disconnection to tell the user of.
                     comIf.HideDisconnectView = true;
                     await comIf.SendReceive(firmwareConfig.CreateEnterBLEBootloaderCommand(new[] { (byte)product.DeviceInfo.BlModel }), token);
                     for (int i = 0; i < 50 && leDevice.State == DeviceState.Connected; i++)

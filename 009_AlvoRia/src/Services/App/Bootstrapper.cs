@@ -191,7 +191,6 @@ namespace AlvoRia.Services.App
             container.RegisterType<IUSBCom, USBCom>(new SingletonLifetimeManager());
             container.RegisterType<ILocalConfigStorage, LocalConfigStorage>(new HierarchicalLifetimeManager());
             container.RegisterType<IValviMexWebsiteApi, ValviMexWebsiteApi>();
-            container.RegisterType<IBleCom, BleCom>();
             container.RegisterFactory<ValviMexWebsiteApiConfig>((container) => new ValviMexWebsiteApiConfig(
                 AppData.DocumentsApiUrl,
                 AppData.DocumentApiAuthorizationUser,

@@ -785,6 +785,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
         {
             try
             {
+                firmwareProgressDialog?.Dispose();
                 firmwareProgressDialog = userDialogs.Loading(localizer["FIRMWARE_ERASING"]);
                 // No Parameters, cancel FW update
                 if (blParams == null)
@@ -921,6 +922,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
         {
             try
             {
+                firmwareProgressDialog?.Dispose();
                 firmwareProgressDialog = userDialogs.Progress(localizer["FIRMWARE_UPDATE_PROGRESS_TITLE"]);
                 int blocksize = firmwareConfig.USBBlockSize;
                 if (USBInfo.BlType < 3)
@@ -1020,6 +1022,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
             //Send reboot command
             try
             {
+                firmwareProgressDialog?.Dispose();
                 firmwareProgressDialog = userDialogs.Loading(localizer["FIRMWARE_UPDATE_PROGRESS_RESTART"]);
                 // The flag is cleared before rebooting so that the reconnect of the restarted
                 // application is not taken as a bootloader entry.
@@ -1189,8 +1192,8 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
             {
                 logger.LogDebug($"Erasing BLE firmware...");
                 SerialDataCommand cmd = firmwareConfig.CreateEraseBLECommand();
-                // The dialogs created in this region are closed by LoadBinaryBLE, both on success
-                // and in its catch.
+                // ProgramBLE closes this dialog when it opens its own, which LoadBinaryBLE closes,
+                // both on success and in its catch.
                 firmwareProgressDialog = userDialogs.Loading(localizer["FIRMWARE_ERASING"]);
                 await bootloaderCom.SendReceive(cmd, token);
             }
@@ -1207,6 +1210,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
         private async Task ProgramBLE(IBootloaderCom bootloaderCom, byte[] firmware, CancellationToken token)
         {
             logger.LogDebug($"Programing BLE firmware...");
+            firmwareProgressDialog?.Dispose();
             firmwareProgressDialog = userDialogs.Progress(localizer["FIRMWARE_UPDATE_PROGRESS_TITLE"]);
             int blocksize = firmwareConfig.BLEBlockSize;
             for (int i = 0; i < firmware.Length; i += blocksize)

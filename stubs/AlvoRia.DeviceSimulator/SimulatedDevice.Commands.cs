@@ -313,8 +313,8 @@ namespace AlvoRia.DeviceSimulator
 
         /// <summary>
         /// FD1600 learning. Answers: action 1 (answer) with option 1 (ack); on start, then action 3
-        /// (floor learnt) for each floor and action 2 (command) with mode 0 (stop) once the trip is
-        /// done. The app's own acknowledge (action 1) is not answered.
+        /// (floor learnt) for each floor, counted from 0, and action 2 (command) with mode 0 (stop)
+        /// once the trip is done. The app's own acknowledge (action 1) is not answered.
         /// </summary>
         private byte[][] Fd1600Learn(byte[] d)
         {
@@ -325,7 +325,7 @@ namespace AlvoRia.DeviceSimulator
             var frames = new List<byte[]> { SlFrame.Build(0xD2, 0x01, 0x01) };
             if (d[1] == 0x01)
             {
-                frames.AddRange(Enumerable.Range(1, LearnFloors).Select(f => SlFrame.Build(0xD2, 0x03, (byte)f)));
+                frames.AddRange(Enumerable.Range(0, LearnFloors).Select(f => SlFrame.Build(0xD2, 0x03, (byte)f)));
                 frames.Add(SlFrame.Build(0xD2, 0x02, 0x00));
             }
             return frames.ToArray();

@@ -75,7 +75,7 @@ namespace AlvoRia.App.Tests
         }
     }
 
-    public class AppTests : IClassFixture<AppFixture>
+    public partial class AppTests : IClassFixture<AppFixture>
     {
         private readonly AppFixture app;
 

@@ -36,6 +36,11 @@ namespace AlvoRia.Droid.Activities
             // Set once; only the floor number and the feedback text follow the view model after
             // this.
             currentFloorInfoTextView.Text = ViewModel.CurrentFloorText;
+            // The view model may have entered learn mode already while it was built (a unit that
+            // answers at once), so the screen starts from its current state.
+            OnViewModelPropertyInvalidatedInMainThread(nameof(ViewModel.Floor));
+            OnViewModelPropertyInvalidatedInMainThread(nameof(ViewModel.State));
+            OnViewModelPropertyInvalidatedInMainThread(nameof(ViewModel.UserFeedbackInfo));
 
             startButton.Click += (s, a) =>
             {

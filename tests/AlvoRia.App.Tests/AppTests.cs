@@ -202,9 +202,11 @@ namespace AlvoRia.App.Tests
         public void DemoUnit_OpensItsFeaturesWithoutHardware()
         {
             app.EnsureRoot();
-            app.RunUntil("menu nav_select_demo_option", "Text=\"SL6\"");
-            var screen = app.RunUntil("row demoRecyclerView 10", "== DeviceFeaturesActivity \"SL6\"");
+            app.RunUntil("menu nav_select_demo_option", "Text=\"FD1600\"");
+            // The FD1600 demo has the product's own unit info and loads the demo's sound index.
+            var screen = app.RunUntil("row demoRecyclerView 13", "== DeviceFeaturesActivity \"FD1600\"");
             Assert.Contains("Value=\"DEMO\"", screen);
+            Assert.Contains("Key=\"Main mode\"", screen);
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace AlvoRia.ViewModels
 
         private void OnDemoDeviceClicked(object item)
         {
-            app.EnterProductScope(new DeviceInfo(((DemoDeviceItemViewModel)item).ProductInfo), typeof(PhonyComIf));
+            app.EnterProductScope(DeviceInfo.GetOfflineDevice(((DemoDeviceItemViewModel)item).ProductInfo), typeof(PhonyComIf));
             messengerHub.PublishAsync(this, new PushViewModelMessage(typeof(ConnectionViewModel)));
         }
     }

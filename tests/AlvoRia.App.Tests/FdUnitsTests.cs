@@ -37,17 +37,17 @@ namespace AlvoRia.App.Tests
         {
             ConnectTo("160001", "FD1600");
             app.RunUntil("row deviceFeaturesView 1", "Text=\"Floors\"", 30);
-            app.RunUntil("row deviceConfigView 4", "Text=\"FLOOR_GROUP_2\"");
-            app.RunUntil("row deviceConfigView 1", "Text=\"FLOOR_2_SOUND_INDEX\"");
+            app.RunUntil("row deviceConfigView 4", "Text=\"Floor 2\"");
+            app.RunUntil("row deviceConfigView 1", "Text=\"Floor sound 2\"");
             app.RunUntil("row deviceConfigView 1", "Text=\"Floor announcements\"");
             app.RunUntil("row recyclerView 1", "Text=\"English\"");
             app.RunUntil("row recyclerView 0", "Text=\"Floor 2\"");
-            app.RunUntil("row recyclerView 2", "FLOOR_2_SOUND_INDEX saved");
+            app.RunUntil("row recyclerView 2", "Floor sound 2 saved");
 
             ConnectTo("160001", "FD1600");
             app.RunUntil("row deviceFeaturesView 1", "Text=\"Floors\"", 30);
-            app.RunUntil("row deviceConfigView 4", "Text=\"FLOOR_GROUP_2\"");
-            var screen = app.RunUntil("row deviceConfigView 1", "Text=\"FLOOR_2_SOUND_INDEX\"");
+            app.RunUntil("row deviceConfigView 4", "Text=\"Floor 2\"");
+            var screen = app.RunUntil("row deviceConfigView 1", "Text=\"Floor sound 2\"");
             Assert.Contains("Value=\"Floor 2\"", screen);
         }
 

@@ -122,6 +122,7 @@ namespace AlvoRia.Droid
             public const int saveEmail = 0x7f070010;
             public const int scanDefaultView = 0x7f07005d;
             public const int scanRecyclerView = 0x7f07005c;
+            public const int scanSwipeRefresh = 0x7f070095;
             public const int searchConfig = 0x7f07008f;
             public const int SearchDeleteIcon = 0x7f070020;
             public const int searchHeaderText = 0x7f07007b;

@@ -31,7 +31,8 @@ namespace AlvoRia.Host
             + "push notification <title>|<body> | push data <key>=<value>|<key>=<value> | "
             + "back | screen | wait <ms> | help | quit"
             + " | usb plug|unplug"
-            + " | launch";
+            + " | launch"
+            + " | pull <view-id>";
 
         private static readonly List<string> Events = new List<string>();
         private static int crashesSeen;
@@ -173,6 +174,10 @@ namespace AlvoRia.Host
                         break;
                     case "ime":
                         AndroidHost.PressImeAction(Arg(1));
+                        break;
+                    case "pull":
+                        // Pull to refresh.
+                        AndroidHost.Invoke(() => ((AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout)AndroidHost.FindView(Arg(1))).Pull());
                         break;
                     case "row":
                         AndroidHost.TapRow(Arg(1), int.Parse(Arg(2)));

@@ -1,5 +1,5 @@
 // Stand-in for the AndroidX bindings (Xamarin.AndroidX.AppCompat, CardView, ConstraintLayout,
-// CoordinatorLayout, Core, Fragment, RecyclerView), which can't run here: fragments follow their
+// CoordinatorLayout, Core, Fragment, RecyclerView, SwipeRefreshLayout), which can't run here: fragments follow their
 // activity's lifecycle through a plain FragmentManager, and a RecyclerView asks its adapter for
 // every row (count, view type, create, bind) whenever the adapter notifies, so the rows exist as
 // views for the host to read and tap.
@@ -224,6 +224,32 @@ namespace AndroidX.CoordinatorLayout.Widget
             }
 
             public int Gravity { get; set; }
+        }
+    }
+}
+
+namespace AndroidX.SwipeRefreshLayout.Widget
+{
+    /// <summary>Pull to refresh: the host's pull (Pull) shows the indicator and raises Refresh; the app
+    /// hides the indicator through Refreshing.</summary>
+    public class SwipeRefreshLayout : ViewGroup
+    {
+        public SwipeRefreshLayout(Context context) : base(context)
+        {
+        }
+
+        public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public event EventHandler Refresh;
+
+        public bool Refreshing { get; set; }
+
+        public void Pull()
+        {
+            Refreshing = true;
+            Refresh?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.ComponentModel;
 using Android.OS;
 using Android.Views;
 using AndroidX.AppCompat.App;
 using AndroidX.RecyclerView.Widget;
+using AndroidX.SwipeRefreshLayout.Widget;
 using AlvoRia.Droid.Adapters;
 using AlvoRia.Droid.Helpers;
 using AlvoRia.ViewModels;
@@ -11,11 +13,12 @@ namespace AlvoRia.Droid.Fragments
 {
     /// <summary>
     /// The scan tab: the units found nearby, grouped by product, or a placeholder while there are
-    /// none. The list is redrawn whenever the view model reports a change.
+    /// none. The list is redrawn whenever the view model reports a change; pulling it scans anew.
     /// </summary>
     public class ScanFragment : AndroidX.Fragment.App.Fragment, IDataContext
     {
         private ScanAdapter adapter;
+        private SwipeRefreshLayout swipeRefresh;
 
         public object DataContext { get; set; }
 
@@ -32,6 +35,8 @@ namespace AlvoRia.Droid.Fragments
             adapter = new ScanAdapter(ViewModel.DeviceInfoViewModels);
             recyclerView.SetAdapter(adapter);
             recyclerView.SetLayoutManager(new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false));
+            swipeRefresh = view.FindViewById<SwipeRefreshLayout>(Resource.Id.scanSwipeRefresh);
+            swipeRefresh.Refresh += async (s, e) => await ViewModel.RefreshScan();
             return view;
         }
 
@@ -41,6 +46,7 @@ namespace AlvoRia.Droid.Fragments
             ((AppCompatActivity)Activity).SupportActionBar.Title = ViewModel.Title;
             ViewModel.ItemsUpdated += ViewModel_ItemsUpdated;
             ViewModel.ItemUpdated += ViewModel_ItemsUpdated;
+            ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             adapter.NotifyDataSetChanged();
         }
 
@@ -49,6 +55,7 @@ namespace AlvoRia.Droid.Fragments
             base.OnPause();
             ViewModel.ItemsUpdated -= ViewModel_ItemsUpdated;
             ViewModel.ItemUpdated -= ViewModel_ItemsUpdated;
+            ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
         }
 
         /// <summary>
@@ -58,6 +65,14 @@ namespace AlvoRia.Droid.Fragments
         private void ViewModel_ItemsUpdated(object sender, EventArgs e)
         {
             Activity?.RunOnUiThread(() => adapter.NotifyDataSetChanged());
+        }
+
+        private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ScanViewModel.IsRefreshIndicationVisible))
+            {
+                Activity?.RunOnUiThread(() => swipeRefresh.Refreshing = ViewModel.IsRefreshIndicationVisible);
+            }
         }
     }
 }

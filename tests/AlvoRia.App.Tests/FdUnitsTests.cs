@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace AlvoRia.App.Tests
@@ -49,6 +50,22 @@ namespace AlvoRia.App.Tests
             app.RunUntil("row deviceConfigView 4", "Text=\"Floor 2\"");
             var screen = app.RunUntil("row deviceConfigView 1", "Text=\"Floor sound 2\"");
             Assert.Contains("Value=\"Floor 2\"", screen);
+        }
+
+        [Fact]
+        public void Fd1600FloorName_WithoutASoundFile_IsSavedAndNumbersTheFloorsAbove()
+        {
+            ConnectTo("160001", "FD1600");
+            app.RunUntil("row deviceFeaturesView 1", "Text=\"Floors\"", 30);
+            app.RunUntil("row deviceConfigView 4", "Text=\"Floor 1\"");
+            app.RunUntil("row deviceConfigView 0", "Text=\"Floor name 1\"");
+            app.RunUntil("row deviceConfigView 0", "== dialog \"Floor name 1\"");
+            app.RunUntil("dialogtype 17", "17");
+            var screen = app.RunUntil("dialog positive", "Floor name 1 saved");
+            Assert.Contains("Text=\"Floor name 1\"  BookmarkIcon=<ic_check_box_outline_blank>  Value=\"17\"", screen);
+
+            var fd1600 = DeviceSimulator.DeviceSimulator.Devices.First(device => device.Serial == "160001");
+            Assert.StartsWith("20", Encoding.Latin1.GetString(fd1600.Parameters[204]));
         }
 
         /// <summary>

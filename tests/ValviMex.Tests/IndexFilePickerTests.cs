@@ -28,6 +28,7 @@ namespace ValviMex.Tests
             Assert.Same(evacuate, clicked);
 
             Assert.Equal(0x1Bu, idxFile.GetFile("01", "02", 2).UIntValue);
+            Assert.Null(idxFile.GetFile("01", "02", 99));
             Assert.Equal("Chime", idxFile.FindFile(0xFF).Name);
             Assert.Null(idxFile.FindFile(0x42));
             Assert.Throws<System.Exception>(() => idxFile.GetFile("01", "09", 1));

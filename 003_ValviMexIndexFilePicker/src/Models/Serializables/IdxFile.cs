@@ -16,15 +16,16 @@ public class IdxFile
 
 	/// <summary>
 	/// Looks two folder levels deep only and takes the first match at each level, so duplicate
-	/// values or sequence numbers resolve to the earliest entry.
+	/// values or sequence numbers resolve to the earliest entry. A missing folder throws; a sub
+	/// folder with no file of that sequence number gives null.
 	/// </summary>
-	public File GetFile(string languageFolderVal, string subFolderVal, int seq)
+	public File? GetFile(string languageFolderVal, string subFolderVal, int seq)
 	{
 		var languageFolder = Items.Where(x => x is Folder).Select(x => x as Folder).FirstOrDefault(x => x!.Value == languageFolderVal) ?? throw new Exception($"Could not find language folder with value {languageFolderVal}");
 
 		var subFolder = languageFolder.Items.Where(x => x is Folder).Select(x => x as Folder).FirstOrDefault(x => x!.Value == subFolderVal) ?? throw new Exception($"Could not find sub folder with value {subFolderVal}");
 
-		return subFolder.Items.Where(x => x is File).Select(x => x as File).FirstOrDefault(x => x!.SequenceNumber == seq) ?? throw new Exception($"Could not find file with seq_nr {seq}");
+		return subFolder.Items.Where(x => x is File).Select(x => x as File).FirstOrDefault(x => x!.SequenceNumber == seq);
 	}
 
 	/// <summary>

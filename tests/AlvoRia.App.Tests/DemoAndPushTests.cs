@@ -11,8 +11,8 @@ namespace AlvoRia.App.Tests
             app.RunUntil("menu nav_select_demo_option", "Text=\"SL6\"");
             app.RunUntil("row demoRecyclerView 10", "== DeviceFeaturesActivity \"SL6\"");
             app.RunUntil("row deviceFeaturesView 1", "Text=\"Remote service\"");
-            var screen = app.RunUntil("row deviceConfigView 4", "Value=\"PRIORITY_PSTN\"");
-            Assert.Contains("Value=\"PRIORITY_PSTN\"", screen);
+            var screen = app.RunUntil("row deviceConfigView 4", "Value=\"PSTN first\"");
+            Assert.Contains("Value=\"PSTN first\"", screen);
             Assert.DoesNotContain("== dialog", screen);
 
             // Back on the scan tab, where the other tests connect to units.

@@ -109,6 +109,8 @@ namespace AlvoRia.ViewModels.DeviceConfiguration
         private readonly IUserDialogs userDialogs;
         private OptionsControl Options => (OptionsControl)ConfigurationItem;
 
+        public override string Value => localizer[Options.ListText];
+
         public SelectValueParamViewModel(ConfigurationHandler configurationHandler, ILocalizer localizer, OptionsControl options, IUserDialogs userDialogs)
             : base(configurationHandler, localizer, options)
         {

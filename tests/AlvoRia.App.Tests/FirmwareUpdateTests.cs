@@ -14,10 +14,9 @@ namespace AlvoRia.App.Tests
             var screen = app.RunUntil("dialog positive", "== dialog \"Update complete\"", 60);
             Assert.Contains("== dialog \"Update complete\"", screen);
 
-            // The update replaced the scan screen; the app is started again and scans anew.
-            app.RunUntil("dialog positive", "== DeviceFirmwareActivity");
-            app.RunUntil("back", "== no activity");
-            screen = app.RunUntil("launch", "SerialValue=\"240001\"", 30);
+            // Closing the dialog leads back to the scan list, which scans anew.
+            screen = app.RunUntil("dialog positive", "SubTitle=\"Firmware version 4.12\"  SerialValue=\"240001\"", 30);
+            Assert.Contains("== RootActivity", screen);
             Assert.Contains("SubTitle=\"Firmware version 4.12\"  SerialValue=\"240001\"", screen);
         }
 

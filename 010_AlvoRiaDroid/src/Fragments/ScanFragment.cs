@@ -13,7 +13,8 @@ namespace AlvoRia.Droid.Fragments
 {
     /// <summary>
     /// The scan tab: the units found nearby, grouped by product, or a placeholder while there are
-    /// none. The list is redrawn whenever the view model reports a change; pulling it scans anew.
+    /// none. The list is redrawn whenever the view model reports a change; pulling it, or coming back
+    /// after a firmware update, scans anew.
     /// </summary>
     public class ScanFragment : AndroidX.Fragment.App.Fragment, IDataContext
     {
@@ -48,6 +49,10 @@ namespace AlvoRia.Droid.Fragments
             ViewModel.ItemUpdated += ViewModel_ItemsUpdated;
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             adapter.NotifyDataSetChanged();
+            if (ViewModel.InstalledNewFirmware())
+            {
+                _ = ViewModel.RefreshScan();
+            }
         }
 
         public override void OnPause()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading;
@@ -17,6 +18,7 @@ using AlvoRia.Services.DeviceFirmware;
 using AlvoRia.Services.DeviceFirmware.Api;
 using AlvoRia.Services.DeviceFirmware.USBDevice;
 using AlvoRia.Services.IO;
+using AlvoRia.Services.Navigation;
 
 namespace AlvoRia.ViewModels.DeviceFirmware
 {
@@ -25,7 +27,7 @@ namespace AlvoRia.ViewModels.DeviceFirmware
     /// picks. With ForceDeviceDownloader the file is written into the device over BLE here (a unit
     /// running its application is told to restart in its bootloader first, and a unit that is not
     /// connected is connected); otherwise its path is published as a DeviceFirmwareMessage for the
-    /// USB update.
+    /// USB update. After a BLE update the user is taken back to the scan list, which scans anew.
     /// </summary>
     [ViewModelPresentation(PrimaryTextKey = "DEVICE_FIRMWARE", SubTextKey = "DEVICE_FIRMWARE_DESCRIPTION", Image = "ic_autorenew_blue")]
     public class DeviceFirmwareViewModel : ViewModel<DeviceFirmwareViewModel.Config>
@@ -69,6 +71,7 @@ namespace AlvoRia.ViewModels.DeviceFirmware
         private readonly IComIf comIf;
         private readonly IAdapter adapter;
         private readonly FirmwareConfig firmwareConfig;
+        private readonly INavigationManagerHelper navigationManagerHelper;
         private CancellationTokenSource cancellationTokenSource;
         private Config config;
 
@@ -84,7 +87,8 @@ namespace AlvoRia.ViewModels.DeviceFirmware
                                        ILogger logger,
                                        IComIf comIf,
                                        IAdapter adapter,
-                                       FirmwareConfig firmwareConfig)
+                                       FirmwareConfig firmwareConfig,
+                                       INavigationManagerHelper navigationManagerHelper)
         {
             this.deviceFirmwareApi = deviceFirmwareApi;
             this.deviceFirmwareService = deviceFirmwareService;
@@ -97,6 +101,7 @@ namespace AlvoRia.ViewModels.DeviceFirmware
             this.comIf = comIf;
             this.adapter = adapter;
             this.firmwareConfig = firmwareConfig;
+            this.navigationManagerHelper = navigationManagerHelper;
             cancellationTokenSource = new CancellationTokenSource();
         }
 
@@ -203,6 +208,8 @@ namespace AlvoRia.ViewModels.DeviceFirmware
 
                 await deviceFirmwareService.LoadBinaryBLE(filePath, token);
                 await userDialogs.AlertAsync(localizer["FIRMWARE_UPDATE_SUCCESS_MESSAGE"], localizer["FIRMWARE_UPDATE_SUCCESS_TITLE"], localizer["OK"]);
+                navigationManagerHelper.NavigationData = new Dictionary<string, object> { { "REFRESH_SCAN", true } };
+                messengerHub.PublishAsync(this, new PopViewModelMessage(typeof(RootViewModel)));
             }
             catch (OperationCanceledException) when (cancellationTokenSource.IsCancellationRequested)
             {

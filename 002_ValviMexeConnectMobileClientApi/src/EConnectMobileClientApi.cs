@@ -23,6 +23,7 @@ namespace ValviMex.eConnect.MobileClientApi
 		ReleaseTypes releaseType;
 		Version clientVersion;
 		ICloudConnectivity cloudConnectivity;
+		readonly SemaphoreSlim refreshLock = new SemaphoreSlim(1, 1);
 
 		public event EventHandler? invalidSSLEvent;
 
@@ -148,7 +149,18 @@ namespace ValviMex.eConnect.MobileClientApi
 		{
 			if (!IsValidToken)
 			{
-				await RefreshToken(token);
+				await refreshLock.WaitAsync(token);
+				try
+				{
+					if (!IsValidToken)
+					{
+						await RefreshToken(token);
+					}
+				}
+				finally
+				{
+					refreshLock.Release();
+				}
 			}
 			// Set after any refresh so the request carries the new token.
 			request.UserCredentials = userCredentials;

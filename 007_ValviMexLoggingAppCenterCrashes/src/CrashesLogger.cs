@@ -51,8 +51,8 @@ namespace ValviMex.Logging.AppCenter.Crashes
                     // attributes already hold that key.
                     attributes.Add("Message§§", msg);
                 }
-                // Factory info is merged after parsing, so a key present in both makes Add throw.
-                info?.Keys.ToList().ForEach(k => attributes.Add(k, info[k]));
+                // Factory info is merged after parsing, so a key present in both takes the factory value.
+                info?.Keys.ToList().ForEach(k => attributes[k] = info[k]);
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(exception, attributes);
             }
             else

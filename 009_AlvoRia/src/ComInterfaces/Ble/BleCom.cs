@@ -131,6 +131,10 @@ namespace AlvoRia.ComInterfaces.Ble
                 {
                     await rxCharacteristic.WriteAsync(new byte[1]).ConfigureAwait(false);
                 }
+                catch (Exception ex)
+                {
+                    Logger.LogError(ex, "Write back on rx characteristic failed");
+                }
                 finally
                 {
                     semaphoreSlim.Release();

@@ -873,14 +873,21 @@ namespace AlvoRia.Products.Configuration
             backgroundReadFromDeviceCancellectionTokenSource = new CancellationTokenSource();
             var token = backgroundReadFromDeviceCancellectionTokenSource.Token;
 
-            if (ComIf is PhonyComIf comIf)
+            try
             {
-                await ReadAllParametersFromDevice(null, token, comIf.SetDemoValue);
-                comIf.SetDemoValue = false;
+                if (ComIf is PhonyComIf comIf)
+                {
+                    await ReadAllParametersFromDevice(null, token, comIf.SetDemoValue);
+                    comIf.SetDemoValue = false;
+                }
+                else
+                {
+                    await ReadAllParametersFromDevice(null, token, false);
+                }
             }
-            else
+            catch (Exception e)
             {
-                await ReadAllParametersFromDevice(null, token, false);
+                logger.LogError(e);
             }
         }
 

@@ -237,8 +237,8 @@ namespace AlvoRia.Products.Configuration
         {
             var write = new List<byte>();
             write.AddRange(Utils.SplitInt2Bytes(ParameterId, 2));
-            // Convert.ToInt32 throws OverflowException for values above 2147483647.
-            write.AddRange(Utils.SplitInt2Bytes(Convert.ToInt32(Value), Length));
+            // The value is passed as a long so the full unsigned range of Length bytes is written.
+            write.AddRange(Utils.SplitInt2Bytes((long)Value, Length));
             return write.ToArray();
         }
 

@@ -26,7 +26,7 @@ namespace AlvoRia.Products.Configuration
         [XmlAttribute("Minfw")]
         public string MinfwStr
         {
-            get => _minfw.ToString();
+            get => _minfw?.ToString();
             // A string that Version.TryParse rejects leaves _minfw null.
             set => Version.TryParse(value, out this._minfw);
         }
@@ -38,7 +38,7 @@ namespace AlvoRia.Products.Configuration
         [XmlAttribute("Maxfw")]
         public string MaxfwStr
         {
-            get => _maxfw.ToString();
+            get => _maxfw?.ToString();
             // A string that Version.TryParse rejects leaves _maxfw null.
             set => Version.TryParse(value, out this._maxfw);
         }

@@ -208,8 +208,10 @@ namespace AlvoRia.Products.Configuration.Wizard
             _pbc = _pbc ?? configurationHandler.GetChild<ParameterBaseControl>(PId);
             // A removed parameter is not assigned as UiItem.
             if (!_pbc.Removed)
+            {
                 UiItem = _pbc;
-            ((ParameterBaseControl)UiItem).WizardName = name;
+                ((ParameterBaseControl)UiItem).WizardName = name;
+            }
         }
 
         /// <summary>

@@ -211,11 +211,11 @@ namespace AlvoRia.Products
             protected override CheckCanUnitsAvailableResponse Parse(SlProtocolMessage message)
             {
                 CheckCanUnitsAvailableResponse response = new CheckCanUnitsAvailableResponse();
-                int counter = 128;
+                int counter = 0;
                 for(int i = 1; i < 17; i++)
                 {
-                    for(byte j = 7; j > 0; j--)
-                        response.UnitsAvailable[counter] = System.Convert.ToBoolean((message.Data[i] >> j) & 1);
+                    for(int j = 7; j >= 0; j--)
+                        response.UnitsAvailable[counter++] = System.Convert.ToBoolean((message.Data[i] >> j) & 1);
                 }
                 return response;
 

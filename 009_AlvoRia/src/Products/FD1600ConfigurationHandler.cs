@@ -94,7 +94,7 @@ namespace AlvoRia.Products
 
         private Dictionary<MainMode, MainModeRules> MainModeRulesDict = new Dictionary<MainMode, MainModeRules>
         {
-            { MainMode.Normal,          new MainModeRules { MinFloor=1, MaxFloor=1, DisabledTrunkGroups=new List<string>{ "ALL_UNITS_GROUP", "ENCODER_GROUP", "FLOORS_GROUP" }}},
+            { MainMode.Normal,          new MainModeRules { MinFloor=1, MaxFloor=1, DefaultNumberOfFloors=1, DisabledTrunkGroups=new List<string>{ "ALL_UNITS_GROUP", "ENCODER_GROUP", "FLOORS_GROUP" }}},
             { MainMode.Decimal_1_8,     new MainModeRules { MinFloor=1, MaxFloor=8, DefaultNumberOfFloors=8, DisabledTrunkGroups=new List<string>{ "ENCODER_GROUP" }, SetInputMapEnabled = InputMapEnabledAction_Decimal_1_8, SetInputMapValue = InputMapSetValueAction_Decimal_1_8 }},
             { MainMode.Decimal_9_16,    new MainModeRules { MinFloor=9, MaxFloor=16, DefaultNumberOfFloors=16, DisabledTrunkGroups=new List<string>{ "ENCODER_GROUP"}, SetInputMapEnabled = InputMapEnabledAction_Decimal_9_16, SetInputMapValue = InputMapSetValueAction_Decimal_9_16 }},
             { MainMode.Binary,          new MainModeRules { DisabledTrunkGroups=new List<string>{ "ENCODER_GROUP" }, SetInputMapEnabled = InputMapEnabledAction_Binary, SetInputMapValue = InputMapSetValueAction_Binary, IsBin0Enabled=true }},

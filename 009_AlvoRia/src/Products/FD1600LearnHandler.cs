@@ -27,7 +27,14 @@ namespace AlvoRia.Products
         /// </summary>
         async private void HandleLearnModeCommandAnswer(Products.FD1600Commands.LearnModes mode)
         {
-            await comIf.Send(Products.FD1600Commands.LearnAck(Products.FD1600Commands.LearnAnswerOptions.Ack), CancellationToken.None);
+            try
+            {
+                await comIf.Send(Products.FD1600Commands.LearnAck(Products.FD1600Commands.LearnAnswerOptions.Ack), CancellationToken.None);
+            }
+            catch (Exception)
+            {
+                // The learn mode outcome is still reported below even if the acknowledgement could not be sent.
+            }
 
             switch (mode)
             {

@@ -140,7 +140,18 @@ namespace AlvoRia.Services.AlarmSimulator
             dtmfTokenSource = new CancellationTokenSource();
             // Auto is offered only after enter mode is acknowledged. If this throws,
             // CallingInterfaces is left unchanged.
-            await comIf.SendReceive(enterModeCommand, dtmfTokenSource.Token);
+            try
+            {
+                await comIf.SendReceive(enterModeCommand, dtmfTokenSource.Token);
+            }
+            catch
+            {
+                if (config.DtmfMonitorMode == Models.AlarmSimulator.DtmfMonitorMode.Listener)
+                    comIf.MessageReceived -= ComIf_MessageReceived;
+                messengerHub.Unsubscribe<BleDisconnectedMessage>(bleDisconnectedSubscriptionToken);
+                isRunning = false;
+                throw;
+            }
 
             CallingInterfaces.Add(CallingInterface.Auto);
 
@@ -190,9 +201,12 @@ namespace AlvoRia.Services.AlarmSimulator
 
             // These commands go out before dtmfTokenSource is cancelled below. Cancelling first
             // would abort them.
-            await AbortAlarmAsync(dtmfTokenSource.Token);
-            await ClearActiveAlarmAsync(dtmfTokenSource.Token);
-            await ExitModeAsync(dtmfTokenSource.Token);
+            if (!dtmfTokenSource.IsCancellationRequested)
+            {
+                await AbortAlarmAsync(dtmfTokenSource.Token);
+                await ClearActiveAlarmAsync(dtmfTokenSource.Token);
+                await ExitModeAsync(dtmfTokenSource.Token);
+            }
 
             if (config.DtmfMonitorMode == DtmfMonitorMode.Listener)
             {
@@ -253,11 +267,18 @@ namespace AlvoRia.Services.AlarmSimulator
                 while (!dtmfTokenSource.IsCancellationRequested)
                 {
                     // Each request gets its own 1-second timeout, separate from the loop token.
-                    // The catch blocks sit outside the loop, so a timeout or error here ends
-                    // polling.
+                    // A request timeout is skipped and polling continues. The catch blocks sit
+                    // outside the loop, so any other error here ends polling.
                     var cts = new CancellationTokenSource(TimeSpan.FromSeconds(1));
 
-                    await RequestDtmfData(cts.Token);
+                    try
+                    {
+                        await RequestDtmfData(cts.Token);
+                    }
+                    catch (OperationCanceledException) when (!dtmfTokenSource.IsCancellationRequested)
+                    {
+                        // SKIP
+                    }
 
                     if (device.DeviceInfo.ProductInfo.Id == SL6.ID)
                     {

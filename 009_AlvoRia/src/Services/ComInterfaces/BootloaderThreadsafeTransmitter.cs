@@ -64,23 +64,23 @@ namespace AlvoRia.Services.ComInterfaces
                     switch (taskCompletionSource.Task.Status)
                     {
                         case TaskStatus.Created:
-                            taskCompletionSource.SetCanceled();
+                            taskCompletionSource.TrySetCanceled();
                             break;
                         case TaskStatus.Faulted:
                             break;
                         case TaskStatus.RanToCompletion:
                             break;
                         case TaskStatus.Running:
-                            taskCompletionSource.SetCanceled();
+                            taskCompletionSource.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingForActivation:
-                            taskCompletionSource.SetCanceled();
+                            taskCompletionSource.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingForChildrenToComplete:
-                            taskCompletionSource.SetCanceled();
+                            taskCompletionSource.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingToRun:
-                            taskCompletionSource.SetCanceled();
+                            taskCompletionSource.TrySetCanceled();
                             break;
                         default:
                             break;
@@ -128,12 +128,13 @@ namespace AlvoRia.Services.ComInterfaces
             Logger.LogDebug($"Received {message.Data[0]}, expected {sendReceiveCommand}");
             // Replies are matched on the first frame byte only. Anything that does not match goes
             // to MessageReceived.
-            if (sendReceiveCommand != null && message.Data[0] == sendReceiveCommand.RequestMessage.Data[0])
+            var pendingCommand = sendReceiveCommand;
+            if (pendingCommand != null && message.Data[0] == pendingCommand.RequestMessage.Data[0])
             {
                 Logger.LogDebug("Setting taskCompletionSource result");
                 // indicate that the received message was the requested one
                 sendReceiveCommand = null;
-                taskCompletionSource.SetResult(message);
+                taskCompletionSource.TrySetResult(message);
             }
             else
             {

@@ -223,23 +223,23 @@ namespace AlvoRia.Services.ComInterfaces
                     switch (dsm.Task.Status)
                     {
                         case TaskStatus.Created:
-                            dsm.SetCanceled();
+                            dsm.TrySetCanceled();
                             break;
                         case TaskStatus.Faulted:
                             break;
                         case TaskStatus.RanToCompletion:
                             break;
                         case TaskStatus.Running:
-                            dsm.SetCanceled();
+                            dsm.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingForActivation:
-                            dsm.SetCanceled();
+                            dsm.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingForChildrenToComplete:
-                            dsm.SetCanceled();
+                            dsm.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingToRun:
-                            dsm.SetCanceled();
+                            dsm.TrySetCanceled();
                             break;
                         default:
                             break;
@@ -299,13 +299,14 @@ namespace AlvoRia.Services.ComInterfaces
 		{
 			Logger.LogDebug($"Received {message.Data[0]}, expected {dsn}");
 			// dsn is cleared before SetResult, so a second reply with the same first byte goes to
-			// MessageReceived. Otherwise it would complete dsm twice, which throws.
-			if (dsn != null && message.Data[0] == dsn.Value)
+			// MessageReceived. Otherwise it would be matched against dsm a second time.
+			var expected = dsn;
+			if (expected != null && message.Data[0] == expected.Value)
 			{
 				Logger.LogDebug("Setting taskCompletionSource result");
 				// indicate that the received message was the requested one
 				dsn = null;
-				dsm.SetResult(message);
+				dsm.TrySetResult(message);
 			}
 			else
 			{

@@ -60,15 +60,20 @@ namespace AlvoRia.Services.DeviceConfigV2
 
 			await configurationHandler.StopBackgroundParameterReadFromDevice();
 
-			await configurationHandler.WriteParameterCollectionToDevice(
-				dataItems,
-				cancellationToken,
-				onProgress,
-				false);
+			try
+			{
+				await configurationHandler.WriteParameterCollectionToDevice(
+					dataItems,
+					cancellationToken,
+					onProgress,
+					false);
 
-			device.DeviceInfo.PendingConfigurationCache = null;
-
-			configurationHandler.StartBackgroundParameterReadFromDevice();
+				device.DeviceInfo.PendingConfigurationCache = null;
+			}
+			finally
+			{
+				configurationHandler.StartBackgroundParameterReadFromDevice();
+			}
 		}
 
 		public async Task SaveFile(string name, bool mayOverWrite, CancellationToken cancellationToken, Action<int> onProgress)

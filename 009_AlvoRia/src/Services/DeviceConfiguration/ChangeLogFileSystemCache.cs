@@ -40,6 +40,10 @@ namespace AlvoRia.Services.DeviceConfiguration
         private Synchronized synchronized;
         private readonly string PendingSaveLogsPath;
         private CancellationTokenSource cancellationTokenSource;
+        private readonly object queueLock = new object();
+        private string peekedFilePath;
+        private string peekedContents;
+        private int uploadRunning;
 
         public SyncErrorTypes SyncErrorType { get; private set; }
 
@@ -102,7 +106,10 @@ namespace AlvoRia.Services.DeviceConfiguration
 
             string filePath = Path.Combine(PendingSaveLogsPath, fileName);
             string content = JsonConvert.SerializeObject(request);
-            File.WriteAllText(filePath, content);
+            lock (queueLock)
+            {
+                File.WriteAllText(filePath, content);
+            }
         }
 
         private Type GetRequestType(string filePath)
@@ -123,6 +130,8 @@ namespace AlvoRia.Services.DeviceConfiguration
             // Throws if the folder is empty, so callers must check Count first.
             string firstFilePath = GetFirstFilePath();
             string contents = File.ReadAllText(firstFilePath);
+            peekedFilePath = firstFilePath;
+            peekedContents = contents;
 
             var requestType = GetRequestType(firstFilePath);
 
@@ -137,10 +146,19 @@ namespace AlvoRia.Services.DeviceConfiguration
 
         private IDeviceRequest Pop()
         {
+            string filePath = peekedFilePath;
+            string contents = peekedContents;
             IDeviceRequest request = Peek();
             // Deletes the entry even when Peek returned null, so unreadable entries are dropped
-            // rather than blocking the queue.
-            File.Delete(GetFirstFilePath());
+            // rather than blocking the queue. Only the entry read by the last Peek is deleted,
+            // and only if no Push has changed it since.
+            lock (queueLock)
+            {
+                if (File.Exists(filePath) && File.ReadAllText(filePath) == contents)
+                {
+                    File.Delete(filePath);
+                }
+            }
             return request;
         }
 
@@ -219,7 +237,7 @@ namespace AlvoRia.Services.DeviceConfiguration
                     SyncErrorType = SyncErrorTypes.NoInternet;
                     return;
                 }
-                if (Synchronized == Synchronized.Active)
+                if (Synchronized == Synchronized.Active || Interlocked.CompareExchange(ref uploadRunning, 1, 0) != 0)
                 {
                     return;
                 }
@@ -261,16 +279,16 @@ namespace AlvoRia.Services.DeviceConfiguration
                                     switch (request)
                                     {
                                         case SetDeviceConfigurationRequest setDeviceConfigurationRequest:
-                                            await eConnectApi.SetDeviceConfiguration(setDeviceConfigurationRequest, cancellationToken);
+                                            await eConnectApi.SetDeviceConfiguration(setDeviceConfigurationRequest, linkedCancellationTokenSource.Token);
                                             break;
                                         case ClearDeviceConfigurationChangedRequest clearDeviceConfigurationChangedRequest:
-                                            await eConnectApi.ClearDeviceConfigurationChanged(clearDeviceConfigurationChangedRequest, cancellationToken);
+                                            await eConnectApi.ClearDeviceConfigurationChanged(clearDeviceConfigurationChangedRequest, linkedCancellationTokenSource.Token);
                                             break;
                                         case SetDeviceCoordinatesRequest setDeviceCoordinatesRequest:
-                                            await eConnectApi.SetDeviceCoordinates(setDeviceCoordinatesRequest, cancellationToken);
+                                            await eConnectApi.SetDeviceCoordinates(setDeviceCoordinatesRequest, linkedCancellationTokenSource.Token);
                                             break;
                                         case PatchDeviceInformationRequest patchDeviceInformationRequest:
-                                            await eConnectApi.PatchDeviceInformation(patchDeviceInformationRequest, cancellationToken);
+                                            await eConnectApi.PatchDeviceInformation(patchDeviceInformationRequest, linkedCancellationTokenSource.Token);
                                             break;
                                     }
 
@@ -295,6 +313,10 @@ namespace AlvoRia.Services.DeviceConfiguration
                     {
                         throw ex;
                     }
+                }
+                finally
+                {
+                    Interlocked.Exchange(ref uploadRunning, 0);
                 }
             }
             else

@@ -83,8 +83,8 @@ namespace AlvoRia.Services.DeviceConnection
             // Cancelling the token starts a disconnect.
             token.Register(async () => await Disconnect());
             // Retries until the BLE steps finish without an exception. After each failure it
-            // disconnects and waits 3 s before the next attempt, so the method always returns
-            // true.
+            // disconnects and waits 3 s before the next attempt, so the method returns true
+            // unless the token is cancelled, which throws.
             while (true)
             {
                 try
@@ -97,6 +97,8 @@ namespace AlvoRia.Services.DeviceConnection
                 }
                 catch (System.Exception e)
                 {
+                    if (token.IsCancellationRequested)
+                        throw;
                     ErrorFeedback(this, "ERROR: " + e.Message);
                     await Disconnect();
                 }
@@ -104,7 +106,7 @@ namespace AlvoRia.Services.DeviceConnection
                 {
                     bleConnectedEventHandler.TextFeedback -= ConnectedEventHandler_TextFeedback;
                 }
-                await Task.Delay(3000);
+                await Task.Delay(3000, token);
             }
             return true;
         }
@@ -117,22 +119,21 @@ namespace AlvoRia.Services.DeviceConnection
         {
             if (device.DeviceInfo.IsDemoDevice)
                 return;
-            // Both the hardware and the firmware version must differ from the cloud record. With
-            // no cloud record the comparisons are against null, so any known versions count as
-            // different.
-            if (device.DeviceInfo?.HardwareVersion != device.DeviceInfo.EConnectDeviceInformation?.Hw)
+            // Either the hardware or the firmware version, as far as it is sent below, must differ
+            // from the cloud record. With no cloud record the comparisons are against null, so any
+            // known versions count as different.
+            if (device.DeviceInfo?.HardwareVersion?.Major != device.DeviceInfo.EConnectDeviceInformation?.Hw.Major
+                || device.DeviceInfo?.FirmwareVersion?.Major != device.DeviceInfo.EConnectDeviceInformation?.Fw.Major
+                || device.DeviceInfo?.FirmwareVersion?.Minor != device.DeviceInfo.EConnectDeviceInformation?.Fw.Minor)
             {
-                if (device.DeviceInfo?.FirmwareVersion != device.DeviceInfo.EConnectDeviceInformation?.Fw)
-                {
-                    var request = new PatchDeviceInformationRequest(device.DeviceInfo.ProductInfo.Id,
-                        device.DeviceInfo.Serial, device.DeviceInfo.IMEINumber);
-                    // Firmware 2.5 gives major 2 and minor 5. Only the hardware major is sent.
-                    request.Unit.SoftwareVersionMajor = device.DeviceInfo.FirmwareVersion.Major;
-                    request.Unit.SoftwareVersionMinor = device.DeviceInfo.FirmwareVersion.Minor;
-                    request.Unit.HardwareVersion = device.DeviceInfo.HardwareVersion.Major;
-                    changeLogFileSystemCache.Push(request);
-                    changeLogFileSystemCache.Commit();
-                }
+                var request = new PatchDeviceInformationRequest(device.DeviceInfo.ProductInfo.Id,
+                    device.DeviceInfo.Serial, device.DeviceInfo.IMEINumber);
+                // Firmware 2.5 gives major 2 and minor 5. Only the hardware major is sent.
+                request.Unit.SoftwareVersionMajor = device.DeviceInfo.FirmwareVersion.Major;
+                request.Unit.SoftwareVersionMinor = device.DeviceInfo.FirmwareVersion.Minor;
+                request.Unit.HardwareVersion = device.DeviceInfo.HardwareVersion.Major;
+                changeLogFileSystemCache.Push(request);
+                changeLogFileSystemCache.Commit();
             }
         }
         public async Task InitializeDeviceAsync(CancellationToken token)

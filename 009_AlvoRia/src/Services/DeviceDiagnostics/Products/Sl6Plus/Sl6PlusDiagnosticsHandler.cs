@@ -1644,6 +1644,7 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.Sl6Plus
         {
             voiceStationUpdateTaskCts?.Cancel();
             voiceStationUpdateTaskCts?.Dispose();
+            voiceStationUpdateTaskCts = null;
             StopBusTest();
             voiceStationBusTestCts.Dispose();
             voiceStationBusTestCts = new CancellationTokenSource();
@@ -1711,6 +1712,10 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.Sl6Plus
         private Task StopBusTestAndStartPolling(CancellationToken token)
         {
             StopBusTest();
+            if (!isShowingVoiceStation)
+            {
+                return Task.FromResult(true);
+            }
             voiceStationUpdateTaskCts = new CancellationTokenSource();
             var voiceStationToken = voiceStationUpdateTaskCts.Token;
             StartVoiceStationStatusPoll(voiceStationToken);

@@ -905,6 +905,7 @@ namespace AlvoRia.Services.DeviceFirmware.USBDevice
                 }
                 catch
                 {
+                    isUpdatingUSB = false;
                     isUpdateCompleteUSB = false;
                     firmwareProgressDialog?.Dispose();
                 }

@@ -94,7 +94,7 @@ namespace AlvoRia.Services.DeviceSoundFiles
                 // bytes go out unchanged.
                 if (Convert.ToInt16(soundFile[32]) == 2 && Convert.ToInt16(soundFile[34]) == 16)
                 {
-                    soundFile = Get8BitWaveFileFrom16Bit(soundFile.Skip(soundFileConfig.FileHeaderSize).ToArray());
+                    soundFile = Get8BitWaveFileFrom16Bit(soundFile);
                 }
             }
             catch (Exception)

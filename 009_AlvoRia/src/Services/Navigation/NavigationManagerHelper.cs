@@ -125,7 +125,7 @@ namespace AlvoRia.Services.Navigation
 
         private void TryDisposeViewContextAtReplace(INavigationViewContext sourceNavigationViewContext)
         {
-            // The head message is removed only when a handler was started for it. A failed handler
+            // The head message is removed only when a handler was scheduled for it. A failed handler
             // clears the flag, so that message stays queued and is retried.
             if (isTransactionActive)
             {
@@ -206,12 +206,15 @@ namespace AlvoRia.Services.Navigation
                 return;
             if (messageQueue.Count == 0)
                 return;
+            if (isTransactionActive)
+                return;
 
             // Peek, not Dequeue: the message stays queued until the resulting context change
             // completes it in TryDisposeViewContextAtReplace.
             var meta = messageQueue.Peek();
             // Captured now because navigationViewContext can change after the lock is released.
             var viewContextBuf = navigationViewContext;
+            isTransactionActive = true;
             // The handler runs later on the UI thread, after Mutex has released the lock. If it
             // ran inline, a handler that synchronously triggers NavigationViewContextChanged would
             // block on the non-reentrant semaphore.
@@ -232,7 +235,6 @@ namespace AlvoRia.Services.Navigation
                         var navReqHandler = viewContextBuf.GetNavigationRequestHandler(message);
                         try
                         {
-                            isTransactionActive = true;
                             navReqHandler.Execute();
                         }
                         catch (Exception ex)

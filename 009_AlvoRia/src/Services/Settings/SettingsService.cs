@@ -105,8 +105,6 @@ namespace AlvoRia.Services.Settings
                 catch (Exception e)
                 {
                     logger.LogError(e, $"Failed to serialize/write settings file");
-
-                    throw new Exception("Failed to serialize!", e);
                 }
             });
         }

@@ -189,7 +189,7 @@ namespace AlvoRia.Services
                     await Task.Delay(StatePollRateMs, cancellationToken);
                 }
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             { }
         }
 

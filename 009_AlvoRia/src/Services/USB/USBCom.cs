@@ -105,6 +105,7 @@ namespace AlvoRia.Services.USB
                     {
                         cts.Cancel();
                         cts.Dispose();
+                        throw new System.IO.IOException("USB write failed.");
                     }
                 }
                 catch (Exception caughtE)

@@ -166,6 +166,7 @@ namespace AlvoRia.ViewModels
         private void ReloadItems()
         {
             ReloadItems(Items, localConfigStorageService.Files, (string filePath) => new ConfigStorageItemViewModel(filePath, cultureProvider, localConfigStorageService, localizer, userDialogs, logger, messengerHub));
+            RaisePropertyChanged(nameof(IsPlaceholderHidden));
         }
 
         /// <summary>

@@ -344,11 +344,13 @@ namespace AlvoRia.ViewModels
 			}
 			catch (OperationCanceledException)
 			{
+				IsLoading = false;
 			}
 			catch (Exception e)
 			{
 				logger.LogError(e);
 
+				IsLoading = false;
 				IsError = true;
 				PendingLogin = false;
 				Text1 = localizer["FAILED_TO_LOGIN"];

@@ -91,13 +91,13 @@ namespace AlvoRia.ViewModels
             searchFolderPath = fileSystemService.GetDeviceConfigSearchFolderPath(product.DeviceInfo.ProductInfo.Name);
             // One history file per product name, in that product's folder.
             searchFilePath = $"{searchFolderPath}/{product.DeviceInfo.ProductInfo.Name}.json";
-            // Loading runs off the calling thread. OnItemsUpdated is raised after both steps have
-            // finished.
-            await Task.Run(async () =>
+            // The item scan runs off the calling thread; stored history is loaded on it.
+            // OnItemsUpdated is raised after both steps have finished.
+            await Task.Run(() =>
             {
                 PopulateItems();
-                await PopulateStoredSearchReferences();
             });
+            await PopulateStoredSearchReferences();
             OnItemsUpdated?.Invoke(this, EventArgs.Empty);
         }
 

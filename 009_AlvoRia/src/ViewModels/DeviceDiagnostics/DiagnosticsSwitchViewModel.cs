@@ -91,6 +91,12 @@ namespace AlvoRia.ViewModels.DeviceDiagnostics
             catch (OperationCanceledException)
             {
             }
+            catch (Exception)
+            {
+                // The write did not reach the device, so the view shows the device state again.
+                this.value = outputItem.Value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Value)));
+            }
         }
 
         #endregion Methods

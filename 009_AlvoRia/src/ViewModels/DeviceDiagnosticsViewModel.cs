@@ -64,13 +64,16 @@ namespace AlvoRia.ViewModels
 
 			try
 			{
-				// Only cancellation is swallowed. Any other exception escapes this async void
-				// method.
+				// Failures other than cancellation are logged, not rethrown.
 				await deviceDiagnostics.StartAsync(CancellationToken.None);
 			}
 			catch (TaskCanceledException)
 			{
 				return;
+			}
+			catch (Exception e)
+			{
+				logger.LogError(e);
 			}
 		}
 
@@ -126,9 +129,9 @@ namespace AlvoRia.ViewModels
 			var logItems = deviceDiagnostics.Items
 				.Select(modelItem => CreateDiagnosticsItemViewModel(modelItem)).ToList();
 
-			// If the result contains no log items, make sure any properties changed
-			// event handler associated with the current items get destroyed.
-			if (logItems.Count == 0)
+			// Make sure any properties changed event handler associated with the
+			// current items get destroyed.
+			if (Items.Count > 0)
 			{
 				Items.ForEach(item =>
 				{

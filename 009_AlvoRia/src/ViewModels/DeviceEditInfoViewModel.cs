@@ -203,8 +203,8 @@ namespace AlvoRia.ViewModels
                         request.Unit.SoftwareVersionMinor = deviceInfo.FirmwareVersion.Minor;
                         request.Unit.HardwareVersion = deviceInfo.HardwareVersion.Major;
                         // The unit info is pushed, then the coordinates, then both are committed
-                        // together. If the location lookup throws, Commit is never reached and the
-                        // catch shows the failure.
+                        // together. If location access is denied or disabled, only the coordinates
+                        // are left out and the unit info is still committed.
                         changeLogFileSystemCache.Push(request);
                         await SetDeviceCoordinatesOnCloud(deviceInfo);
                         changeLogFileSystemCache.Commit();
@@ -242,7 +242,16 @@ namespace AlvoRia.ViewModels
             {
                 var cancellationToken = cts.Token;
 
-                var locationResponse = await geoLocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Default, TimeSpan.FromSeconds(2)));
+                Xamarin.Essentials.Location locationResponse;
+                try
+                {
+                    locationResponse = await geoLocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.Default, TimeSpan.FromSeconds(2)));
+                }
+                catch (Exception ex) when (ex is PermissionException || ex is FeatureNotEnabledException)
+                {
+                    logger.LogError(ex);
+                    return;
+                }
 
                 if (locationResponse is null)
                     return;

@@ -204,6 +204,7 @@ namespace AlvoRia.ViewModels.DeviceFirmware
             app.EnterProductScope(new DeviceInfo(product.DeviceInfo.ProductInfo, product.DeviceInfo.BlModel, product.DeviceInfo.BLType), typeof(USBCom));
 
             // The token is kept so the subscription can be dropped after the first picked file.
+            deviceFirmwareMessageToken?.Dispose();
             deviceFirmwareMessageToken = messengerHub.Subscribe<DeviceFirmwareMessage>((sender, message) =>
             {
                 OnFirmwareUpdatePicked(message.FilePath);
@@ -220,6 +221,7 @@ namespace AlvoRia.ViewModels.DeviceFirmware
         {
             app.EnterProductScope(new DeviceInfo(product.DeviceInfo.ProductInfo, product.DeviceInfo.BlModel, product.DeviceInfo.BLType), typeof(USBCom));
 
+            deviceSoundFileMessageToken?.Dispose();
             deviceSoundFileMessageToken = messengerHub.Subscribe<DeviceSoundFileMessage>((sender, message) =>
             {
                 OnSoundFilePicked(message);
@@ -304,7 +306,7 @@ namespace AlvoRia.ViewModels.DeviceFirmware
         #region Dispose
 
         /// <summary>
-        /// Only the device service handlers are detached here.
+        /// The device service handlers are detached and the message subscriptions are released here.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -314,6 +316,9 @@ namespace AlvoRia.ViewModels.DeviceFirmware
             soundDevice.DeviceSoundFileProgress -= SoundDevice_DeviceSoundFileProgress;
             soundDevice.DeviceSoundFileComplete -= SoundDevice_DeviceSoundFileComplete;
             soundDevice.DeviceSoundFileFailed -= SoundDevice_DeviceSoundFileFailed;
+
+            deviceFirmwareMessageToken?.Dispose();
+            deviceSoundFileMessageToken?.Dispose();
         }
 
         #endregion Dispose

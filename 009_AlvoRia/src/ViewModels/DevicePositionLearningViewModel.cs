@@ -55,6 +55,7 @@ namespace AlvoRia.ViewModels
         ILoginModeService loginModeHandler;
 
         private CancellationTokenSource cancellationTokenSource;
+        private bool learnModeRefused;
         #endregion
 
         #region Properties
@@ -108,12 +109,14 @@ namespace AlvoRia.ViewModels
         }
 
         /// <summary>
-        /// Learn mode is entered first, which may prompt for a password or pop the screen. Then the
-        /// service starts, and Reset waits until a trip can begin.
+        /// Learn mode is entered first, which may prompt for a password or pop the screen. If it was
+        /// entered, the service starts, and Reset waits until a trip can begin.
         /// </summary>
         private async void StartService()
         {
             await EnterPasswordProtectedMode();
+            if (learnModeRefused)
+                return;
 
             SetPendingStableTemperatureState();
             try
@@ -133,12 +136,14 @@ namespace AlvoRia.ViewModels
         /// </summary>
         protected async Task EnterPasswordProtectedMode()
         {
+            learnModeRefused = false;
             var result = await learnModeHandler.EnterLearnMode();
             if (result == LoginResult.PasswordRequired)
             {
                 var loginResult = await this.EnterPasswordProtectedMode(loginModeHandler, localizer, userDialogs);
                 if (!loginResult.Success)
                 {
+                    learnModeRefused = true;
                     messengerHub.PublishAsync(this, new PopViewModelMessage());
                     return;
                 }
@@ -147,6 +152,7 @@ namespace AlvoRia.ViewModels
 
             if (result != LoginResult.Ok)
             {
+                learnModeRefused = true;
                 messengerHub.PublishAsync(this, new PopViewModelMessage());
             }
         }

@@ -84,6 +84,7 @@ namespace AlvoRia.ViewModels
 
         protected override void OnResume()
         {
+            configurationHandler.ConfigurationItemChanged -= ConfigurationHandler_ConfigurationItemChanged;
             configurationHandler.ConfigurationItemChanged += ConfigurationHandler_ConfigurationItemChanged;
         }
 

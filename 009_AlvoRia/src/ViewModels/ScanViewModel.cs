@@ -315,7 +315,6 @@ namespace AlvoRia.ViewModels
 			{
 				// The download is not awaited. The firmware button is only offered for SL6 devices
 				// whose advertisement reports BLE bootloader support.
-				_ = Task.Run(() =>
 				{
 					_ = DownloadDeviceInfo(deviceContainer.DeviceInfo, syncCancellationToken);
 
@@ -333,7 +332,7 @@ namespace AlvoRia.ViewModels
 						vmItem.ShowFirmwareBtn = false;
 						vmItem.IsInBootloader = false;
 					}
-				});
+				}
 			}
 
 			// The whole list is rebuilt after every addition, so the Added index raised above is
@@ -794,7 +793,10 @@ namespace AlvoRia.ViewModels
 				return false;
 			});
 
-			ItemUpdated?.Invoke(this, new PositionUpdatedEventArgs(index, PositionUpdatedEventArgs.ItemChange.Updated));
+			if (index != -1)
+			{
+				ItemUpdated?.Invoke(this, new PositionUpdatedEventArgs(index, PositionUpdatedEventArgs.ItemChange.Updated));
+			}
 		}
 
 		private void SetDeviceInfoSyncronized(DeviceInfo di, Synchronized synchronized, string errorMessage = "")

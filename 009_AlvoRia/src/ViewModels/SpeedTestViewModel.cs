@@ -143,7 +143,7 @@ namespace AlvoRia.ViewModels
 				var startingTime = DateTime.Now;
 
 				if (comIf.IsPhony)
-					return;
+					cts.Cancel();
 
 				while(!cts.IsCancellationRequested)
                 {
@@ -184,11 +184,11 @@ namespace AlvoRia.ViewModels
 		protected override void Dispose(bool disposing)
 		{
 			base.Dispose(disposing);
-			// Stops a running loop before the semaphore it releases is disposed.
+			// Stops a running loop; the semaphore is disposed only when no loop will still release it.
 			if (IsRunning)
 				cts.Cancel();
-
-			semaphoneSlim.Dispose();
+			else
+				semaphoneSlim.Dispose();
 		}
 	}
 }

@@ -55,7 +55,14 @@ public class AudioPlayer : Java.Lang.Object, IAudioPlayer
             // Detached first so completion cannot fire for the stopped clip; PlayAudio reattaches
             // it once per start.
             mediaPlayer.Completion -= MediaPlayer_Completion;
-            mediaPlayer?.Stop();
+            try
+            {
+                mediaPlayer?.Stop();
+            }
+            catch (Java.Lang.IllegalStateException)
+            {
+                // Stop is not valid before the player is prepared; Reset below still returns it to idle.
+            }
             // Reset returns the player to idle, which SetDataSource in PlayAudio requires.
             mediaPlayer?.Reset();
             timer?.Stop();

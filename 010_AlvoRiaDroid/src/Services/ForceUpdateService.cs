@@ -103,6 +103,9 @@ namespace AlvoRia.Droid.Services
                         this.result = AppUpdateResults.UpdateAvailable;
                         return;
                     }
+
+                    this.result = AppUpdateResults.UpdateNotAvailable;
+                    return;
                 }
 
                 if (status.Equals(UpdateAvailability.UpdateNotAvailable) || status.Equals(UpdateAvailability.Unknown))

@@ -220,6 +220,10 @@ namespace AlvoRia.Droid.Services
                         endpointRead = null;
                         endpointWrite = null;
                     }
+                    else
+                    {
+                        break;
+                    }
 
                 }
             }
@@ -279,6 +283,7 @@ namespace AlvoRia.Droid.Services
                     devConnection.ReleaseInterface(devInterface);
                 }
                 devConnection.Close();
+                devConnection = null;
             }
         }
 
@@ -406,8 +411,9 @@ namespace AlvoRia.Droid.Services
         {
             isUSBUnplugged = true;
             IsUSBFirmwareUpdateAvailable = false;
-            // Exported so system broadcasts, including the permission answer, reach this receiver.
-            context.RegisterReceiver(this, filter, ReceiverFlags.Exported);
+            // Not exported; system broadcasts and the permission answer sent through this app's
+            // PendingIntent still reach this receiver.
+            context.RegisterReceiver(this, filter, ReceiverFlags.NotExported);
             SetupConnectedDevice();
         }
 

@@ -23,7 +23,7 @@ namespace AlvoRia.Droid.ViewHolders
         public Android.Widget.ImageView BackgroundImage { get; private set; }
 
         /// <summary>
-        /// Read once per holder, in the constructor, to choose where the background image sits.
+        /// Advanced once per holder, in the constructor, to choose where the background image sits.
         /// </summary>
         private static GravityFlags gravity;
 
@@ -47,7 +47,8 @@ namespace AlvoRia.Droid.ViewHolders
             // Both null checks are needed because the card can be clicked before any view model is
             // bound, or when it has no handler.
             CardView.Click += (sender, e) => ViewModel?.OnClick?.Invoke(ViewModel);
-            ((AndroidX.CoordinatorLayout.Widget.CoordinatorLayout.LayoutParams)BackgroundImage.LayoutParameters).Gravity = (int)GetNextGravity(gravity);
+            gravity = GetNextGravity(gravity);
+            ((AndroidX.CoordinatorLayout.Widget.CoordinatorLayout.LayoutParams)BackgroundImage.LayoutParameters).Gravity = (int)gravity;
         }
 
 

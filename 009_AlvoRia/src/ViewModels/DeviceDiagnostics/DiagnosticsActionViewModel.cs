@@ -71,8 +71,8 @@ namespace AlvoRia.ViewModels.DeviceDiagnostics
         #region Methods
 
         /// <summary>
-        /// A new run cancels the previous one. Each run times out after 5 minutes, and cancellation
-        /// is swallowed.
+        /// A new run cancels the previous one. Each run times out after 5 minutes; cancellation
+        /// and a failed send are swallowed.
         /// </summary>
         public async void ActionPerformed()
         {
@@ -85,6 +85,9 @@ namespace AlvoRia.ViewModels.DeviceDiagnostics
                 await actionItem.SetAction(cancellationToken);
             }
             catch (OperationCanceledException)
+            {
+            }
+            catch (Exception)
             {
             }
         }

@@ -225,6 +225,8 @@ namespace AlvoRia.ViewModels
 
         protected override void OnResume()
         {
+            configurationHandler.ConfigurationItemChanged -= ConfigurationHandler_ConfigurationItemChanged;
+            configurationHandler.OnShowResolveDialog -= ConfigurationHandler_OnShowResolveDialog;
             configurationHandler.ConfigurationItemChanged += ConfigurationHandler_ConfigurationItemChanged;
             configurationHandler.OnShowResolveDialog += ConfigurationHandler_OnShowResolveDialog;
         }

@@ -23,6 +23,20 @@ namespace AlvoRia.Products
         }
 
         /// <summary>
+        /// A reply that could not be sent is dropped, so the event after it is still raised.
+        /// </summary>
+        private async Task Reply(SerialDataCommand command)
+        {
+            try
+            {
+                await comIf.Send(command, CancellationToken.None);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
         /// Every device message in 101 to 104 is answered with its matching command before any
         /// event is raised. Other first bytes are ignored.
         /// </summary>
@@ -32,19 +46,19 @@ namespace AlvoRia.Products
             {
                 case 101:
                     // Have to react on this, otherwise the next commands doesn't work.
-                    await comIf.Send(IpsCommands.HasConnection(), CancellationToken.None);
+                    await Reply(IpsCommands.HasConnection());
                     break;
                 case 102:
-                    await comIf.Send(IpsCommands.FloorLearned(), CancellationToken.None);
+                    await Reply(IpsCommands.FloorLearned());
                     // Data[2] carries the learned floor number.
                     FloorLearned?.Invoke(this, (int)slProtocolMessage.Data[2]);
                     break;
                 case 103:
-                    await comIf.Send(IpsCommands.LearnDone(), CancellationToken.None);
+                    await Reply(IpsCommands.LearnDone());
                     Finished?.Invoke(this, EventArgs.Empty);
                     break;
                 case 104:
-                    await comIf.Send(IpsCommands.LearnCancel(), CancellationToken.None);
+                    await Reply(IpsCommands.LearnCancel());
                     Cancelled?.Invoke(this, EventArgs.Empty);
                     break;
             }

@@ -180,6 +180,7 @@ namespace AlvoRia.Products
                 {
                     MinFloor = 1,
                     MaxFloor = 1,
+                    DefaultNumberOfFloors = 1,
                     DisabledTrunkGroups = disabledCarGroups
                 }
             },

@@ -963,11 +963,17 @@ namespace AlvoRia.Products.Configuration
             // continues during the network call.
             var cloudDataItems = await GetConfigurationFromCloud(serial, cancellationToken);
             await StopBackgroundParameterReadFromDevice();
-            await Task.Delay(200);
-            await WriteParameterCollectionToDevice(cloudDataItems, cancellationToken, onProgress);
-            // Clearing the pending cache makes the next relay fetch from the cloud again.
-            Device.DeviceInfo.PendingConfigurationCache = null;
-            StartBackgroundParameterReadFromDevice();
+            try
+            {
+                await Task.Delay(200);
+                await WriteParameterCollectionToDevice(cloudDataItems, cancellationToken, onProgress);
+                // Clearing the pending cache makes the next relay fetch from the cloud again.
+                Device.DeviceInfo.PendingConfigurationCache = null;
+            }
+            finally
+            {
+                StartBackgroundParameterReadFromDevice();
+            }
         }
         public async Task WriteParameterCollectionToDevice(IEnumerable<Control> dataItems, CancellationToken cancellationToken, Action<int> onProgress, bool showToast = true)
         {

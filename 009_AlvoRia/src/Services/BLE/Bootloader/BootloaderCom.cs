@@ -152,6 +152,10 @@ namespace AlvoRia.Services.BLE.Bootloader
                     // characteristic for each notification.
                     await rxCharacteristic.WriteAsync(new byte[1]).ConfigureAwait(false);
                 }
+                catch (Exception ex)
+                {
+                    Logger.LogError(ex, "Write back on rx characteristic failed");
+                }
                 finally
                 {
                     semaphoreSlim.Release();

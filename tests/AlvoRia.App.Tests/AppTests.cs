@@ -125,6 +125,14 @@ namespace AlvoRia.App.Tests
 
             var sl6 = DeviceSimulator.DeviceSimulator.Devices.First(device => device.Serial == "240001");
             Assert.StartsWith("0701234567", Encoding.Latin1.GetString(sl6.Parameters[7101]));
+
+            // A number past the signed 32-bit range is written in all four bytes.
+            app.RunUntil("row deviceConfigView 2", "== dialog \"Phone number 1 call type\"");
+            app.RunUntil("pick 3", "Value=\"CPC\"");
+            app.RunUntil("row deviceConfigView 3", "== dialog \"Phone number 1 CPC\"");
+            app.RunUntil("dialogtype 3000000000", "3000000000");
+            app.RunUntil("dialog positive", "Phone number 1 CPC saved");
+            Assert.Equal(new byte[] { 0xB2, 0xD0, 0x5E, 0x00 }, sl6.Parameters[7121]);
         }
 
         [Fact]
@@ -167,6 +175,32 @@ namespace AlvoRia.App.Tests
             }
             Assert.Equal(0, changeLog.Count);
             Assert.Equal("Machine room", HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "004567").Note);
+        }
+
+        [Fact]
+        public void UnitInfo_IsUploadedAlsoWhenLocationIsTurnedOff()
+        {
+            app.OpenSl6Feature(0, "saveBtn");
+            var location = GeolocationImplementation.Setting;
+            GeolocationImplementation.Setting = "off";
+            try
+            {
+                app.RunUntil("type descriptionTxt Lift two", "Lift two");
+                app.RunUntil("tap companyBtn", "== dialog \"Company\"");
+                app.RunUntil("pick 1", "saveBtn");
+                var screen = app.RunUntil("tap saveBtn", "Key=\"Description\"  Value=\"Lift two\"");
+                Assert.Contains("== DeviceFeaturesActivity", screen);
+            }
+            finally
+            {
+                GeolocationImplementation.Setting = location;
+            }
+            var cloud = HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "240001");
+            for (var i = 0; i < 40 && cloud.Note != "Lift two"; i++)
+            {
+                Thread.Sleep(250);
+            }
+            Assert.Equal("Lift two", cloud.Note);
         }
 
         [Fact]

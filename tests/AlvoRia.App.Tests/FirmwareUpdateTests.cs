@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Threading;
+using AlvoRia.Host;
 using Xunit;
 
 namespace AlvoRia.App.Tests
@@ -7,6 +10,18 @@ namespace AlvoRia.App.Tests
         [Fact]
         public void Sl6_IsUpdatedOverBleFromItsScanRow_AndAdvertisesTheNewVersion()
         {
+            void WaitForCloudVersion(int minor)
+            {
+                for (var i = 0; i < 40 && HostRunner.Servers.State.Devices.FirstOrDefault(device => device.SerialNumber == "240001")?.SoftwareVersionMinor != minor; i++)
+                {
+                    Thread.Sleep(250);
+                }
+                Assert.Equal(minor, HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "240001").SoftwareVersionMinor);
+            }
+
+            // The cloud holds the version that the unit has before the update.
+            ConnectTo("240001", "SL6");
+            WaitForCloudVersion(80);
             app.EnsureRoot();
             app.RunUntil("menu nav_scan", "SerialValue=\"240001\"");
             app.RunUntil("tap FirmButton 3", "Text=\"SL6_4.12.bin\"");
@@ -18,6 +33,10 @@ namespace AlvoRia.App.Tests
             screen = app.RunUntil("dialog positive", "SubTitle=\"Firmware version 4.12\"  SerialValue=\"240001\"", 30);
             Assert.Contains("== RootActivity", screen);
             Assert.Contains("SubTitle=\"Firmware version 4.12\"  SerialValue=\"240001\"", screen);
+
+            // Connecting again tells the cloud of the new version.
+            ConnectTo("240001", "SL6");
+            WaitForCloudVersion(12);
         }
 
         [Fact]

@@ -873,14 +873,21 @@ namespace AlvoRia.Products.Configuration
             backgroundReadFromDeviceCancellectionTokenSource = new CancellationTokenSource();
             var token = backgroundReadFromDeviceCancellectionTokenSource.Token;
 
-            if (ComIf is PhonyComIf comIf)
+            try
             {
-                await ReadAllParametersFromDevice(null, token, comIf.SetDemoValue);
-                comIf.SetDemoValue = false;
+                if (ComIf is PhonyComIf comIf)
+                {
+                    await ReadAllParametersFromDevice(null, token, comIf.SetDemoValue);
+                    comIf.SetDemoValue = false;
+                }
+                else
+                {
+                    await ReadAllParametersFromDevice(null, token, false);
+                }
             }
-            else
+            catch (Exception e)
             {
-                await ReadAllParametersFromDevice(null, token, false);
+                logger.LogError(e);
             }
         }
 
@@ -956,11 +963,17 @@ namespace AlvoRia.Products.Configuration
             // continues during the network call.
             var cloudDataItems = await GetConfigurationFromCloud(serial, cancellationToken);
             await StopBackgroundParameterReadFromDevice();
-            await Task.Delay(200);
-            await WriteParameterCollectionToDevice(cloudDataItems, cancellationToken, onProgress);
-            // Clearing the pending cache makes the next relay fetch from the cloud again.
-            Device.DeviceInfo.PendingConfigurationCache = null;
-            StartBackgroundParameterReadFromDevice();
+            try
+            {
+                await Task.Delay(200);
+                await WriteParameterCollectionToDevice(cloudDataItems, cancellationToken, onProgress);
+                // Clearing the pending cache makes the next relay fetch from the cloud again.
+                Device.DeviceInfo.PendingConfigurationCache = null;
+            }
+            finally
+            {
+                StartBackgroundParameterReadFromDevice();
+            }
         }
         public async Task WriteParameterCollectionToDevice(IEnumerable<Control> dataItems, CancellationToken cancellationToken, Action<int> onProgress, bool showToast = true)
         {

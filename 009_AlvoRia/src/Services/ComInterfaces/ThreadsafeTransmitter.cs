@@ -20,18 +20,18 @@ namespace AlvoRia.Services.ComInterfaces
         private System.Threading.SemaphoreSlim sendSemaphore;
 
         /// <summary>
-        /// dsn holds the first byte of the pending request, and dsm completes when a received
+        /// pendingCommandByte holds the first byte of the pending request, and pendingResponse completes when a received
         /// message starts with that byte. Both belong to the single request held under the
         /// semaphore.
         /// </summary>
-        protected TaskCompletionSource<SlProtocolMessage> dsm;
+        protected TaskCompletionSource<SlProtocolMessage> pendingResponse;
         /// <summary>
         /// Partial frame carried across ProcessRxData calls. oldRxTime is when the last chunk
         /// arrived.
         /// </summary>
         protected SlProtocolMessage rxBuildMessage;
         protected DateTime oldRxTime;
-        protected byte? dsn;
+        protected byte? pendingCommandByte;
 
         public event EventHandler<SlProtocolMessage> MessageReceived;
 
@@ -145,7 +145,7 @@ namespace AlvoRia.Services.ComInterfaces
                 try
                 {
                     // Sending and waiting for the reply both happen under the lock, so a second
-                    // request cannot overwrite dsn and dsm while a reply is pending.
+                    // request cannot overwrite pendingCommandByte and pendingResponse while a reply is pending.
                     await func(command, linkedToken).ConfigureAwait(false);
                 }
                 catch (Exception ex)
@@ -186,15 +186,15 @@ namespace AlvoRia.Services.ComInterfaces
         }
 
         /// <summary>
-        /// dsn and dsm are set before sending, so a reply that comes back immediately is matched.
-        /// dsn is the first byte of the request frame.
+        /// pendingCommandByte and pendingResponse are set before sending, so a reply that comes back immediately is matched.
+        /// pendingCommandByte is the first byte of the request frame.
         /// </summary>
         protected virtual async Task InternalSendReceive(SerialDataCommand command, CancellationToken cancellationToken)
         {
             command.ResetResponse();
-            dsn = command.RequestMessage.Data[0];
+            pendingCommandByte = command.RequestMessage.Data[0];
             Logger.LogDebug("Creating new taskcompletionsource");
-            dsm = new TaskCompletionSource<SlProtocolMessage>();
+            pendingResponse = new TaskCompletionSource<SlProtocolMessage>();
 
             // Step 1: send
             await this.InternalSend(command, cancellationToken).ConfigureAwait(false);
@@ -211,35 +211,35 @@ namespace AlvoRia.Services.ComInterfaces
             {
                 var ct = ctsLinked.Token;
                 Logger.LogDebug("Creating new cancellation token registration");
-                // Runs on timeout or caller cancellation. Clearing dsn sends late replies to
+                // Runs on timeout or caller cancellation. Clearing pendingCommandByte sends late replies to
                 // MessageReceived. Only an unfinished task is cancelled, because completing it
                 // twice would throw.
                 using (var ctr2 = ct.Register(() =>
                 {
-                    Logger.LogDebug($"Ctr delegate triggered {dsm.Task.Status}, cancelling");
+                    Logger.LogDebug($"Ctr delegate triggered {pendingResponse.Task.Status}, cancelling");
                     // The received (or cancelled) message is the one that we were waiting for
-                    dsn = null;
+                    pendingCommandByte = null;
                     // Releasing the TaskCompletionSource
-                    switch (dsm.Task.Status)
+                    switch (pendingResponse.Task.Status)
                     {
                         case TaskStatus.Created:
-                            dsm.TrySetCanceled();
+                            pendingResponse.TrySetCanceled();
                             break;
                         case TaskStatus.Faulted:
                             break;
                         case TaskStatus.RanToCompletion:
                             break;
                         case TaskStatus.Running:
-                            dsm.TrySetCanceled();
+                            pendingResponse.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingForActivation:
-                            dsm.TrySetCanceled();
+                            pendingResponse.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingForChildrenToComplete:
-                            dsm.TrySetCanceled();
+                            pendingResponse.TrySetCanceled();
                             break;
                         case TaskStatus.WaitingToRun:
-                            dsm.TrySetCanceled();
+                            pendingResponse.TrySetCanceled();
                             break;
                         default:
                             break;
@@ -249,7 +249,7 @@ namespace AlvoRia.Services.ComInterfaces
                 {
                     // Throws TaskCanceledException on timeout or cancellation, and then
                     // ParseResponse is not called.
-                    SlProtocolMessage receivedMessage = await dsm.Task.ConfigureAwait(false);
+                    SlProtocolMessage receivedMessage = await pendingResponse.Task.ConfigureAwait(false);
                     Logger.LogDebug("Awaited TaskCompletionSource");
                     SendReceiveResult result = new SendReceiveResult();
                     result.ReceivedMessage = receivedMessage;
@@ -259,7 +259,7 @@ namespace AlvoRia.Services.ComInterfaces
         }
 
         /// <summary>
-        /// Processes the rx data. If a valid response is received, the TaskCompletionSource dsm is used to send the response to the awaiter
+        /// Processes the rx data. If a valid response is received, the TaskCompletionSource pendingResponse is used to send the response to the awaiter
         /// </summary>
         /// <param name="data">The rx'd data.</param>
         protected virtual void ProcessRxData(IEnumerable<byte> data)
@@ -297,16 +297,16 @@ namespace AlvoRia.Services.ComInterfaces
 
 		private void OnMessageReceived(SlProtocolMessage message)
 		{
-			Logger.LogDebug($"Received {message.Data[0]}, expected {dsn}");
-			// dsn is cleared before SetResult, so a second reply with the same first byte goes to
-			// MessageReceived. Otherwise it would be matched against dsm a second time.
-			var expected = dsn;
+			Logger.LogDebug($"Received {message.Data[0]}, expected {pendingCommandByte}");
+			// pendingCommandByte is cleared before SetResult, so a second reply with the same first byte goes to
+			// MessageReceived. Otherwise it would be matched against pendingResponse a second time.
+			var expected = pendingCommandByte;
 			if (expected != null && message.Data[0] == expected.Value)
 			{
 				Logger.LogDebug("Setting taskCompletionSource result");
 				// indicate that the received message was the requested one
-				dsn = null;
-				dsm.TrySetResult(message);
+				pendingCommandByte = null;
+				pendingResponse.TrySetResult(message);
 			}
 			else
 			{

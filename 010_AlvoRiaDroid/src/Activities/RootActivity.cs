@@ -107,7 +107,7 @@ namespace AlvoRia.Droid.Activities
         /// Ties each bottom menu id to its fragment type and view model; ids and fragment types
         /// must each appear once, or Single throws.
         /// </summary>
-        private IEnumerable<(int id, Type fic, ViewModel vm)> fis
+        private IEnumerable<(int id, Type fragmentType, ViewModel vm)> MenuFragments
         {
             get
             {
@@ -120,9 +120,9 @@ namespace AlvoRia.Droid.Activities
 
         private bool DisplayFragment(int menuId)
         {
-            var selected = fis.Single(fi => fi.id == menuId);
+            var selected = MenuFragments.Single(fi => fi.id == menuId);
             // Every switch builds a new fragment and replaces the old one rather than reusing it.
-            var fragment = Activator.CreateInstance(selected.fic) as AndroidX.Fragment.App.Fragment;
+            var fragment = Activator.CreateInstance(selected.fragmentType) as AndroidX.Fragment.App.Fragment;
             SupportFragmentManager.BeginTransaction()
                 .Replace(Resource.Id.fragments_holder, fragment)
                 .Commit();
@@ -145,7 +145,7 @@ namespace AlvoRia.Droid.Activities
             // Single throw.
             if (fragment is IDataContext idc && !(fragment is AndroidX.Fragment.App.DialogFragment))
             {
-                var selected = fis.Single(fi => fi.fic == fragment.GetType());
+                var selected = MenuFragments.Single(fi => fi.fragmentType == fragment.GetType());
                 // The view model is given on attach, so recreated fragments are bound again too.
                 idc.DataContext = selected.vm;
             }

@@ -22,7 +22,7 @@ namespace AlvoRia.Products.Configuration.Wizard
         public void BuildUi(ConfigurationHandler configurationHandler)
         {
             foreach (var item in Items)
-                item.BuildUi2(configurationHandler);
+                item.EnsureUiBuilt(configurationHandler);
         }
         /// <summary>
         /// Returns null when no item has the id or the item is not a T.

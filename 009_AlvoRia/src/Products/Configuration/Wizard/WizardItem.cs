@@ -8,7 +8,7 @@ namespace AlvoRia.Products.Configuration.Wizard
         /// <summary>
         /// BuildUi runs only while UiItem is null. Once it assigns UiItem, later calls do nothing.
         /// </summary>
-        public void BuildUi2(ConfigurationHandler configurationHandler)
+        public void EnsureUiBuilt(ConfigurationHandler configurationHandler)
         {
             if (UiItem == null)
             {

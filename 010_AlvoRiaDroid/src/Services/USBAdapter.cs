@@ -87,8 +87,7 @@ namespace AlvoRia.Droid.Services
 
         private void OnUSBDeviceEvent(USBFWUArgs.StatusType theEvent,int productId)
         {
-            var deevev = new USBFWUArgs(theEvent,productId);
-            USBDeviceEvent?.Invoke(this, deevev);
+            USBDeviceEvent?.Invoke(this, new USBFWUArgs(theEvent,productId));
         }
 
         private void OnUSBDataEvent(USBProtocolMessage message)

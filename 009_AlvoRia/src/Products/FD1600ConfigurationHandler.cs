@@ -521,14 +521,14 @@ namespace AlvoRia.Products
         {
             // Input n gets 8 + n while n is within the floor count, otherwise 0. With 5 floors,
             // inputs 1 to 5 get 9 to 13 and inputs 6 to 8 get 0.
-            int value = (inputNr <= (uint)numberOfFloors ? 9 + inputNr - 1 : 0);
+            int value = (inputNr <= numberOfFloors ? 9 + inputNr - 1 : 0);
             control.SetValue(value);
         }
         private static void InputMapSetValueAction_Decimal_9_16(OptionsControl control, int inputNr, uint numberOfFloors, bool bin0)
         {
             // Input n stands for floor n + 8 and gets 16 + n while that floor exists, otherwise 0.
             // With 12 floors, inputs 1 to 4 get 17 to 20 and inputs 5 to 8 get 0.
-            int value = (inputNr + 8 <= (uint)numberOfFloors ? 17 + inputNr - 1 : 0);
+            int value = (inputNr + 8 <= numberOfFloors ? 17 + inputNr - 1 : 0);
             control.SetValue(value);
         }
         private static void InputMapSetValueAction_Binary(OptionsControl control, int inputNr, uint numberOfFloors, bool bin0)
@@ -548,11 +548,11 @@ namespace AlvoRia.Products
         private static void InputMapEnabledAction_Decimal_1_8(OptionsControl control, int inputNr, uint numberOfFloors, bool bin0)
         {
             // Inputs that carry a floor are locked, and only unused inputs stay editable.
-            control.ReadOnly = (inputNr <= (uint)numberOfFloors);
+            control.ReadOnly = (inputNr <= numberOfFloors);
         }
         private static void InputMapEnabledAction_Decimal_9_16(OptionsControl control, int inputNr, uint numberOfFloors, bool bin0)
         {
-            control.ReadOnly = (inputNr + 8 <= (uint)numberOfFloors);
+            control.ReadOnly = (inputNr + 8 <= numberOfFloors);
         }
         private static void InputMapEnabledAction_Binary(OptionsControl control, int inputNr, uint numberOfFloors, bool bin0)
         {

@@ -531,8 +531,7 @@ namespace AlvoRia.Products
                     throw new Exception("Number of floors not valid for CanOpen");
                 }
 
-                var defaultFloors = SpcMainModeRulesDict[(SpcMainModeType)SpcMainMode.Value].DefaultNumberOfFloors;
-                return defaultFloors;
+                return SpcMainModeRulesDict[(SpcMainModeType)SpcMainMode.Value].DefaultNumberOfFloors;
             }
         }
 

@@ -361,8 +361,7 @@ namespace AlvoRia.Products
             if (message.Data[0] != DtmfMonitorDataCommand)
                 return null;
 
-            var data = new DtmfMonitorData(message.Data[2], message.Data[3]);
-            return data;
+            return new DtmfMonitorData(message.Data[2], message.Data[3]);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace AlvoRia.Products.CommonSerialDataCommands
 		{		
 			// Only r[0] and r[1] are sent, so the body is always exactly two bytes.
 			var r = Utils.SplitInt2Bytes (parameter.ParameterId, 2);	
-			RequestMessage = new SlProtocolMessage (CommandByte, new byte[]{(byte) r[0], (byte) r[1]}); 
+			RequestMessage = new SlProtocolMessage (CommandByte, new byte[]{r[0], r[1]}); 
 		}
 
 		/// <summary>
@@ -37,7 +37,7 @@ namespace AlvoRia.Products.CommonSerialDataCommands
 		{
 			var r = Utils.SplitInt2Bytes (pbc.ParameterId, 2);
 			var command = new ReadParameterCommand (commandByte) {
-				RequestMessage = new SlProtocolMessage(commandByte, new byte[] { (byte)r[0], (byte) r[1] }) };
+				RequestMessage = new SlProtocolMessage(commandByte, new byte[] { r[0], r[1] }) };
 			
 			return command;
 		}

@@ -521,7 +521,7 @@ namespace AlvoRia.Products.Configuration
                     // The id check and the value decoding are both in OnParameterReadSuccessful; a
                     // false result has already marked the parameter Failed, so returning leaves
                     // that state untouched.
-                    var readSuccessful = OnParameterReadSuccessful(pbc, (ParameterDataResponse)(object)command.Response, command);
+                    var readSuccessful = OnParameterReadSuccessful(pbc, command.Response, command);
                     if (!readSuccessful)
                     {
                         return;

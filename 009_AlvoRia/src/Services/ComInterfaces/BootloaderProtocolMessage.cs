@@ -19,8 +19,7 @@ namespace AlvoRia.Services.ComInterfaces
         {
             // A bare command gives a 5-byte frame: length 0x00 0x05, the command byte, then a
             // 2-byte CRC.
-            var cmdArray = new byte[] { (byte)cmd };
-            ComposeBootloaderDataMessage(cmdArray);
+            ComposeBootloaderDataMessage(new byte[] { cmd });
         }
 
         // For requests already containing all data

@@ -13,7 +13,7 @@ namespace AlvoRia.Services.ComInterfaces
         // For reflection
         public USBProtocolMessage(byte cmd)
         {
-            Data = new byte[]{ (byte)cmd };
+            Data = new byte[]{ cmd };
         }
 
         /// <summary>

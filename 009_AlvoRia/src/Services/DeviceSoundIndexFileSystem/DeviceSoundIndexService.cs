@@ -105,8 +105,7 @@ namespace AlvoRia.Services.DeviceSoundIndexFileSystem
             }
 
             var command = createPlaySoundFileCommand(file.UIntValue);
-            var result = comIf.SendReceive(command, token);
-            return result;
+            return comIf.SendReceive(command, token);
         }
 
         private string GetResource(string fileName)

@@ -334,8 +334,7 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products
             {
                 // outputId is cast directly to TestFunctionOutputs, so the output ids given to
                 // OutputItem must match that enum.
-                var cmd = MX3Commands.MainUnitOutputControl((MX3Commands.TestFunctionOutputs)outputId, value);
-                return cmd;
+                return MX3Commands.MainUnitOutputControl((MX3Commands.TestFunctionOutputs)outputId, value);
             }
         }        
 

@@ -73,7 +73,7 @@ namespace AlvoRia.Products
         {
             // The payload is placement, then the update flags. Every defined flag fits in one
             // byte.
-            return new SerialDataCommand<SoftwareUpdateResponse>(0x0D, new byte[] { (byte)placement, (byte)type });
+            return new SerialDataCommand<SoftwareUpdateResponse>(SoftwareUpdateCommand, new byte[] { (byte)placement, (byte)type });
         }
 
         public static SerialDataCommand UpdatePasswordTimer()

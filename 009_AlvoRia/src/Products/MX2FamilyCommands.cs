@@ -55,10 +55,10 @@ namespace AlvoRia.Products
         public static SimulateAlarmCommand SimulateAlarm(Enum alarmType, string number, SimulateAlarmCommand.CallingInterface callingInterface)
         {
             // 4 is the SimulateAlarm sub-command under opcode 0xc2.
-            return new SimulateAlarmCommand(0xc2, alarmType, 4, number, callingInterface);
+            return new SimulateAlarmCommand(TestFunctionCommand, alarmType, 4, number, callingInterface);
         }
 
-        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(0xc2, new byte[] { 3 });
+        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(TestFunctionCommand, new byte[] { 3 });
 
         /// <summary>
         /// Returns null for any reply whose first data byte is not 0xC5. A matching reply must

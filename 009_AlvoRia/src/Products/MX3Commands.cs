@@ -47,15 +47,15 @@ namespace AlvoRia.Products
 
         public static SimulateAlarmCommand SimulateAlarm(Enum alarmType, string number, SimulateAlarmCommand.CallingInterface callingInterface)
         {
-            return new SimulateAlarmCommand(0xc2, alarmType, 4, number, callingInterface);
+            return new SimulateAlarmCommand(TestFunctionCommand, alarmType, 4, number, callingInterface);
         }
 
-        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(0xc2, new byte[] { 3 });
+        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(TestFunctionCommand, new byte[] { 3 });
 
         /// <summary>
         /// Sub-command 0, with its own timeout override of 1500.
         /// </summary>
-        public static SerialDataCommand MicSpeakerCheck() => new SerialDataCommand(0xc2, new byte[] { 0 }
+        public static SerialDataCommand MicSpeakerCheck() => new SerialDataCommand(TestFunctionCommand, new byte[] { 0 }
         )
         {
             TimeoutOverride = 1500
@@ -64,13 +64,13 @@ namespace AlvoRia.Products
         /// <summary>
         /// Sub-command 1, the ReadStatus ordinal.
         /// </summary>
-        public static SerialDataCommand ReadMainUnitStatus() => new SerialDataCommand(0xc2, new byte[] { 1 });
+        public static SerialDataCommand ReadMainUnitStatus() => new SerialDataCommand(TestFunctionCommand, new byte[] { 1 });
 
         /// <summary>
         /// Payload is sub-command 2, the output index, then 1 for on or 0 for off; switching
         /// Output2 on sends { 2, 3, 1 }.
         /// </summary>
-        public static SerialDataCommand MainUnitOutputControl(TestFunctionOutputs testFunctionOutput, bool active) => new SerialDataCommand(0xc2, new byte[] { 2, (byte)testFunctionOutput, Convert.ToByte(active) });
+        public static SerialDataCommand MainUnitOutputControl(TestFunctionOutputs testFunctionOutput, bool active) => new SerialDataCommand(TestFunctionCommand, new byte[] { 2, (byte)testFunctionOutput, Convert.ToByte(active) });
 
         public static DtmfMonitorData ParseDtmfMonitorData(SlProtocolMessage message)
         {

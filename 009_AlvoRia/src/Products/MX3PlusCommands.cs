@@ -61,10 +61,10 @@ namespace AlvoRia.Products
 
         public static SimulateAlarmCommand SimulateAlarm(Enum alarmType, string number, SimulateAlarmCommand.CallingInterface callingInterface)
         {
-            return new SimulateAlarmCommand(0xc2, alarmType, 4, number, callingInterface);
+            return new SimulateAlarmCommand(TestFunctionCommand, alarmType, 4, number, callingInterface);
         }
 
-        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(0xc2, new byte[] { 3 });
+        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(TestFunctionCommand, new byte[] { 3 });
 
         public static SerialDataCommand<VolumeLevel> ReadDataVolume() => new SerialDataCommand<VolumeLevel>(0xd3);
 

@@ -15,13 +15,13 @@ namespace AlvoRia.Products
     {
         public const byte TestFunctionCommand = 0xc2;
 
-        public static SerialDataCommand ReadMainUnitStatus() => new SerialDataCommand(0xc2, new byte[] { 1 });
+        public static SerialDataCommand ReadMainUnitStatus() => new SerialDataCommand(TestFunctionCommand, new byte[] { 1 });
 
         /// <summary>
         /// Payload is sub-command 2, the output index, then 1 for on or 0 for off; turning EmgLight
         /// off sends { 2, 5, 0 }.
         /// </summary>
-        public static SerialDataCommand MainUnitOutputControl(TestFunctionOutputs testFunctionOutput, bool active) => new SerialDataCommand(0xc2, new byte[] { 2, (byte)testFunctionOutput, Convert.ToByte(active) });
+        public static SerialDataCommand MainUnitOutputControl(TestFunctionOutputs testFunctionOutput, bool active) => new SerialDataCommand(TestFunctionCommand, new byte[] { 2, (byte)testFunctionOutput, Convert.ToByte(active) });
 
         public static SerialDataCommand EnterConfigMode() => new SerialDataCommand(0x01);
 
@@ -45,12 +45,12 @@ namespace AlvoRia.Products
 
         public static SimulateAlarmCommand SimulateAlarm(Enum alarmType, string number, SimulateAlarmCommand.CallingInterface callingInterface)
         {
-            return new SimulateAlarmCommand(0xc2, alarmType, 4, number, callingInterface);
+            return new SimulateAlarmCommand(TestFunctionCommand, alarmType, 4, number, callingInterface);
         }
 
-        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(0xc2, new byte[] { 3 });
+        public static SerialDataCommand ClearActiveAlarm() => new SerialDataCommand(TestFunctionCommand, new byte[] { 3 });
 
-        public static SerialDataCommand MicSpeakerCheck() => new SerialDataCommand(0xc2, new byte[] { 0 }
+        public static SerialDataCommand MicSpeakerCheck() => new SerialDataCommand(TestFunctionCommand, new byte[] { 0 }
         )
         {
             TimeoutOverride = 1500
@@ -60,9 +60,9 @@ namespace AlvoRia.Products
         /// Sub-commands 5 and 6 exist only in this product class and match the TestBattery and
         /// ClearBatteryFail ordinals.
         /// </summary>
-        public static SerialDataCommand TestBattery() => new SerialDataCommand(0xc2, new byte[] { 5 });
+        public static SerialDataCommand TestBattery() => new SerialDataCommand(TestFunctionCommand, new byte[] { 5 });
 
-        public static SerialDataCommand ClearBatteryFail() => new SerialDataCommand(0xc2, new byte[] { 6 });
+        public static SerialDataCommand ClearBatteryFail() => new SerialDataCommand(TestFunctionCommand, new byte[] { 6 });
 
         public static DtmfMonitorData ParseDtmfMonitorData(SlProtocolMessage message)
         {

@@ -37,7 +37,7 @@ namespace ValviMex.eConnect.MobileClientApi
 				// which matches Company.NullId.
 				currentCompany = currentCompany ?? new Company()
 				{
-					Id = -1, Name = ""
+					Id = Company.NullId, Name = ""
 				};
 
 				return currentCompany;

@@ -173,7 +173,7 @@ namespace AlvoRia.ViewModels
         {
             // An Id of -1 means no owning company is chosen. Nothing is queued and the screen
             // stays open.
-            if (CurrentCompany.Id == -1)
+            if (CurrentCompany.Id == Company.NullId)
             {
                 await userDialogs.AlertAsync(localizer[LocalizationKeys.MUST_SELECT_OWNER_COMPANY_DESCRIPTION],
                                             localizer[LocalizationKeys.MUST_SELECT_OWNER_COMPANY_TITLE],

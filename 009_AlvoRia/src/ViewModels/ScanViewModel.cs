@@ -185,7 +185,7 @@ namespace AlvoRia.ViewModels
 
 		private async void Adapter_DeviceAdvertised(object sender, DeviceEventArgs e)
 		{
-			// #14011 protect with semaphore, to make it safe to run parallel scans
+			// Protect with semaphore, to make it safe to run parallel scans
 			await addItemSemaphore.WaitAsync();
 			try
 			{

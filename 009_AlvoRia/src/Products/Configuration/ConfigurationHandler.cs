@@ -496,8 +496,7 @@ namespace AlvoRia.Products.Configuration
                         {
                             //You need to pass a cancellation token to SendReceive so that timeout exceptions work properly.
                             var cts = new CancellationTokenSource();
-                            var combined = cts.Token;
-                            await ComIf.SendReceive(command, combined);
+                            await ComIf.SendReceive(command, cts.Token);
                             // The caller's token is checked only after a send has completed. This
                             // makes a user cancel surface as OperationCanceledException, which is
                             // handled in the catch below.

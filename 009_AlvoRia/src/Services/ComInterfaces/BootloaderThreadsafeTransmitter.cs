@@ -55,7 +55,7 @@ namespace AlvoRia.Services.ComInterfaces
                 // Runs on timeout or caller cancellation. Clearing the pending command sends late
                 // replies to MessageReceived. Only an unfinished task is cancelled, because
                 // completing a TaskCompletionSource twice throws.
-                using (var ctr1 = ct.Register(() =>
+                using (var ctr = ct.Register(() =>
                 {
                     Logger.LogDebug($"Ctr delegate triggered {taskCompletionSource.Task.Status}, cancelling");
                     // The received (or cancelled) message is the one that we were waiting for

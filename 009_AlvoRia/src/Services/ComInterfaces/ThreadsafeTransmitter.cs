@@ -214,7 +214,7 @@ namespace AlvoRia.Services.ComInterfaces
                 // Runs on timeout or caller cancellation. Clearing pendingCommandByte sends late replies to
                 // MessageReceived. Only an unfinished task is cancelled, because completing it
                 // twice would throw.
-                using (var ctr2 = ct.Register(() =>
+                using (var ctr = ct.Register(() =>
                 {
                     Logger.LogDebug($"Ctr delegate triggered {pendingResponse.Task.Status}, cancelling");
                     // The received (or cancelled) message is the one that we were waiting for

@@ -315,23 +315,21 @@ namespace AlvoRia.ViewModels
 			{
 				// The download is not awaited. The firmware button is only offered for SL6 devices
 				// whose advertisement reports BLE bootloader support.
-				{
-					_ = DownloadDeviceInfo(deviceContainer.DeviceInfo, syncCancellationToken);
+				_ = DownloadDeviceInfo(deviceContainer.DeviceInfo, syncCancellationToken);
 
-					if (deviceContainer.DeviceInfo.ProductInfo.Id == Products.SL6.ID && deviceContainer.DeviceInfo.SupportBleBootloader)
+				if (deviceContainer.DeviceInfo.ProductInfo.Id == Products.SL6.ID && deviceContainer.DeviceInfo.SupportBleBootloader)
+				{
+					vmItem.ShowFirmwareBtn = deviceContainer.DeviceInfo.SupportBleBootloader;
+					vmItem.IsInBootloader = deviceContainer.DeviceInfo.IsInBootloader;
+					if (app.Platform == PlatformType.IOS)
 					{
-						vmItem.ShowFirmwareBtn = deviceContainer.DeviceInfo.SupportBleBootloader;
-						vmItem.IsInBootloader = deviceContainer.DeviceInfo.IsInBootloader;
-						if (app.Platform == PlatformType.IOS)
-						{
-							ItemUpdated?.Invoke(this, new PositionUpdatedEventArgs(DeviceInfoViewModels.IndexOf(vmItem), PositionUpdatedEventArgs.ItemChange.Updated));
-						}
+						ItemUpdated?.Invoke(this, new PositionUpdatedEventArgs(DeviceInfoViewModels.IndexOf(vmItem), PositionUpdatedEventArgs.ItemChange.Updated));
 					}
-					else
-					{
-						vmItem.ShowFirmwareBtn = false;
-						vmItem.IsInBootloader = false;
-					}
+				}
+				else
+				{
+					vmItem.ShowFirmwareBtn = false;
+					vmItem.IsInBootloader = false;
 				}
 			}
 

@@ -84,9 +84,6 @@ namespace AlvoRia.ViewModels.DeviceDiagnostics
 
                 await actionItem.SetAction(cancellationToken);
             }
-            catch (OperationCanceledException)
-            {
-            }
             catch (Exception)
             {
             }

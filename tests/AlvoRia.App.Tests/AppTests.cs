@@ -61,6 +61,17 @@ namespace AlvoRia.App.Tests
         }
 
         /// <summary>
+        /// Waits up to ten seconds for the condition, such as an upload reaching the server.
+        /// </summary>
+        public void WaitUntil(Func<bool> condition)
+        {
+            for (var i = 0; i < 40 && !condition(); i++)
+            {
+                Thread.Sleep(250);
+            }
+        }
+
+        /// <summary>
         /// Runs the command and waits until the screen shows the text, then returns the screen.
         /// </summary>
         public string RunUntil(string command, string expected, int seconds = 20)
@@ -169,10 +180,7 @@ namespace AlvoRia.App.Tests
             Assert.Equal(1, changeLog.Count);
 
             ConnectivityImplementation.Setting = NetworkAccess.Internet;
-            for (var i = 0; i < 40 && changeLog.Count > 0; i++)
-            {
-                Thread.Sleep(250);
-            }
+            app.WaitUntil(() => changeLog.Count == 0);
             Assert.Equal(0, changeLog.Count);
             Assert.Equal("Machine room", HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "004567").Note);
         }
@@ -195,12 +203,8 @@ namespace AlvoRia.App.Tests
             {
                 GeolocationImplementation.Setting = location;
             }
-            var cloud = HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "240001");
-            for (var i = 0; i < 40 && cloud.Note != "Lift two"; i++)
-            {
-                Thread.Sleep(250);
-            }
-            Assert.Equal("Lift two", cloud.Note);
+            app.WaitUntil(() => HostRunner.Servers.State.Devices.FirstOrDefault(device => device.SerialNumber == "240001")?.Note == "Lift two");
+            Assert.Equal("Lift two", HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "240001").Note);
         }
 
         [Fact]

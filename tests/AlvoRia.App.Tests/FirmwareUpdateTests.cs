@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using AlvoRia.Host;
 using Xunit;
 
@@ -12,10 +11,7 @@ namespace AlvoRia.App.Tests
         {
             void WaitForCloudVersion(int minor)
             {
-                for (var i = 0; i < 40 && HostRunner.Servers.State.Devices.FirstOrDefault(device => device.SerialNumber == "240001")?.SoftwareVersionMinor != minor; i++)
-                {
-                    Thread.Sleep(250);
-                }
+                app.WaitUntil(() => HostRunner.Servers.State.Devices.FirstOrDefault(device => device.SerialNumber == "240001")?.SoftwareVersionMinor == minor);
                 Assert.Equal(minor, HostRunner.Servers.State.Devices.First(device => device.SerialNumber == "240001").SoftwareVersionMinor);
             }
 

@@ -226,6 +226,14 @@ namespace AlvoRia.App.Tests
         {
             var screen = app.OpenSl6Feature(3, "Text=\"Mains status\"");
             Assert.Contains("Text=\"Battery status\"", screen);
+
+            // The S3000's emergency bell, once on, reads back as on when diagnostics open again.
+            ConnectTo("300001", "S3000");
+            app.RunUntil("row deviceFeaturesView 3", "Text=\"Emergency bell\"");
+            app.RunUntil("tap SwitchMaterial 4", "Text=\"Emergency bell\"  SwitchMaterial=[x]");
+            app.RunUntil("back", "== DeviceFeaturesActivity");
+            screen = app.RunUntil("row deviceFeaturesView 3", "Text=\"Emergency bell\"  SwitchMaterial=[x]");
+            Assert.Contains("Text=\"Emergency bell\"  SwitchMaterial=[x]", screen);
         }
 
         [Fact]

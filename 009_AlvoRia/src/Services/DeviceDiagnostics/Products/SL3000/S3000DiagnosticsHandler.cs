@@ -184,7 +184,7 @@ namespace AlvoRia.Services.DeviceDiagnostics.Products.SL3000
                 new OutputItem("[RELAY] 2", "ic_relay", 2, 3, 3, new OutputMessageProvider(), comIf),
                 new OutputItem("[PICTOGRAM_YELLOW]", "ic_pictogram_bell", 64, 2, 0, new OutputMessageProvider(), comIf),
                 new OutputItem("[PICTOGRAM_GREEN]", "ic_pictogram_com", 128, 2, 1, new OutputMessageProvider(), comIf),
-                new OutputItem("[EMERGENCY_BELL]", "ic_alert_active", 1, 2, 4, new OutputMessageProvider(), comIf),
+                new OutputItem("[EMERGENCY_BELL]", "ic_alert_active", 4, 3, 4, new OutputMessageProvider(), comIf),
                 new OutputItem("[EMERGENCY_LIGHT]", "ic_highlight", 8, 3, 5, new OutputMessageProvider(), comIf),
                 new InputItem("[EMG_INPUT]", "ic_input", 1, 2),
                 new InputItem("[INPUT] 1", "ic_input", 2, 2),

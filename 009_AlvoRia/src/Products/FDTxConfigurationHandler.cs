@@ -1048,7 +1048,7 @@ namespace AlvoRia.Products
 
         private async Task<bool> SetSpcFloorSoundSequence(int language, int floorIndex, int floorNumber)
         {
-            var indexControl = GetChild<SoundFileIndexControl>($"FLOOR_SOUND_INDEX_{floorIndex}");
+            var indexControl = GetChild<SoundFileIndexControl>($"SPC_FLOOR_SOUND_INDEX_{floorIndex}");
             GetSequenceFolder(soundIndexService.SoundIndexVersion, language, out var languageFolder, out var subFolder);
             // When the index file has no matching file, nothing is written and the result is still
             // true.
